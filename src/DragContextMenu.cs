@@ -1,0 +1,100 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+public class DragContextMenu:MonoBehaviour
+{
+    public List<RectTransform> ItemRects = new List<RectTransform>();
+    public RectTransform MenuEdge;
+    public RectTransform BackRect;
+
+
+    public RectTransform BreakRect;
+    public RectTransform CopyRect;
+    public RectTransform DeleteRect;
+
+   
+
+    public void Start()
+    {
+        MenuEdge = (GameObject.Find("DragContextMenu").transform as RectTransform);
+        BreakRect = (MenuEdge.Find("BreakItem") as RectTransform);
+        CopyRect = (MenuEdge.Find("CopyItem") as RectTransform);
+        DeleteRect = (MenuEdge.Find("DeleteItem") as RectTransform);
+
+        BackRect= (MenuEdge.Find("ContextBackRect") as RectTransform);
+
+        // Everything starts hidden; Show only ever activates items and never hides those left over
+        // from an earlier call.
+        BreakRect.gameObject.SetActive(false);
+        CopyRect.gameObject.SetActive(false);
+        DeleteRect.gameObject.SetActive(false);
+        BackRect.gameObject.SetActive(false);
+
+    }
+    /// <summary>
+    /// Values are distinct bits so they can be OR-ed into one argument.
+    /// </summary>
+    public enum ContextFlag
+    {
+        Break = 1,
+        Copy = 2,
+        Delete = 4,
+
+    }
+
+    public void Show(ContextFlag cf)
+    {
+        Vector3[] CornPoints=new Vector3[4];
+        Vector3[] CornPoints2 = new Vector3[4];
+        BackRect.GetWorldCorners(CornPoints);
+        DragManager.MainRect.GetWorldCorners(CornPoints2);
+
+        var Dis = CornPoints2[0].x - CornPoints[0].x;
+
+        var Point=CornPoints2[2];
+
+        var Po = CornPoints[0];
+
+        var DisY = CornPoints2[2].y - CornPoints[2].y;
+        var Po2 = CornPoints2[0];
+        var Po1 = CornPoints[2];
+
+        // Shifts the back panel so its lower-left corner meets MainRect's lower-left in x and its
+        // upper-right meets MainRect's upper-right in y, then copies MainRect's size so the panel
+        // covers it.
+        BackRect.anchoredPosition += new Vector2(Dis,DisY);
+        BackRect.sizeDelta = DragManager.MainRect.sizeDelta;
+        var MaxY = -5f;
+        // Flags combine bitwise, so Break | Delete shows two items; each shown item sits 40 units
+        // below the previous one, starting 5 below the top edge.
+        if ((cf & ContextFlag.Break) > 0)
+        {
+            BreakRect.anchoredPosition = new Vector2(5, MaxY);
+            BreakRect.gameObject.SetActive(true);
+            MaxY -= 40;
+        }
+        if ((cf & ContextFlag.Copy) > 0)
+        {
+            CopyRect.anchoredPosition = new Vector2(5, MaxY);
+            CopyRect.gameObject.SetActive(true);
+            MaxY -= 40;
+        }
+        if ((cf & ContextFlag.Delete) > 0)
+        {
+            DeleteRect.anchoredPosition = new Vector2(5, MaxY);
+            DeleteRect.gameObject.SetActive(true);
+            MaxY -= 40;
+        }
+        // Height is the stacked items plus a 5-unit margin: with all three flags MaxY ends at
+        // -125, giving 160 by 130.
+        MenuEdge.sizeDelta = new Vector2(160, -MaxY+5);
+
+    }
+
+    void Update()
+    {
+        
+    }
+   
+    
+}

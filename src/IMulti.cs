@@ -1,0 +1,5 @@
+public interface IMulti
+{
+  string MultiName { get; set; }
+  DragExpression getDrag { get; }
+}

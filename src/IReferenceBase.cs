@@ -1,0 +1,5 @@
+public interface IReferenceBase
+{
+  string RBName { get; set; }
+  void OnRBNameChanging();
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class Mask : MonoBehaviour
+{
+  void Start()
+  {
+
+  }
+  void Update()
+  {
+      
+  }
+}

@@ -1,0 +1,201 @@
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+
+public static class ResFile
+{
+    public static string InterpretorPath;
+    public static string FilePath;
+    public static string FileName;
+
+    /// <summary>
+    /// Reads the packed header, then one value per entry; always returns true unless a read throws,
+    /// and the target folder is created even when reading fails.
+    /// </summary>
+    public static bool Deploy(string filename, string target)
+    {
+        try
+        {
+            if (!Directory.Exists(target)) { Directory.CreateDirectory(target); }
+            List<(string, byte[], long)> files = new List<(string, byte[], long)>();
+            FileStream fileStream = File.OpenRead(filename);
+            BinaryReader binaryReader = new BinaryReader(fileStream);
+
+            // Header layout per entry: length-prefixed name, a 16-byte MD5, then a 64-bit length.
+            int FileCount = binaryReader.ReadInt32();
+            for (int i = 0; i < FileCount; i++)
+            {
+                string Name = binaryReader.ReadString();
+                byte[] MD5 = binaryReader.ReadBytes(16);
+                long len = binaryReader.ReadInt64();
+            }
+            for (int i = 0; i < FileCount; i++)
+            {
+                binaryReader.Read();
+            }
+            binaryReader.Close();
+            fileStream.Close();
+            return true;
+
+        }
+        catch
+        {
+            // Any failure, including a missing or truncated file, yields false, and the streams
+            // are left open in that case.
+            return false;
+        }
+    }
+
+    /// <summary>
+    /// Search order: project folder's own resources, interpreter folder's own resources, project
+    /// shared, interpreter shared; the first readable file wins.
+    /// </summary>
+    public static Texture2D LoadPicture(string resfile)
+    {
+        byte[] bytes = null;
+        // Own resources live in a folder named after the project file with the "_资源" suffix.
+        if (FilePath != null && File.Exists(FilePath + "\\" + FileName + "_资源\\" + resfile))
+        {
+            try
+            {
+                bytes = File.ReadAllBytes(FilePath + "\\" + FileName + "_资源\\" + resfile);
+            }
+            catch { }
+        }
+        if (bytes == null && InterpretorPath != null && File.Exists(InterpretorPath + "\\" + FileName + "_资源\\" + resfile))
+        {
+            try
+            {
+                bytes = File.ReadAllBytes(InterpretorPath + "\\" + FileName + "_资源\\" + resfile);
+            }
+            catch { }
+        }
+        if (bytes == null && FilePath != null && File.Exists(FilePath + "\\共享资源\\" + resfile))
+        {
+            try
+            {
+                bytes = File.ReadAllBytes(FilePath + "\\共享资源\\" + resfile);
+            }
+            catch { }
+        }
+        if (bytes == null && InterpretorPath != null && File.Exists(InterpretorPath + "\\共享资源\\" + resfile))
+        {
+            try
+            {
+                bytes = File.ReadAllBytes(InterpretorPath + "\\共享资源\\" + resfile);
+            }
+            catch { }
+        }
+        if (bytes != null)
+        {
+            // The 1x1 size is a placeholder; LoadImage resizes the texture to the decoded image.
+            Texture2D tex = new Texture2D(1, 1, UnityEngine.TextureFormat.ARGB32, false);
+            try
+            {
+                tex.LoadImage(bytes);
+            }
+            catch { }
+            // Returned even if decoding threw, so a non-null texture does not prove the file was a
+            // valid image.
+            return tex;
+        }
+        else
+        {
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// Same folder order as LoadPicture. Only ".wav" and ".mp3" are loaded, matched
+    /// case-sensitively; other extensions fall through to the next folder and finally null.
+    /// </summary>
+    public static AudioClip LoadSound(string resfile)
+    {
+        if(FilePath != null && File.Exists(FilePath + "\\" + FileName + "_资源\\" + resfile))
+        {
+            try
+            {
+                if (Path.GetExtension(resfile) == ".wav")
+                {
+                    return MP3Loader.FromWavFile(FilePath + "\\" + FileName + "_资源\\" + resfile);
+                }
+                else if (Path.GetExtension(resfile) == ".mp3")
+                {
+                    return MP3Loader.FromMp3File(FilePath + "\\" + FileName + "_资源\\" + resfile);
+                }
+            }
+            catch { }
+        }
+        if(InterpretorPath != null && File.Exists(InterpretorPath + "\\" + FileName + "_资源\\" + resfile))
+        {
+            try
+            {
+                if (Path.GetExtension(resfile) == ".wav")
+                {
+                    return MP3Loader.FromWavFile(InterpretorPath + "\\" + FileName + "_资源\\" + resfile);
+                }
+                else if (Path.GetExtension(resfile) == ".mp3")
+                {
+                    return MP3Loader.FromMp3File(InterpretorPath + "\\" + FileName + "_资源\\" + resfile);
+                }
+            }
+            catch { }
+        }
+        if (FilePath != null && File.Exists(FilePath + "\\共享资源\\" + resfile))
+        {
+            try
+            {
+                if (Path.GetExtension(resfile) == ".wav")
+                {
+                    return MP3Loader.FromWavFile(FilePath + "\\共享资源\\" + resfile);
+                }
+                else if (Path.GetExtension(resfile) == ".mp3")
+                {
+                    return MP3Loader.FromMp3File(FilePath + "\\共享资源\\" + resfile);
+                }
+            }
+            catch { }
+        }
+        if (InterpretorPath != null && File.Exists(InterpretorPath + "\\共享资源\\" + resfile))
+        {
+            try
+            {
+                if (Path.GetExtension(resfile) == ".wav")
+                {
+                    return MP3Loader.FromWavFile(InterpretorPath + "\\共享资源\\" + resfile);
+                }
+                else if (Path.GetExtension(resfile) == ".mp3")
+                {
+                    return MP3Loader.FromMp3File(InterpretorPath + "\\共享资源\\" + resfile);
+                }
+            }
+            catch { }
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// Returns a full path rather than loaded data; an empty string means not found in any of the
+    /// four folders.
+    /// </summary>
+    public static string LoadMovie(string resfile)
+    {
+        if (FilePath != null && File.Exists(FilePath + "\\" + FileName + "_资源\\" + resfile))
+        {
+            return FilePath + "\\" + FileName + "_资源\\" + resfile;
+        }
+        else if (InterpretorPath != null && File.Exists(InterpretorPath + "\\" + ResFile.FileName + "_资源\\" + resfile))
+        {
+            return InterpretorPath + "\\" + ResFile.FileName + "_资源\\" + resfile;
+        }
+        else if (FilePath != null && File.Exists(FilePath + "\\共享资源\\" + resfile))
+        {
+            return FilePath + "\\共享资源\\" + resfile;
+        }
+        else if (InterpretorPath != null && File.Exists(InterpretorPath + "\\共享资源\\" + resfile))
+        {
+            return InterpretorPath + "\\共享资源\\" + resfile;
+        }
+        return "";
+    }
+}
