@@ -13,7 +13,7 @@ public class CallThreadInfo
     public string CallEventName;
     public float CallTime;
 
-    public CallThreadInfo(float time, int index, List<IMemory> mem, List<int> memi, string eventname)
+    public CallThreadInfo(float time, int index, List<IMemory> mem, List<int> memi = null, string keyword = "")
     {
         CallTime = time;
         CallIndex = index;
@@ -36,6 +36,6 @@ public class CallThreadInfo
             MemoryIndex = new List<int> { 0 };
         }
 
-        CallEventName = eventname;
+        CallEventName = keyword;
     }
 }

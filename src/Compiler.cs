@@ -777,7 +777,7 @@ public static class Compiler
         // Records where each branch's exit Jump sits, so all exits can be pointed at the end of
         // the whole chain once its length is known.
         dropOffFromTail.Add(ret.Count);
-        ret.Add(TokenEnum.Jump);
+        ret.Add(TokenEnum.Goto);
         ret.Add(0);
 
         //记录有多少Jump，稍后再补
@@ -805,7 +805,7 @@ public static class Compiler
                     ret.AddRange(de.InsertSlots[i].Compile());
             }
             dropOffFromTail.Add(ret.Count);
-            ret.Add(TokenEnum.Jump);
+            ret.Add(TokenEnum.Goto);
             ret.Add(0);
             ret[ifskip + 1] = ret.Count - ifskip - 2;
         }
@@ -875,12 +875,12 @@ public static class Compiler
         {
             if (src[i] == TokenEnum.Break)
             {
-                src[i] = TokenEnum.Jump;
+                src[i] = TokenEnum.Goto;
                 src[i + 1] = br - i - 2;
             }
             else if (src[i] == TokenEnum.Continue)
             {
-                src[i] = TokenEnum.Jump;
+                src[i] = TokenEnum.Goto;
                 src[i + 1] = cont - i - 2;
             }
             else if (src[i] == TokenEnum.PushS)
@@ -927,7 +927,7 @@ public static class Compiler
         ret.AddRange(de.Slots[0].Compile());
         ret.Add(TokenEnum.Assign);
         // 跳转至判断
-        ret.Add(TokenEnum.Jump);
+        ret.Add(TokenEnum.Goto);
         // Target is judgeIdx. After Add(Jump) the count is the operand's index, so judgeIdx -
         // count - 1 equals judgeIdx - (jumpIndex + 2).
         ret.Add(judgeIdx - ret.Count - 1);
@@ -977,7 +977,7 @@ public static class Compiler
         ret.AddRange(de.Slots[0].Compile());
         ret.Add(TokenEnum.Assign);
         // 跳转至判断
-        ret.Add(TokenEnum.Jump);
+        ret.Add(TokenEnum.Goto);
         ret.Add(judgeIdx - ret.Count - 1);
         // 离体
         //确定离体地点
@@ -1024,7 +1024,7 @@ public static class Compiler
         ret.AddRange(de.Slots[0].Compile());
         ret.Add(TokenEnum.Assign);
         // 跳转至判断
-        ret.Add(TokenEnum.Jump);
+        ret.Add(TokenEnum.Goto);
         ret.Add(judgeIdx - ret.Count - 1);
         // 离体
         //确定离体地点
@@ -1086,7 +1086,7 @@ public static class Compiler
         ret.Add(accInt);
         ret.Add(TokenEnum.Assign);
         // 跳转至判断
-        ret.Add(TokenEnum.Jump);
+        ret.Add(TokenEnum.Goto);
         ret.Add(judgeIdx - ret.Count - 1);
         // 离体
         //确定离体地点
@@ -1174,7 +1174,7 @@ public static class Compiler
         ret.Add(accInt);
         ret.Add(TokenEnum.Assign);
         // 跳转至判断
-        ret.Add(TokenEnum.Jump);
+        ret.Add(TokenEnum.Goto);
         ret.Add(judgeIdx - ret.Count - 1);
         // 离体
         //确定离体地点
@@ -1201,7 +1201,7 @@ public static class Compiler
                 ret.AddRange(de.InsertSlots[i].Compile());
         }
         // 跳转至判断
-        ret.Add(TokenEnum.Jump);
+        ret.Add(TokenEnum.Goto);
         // The backward jump lands at index 0, the start of this fragment. After Add(Jump) the
         // count is n, so the operand -n-1 plus the post-operand position n+1 gives 0, which
         // re-runs the Delay condition.
@@ -1230,7 +1230,7 @@ public static class Compiler
                 ret.AddRange(de.InsertSlots[i].Compile());
         }
         // 跳转至判断
-        ret.Add(TokenEnum.Jump);
+        ret.Add(TokenEnum.Goto);
         // Same back-jump to index 0 as in WhileDelay. The condition is at judgeIdx, which is 0
         // because the fragment starts empty.
         ret.Add(-ret.Count-1);
@@ -1258,7 +1258,7 @@ public static class Compiler
         // on that Jump's operand slot, so this value is tied to the interpreter treating the
         // operand as part of the skipped width.
         ret.Add(1);
-        ret.Add(TokenEnum.Jump);
+        ret.Add(TokenEnum.Goto);
         // Jumps back to index 0, the start of the body. A true condition therefore repeats the
         // body.
         ret.Add(-ret.Count - 1);
@@ -1441,7 +1441,7 @@ public static class Compiler
         {
             if (ret[i] == TokenEnum.ExitSub)
             {
-                ret[i] = TokenEnum.Jump;
+                ret[i] = TokenEnum.Goto;
                 ret[i + 1] = setupSize - i - 2;
             }
             if (TokenEnum.IsParamed(ret[i]))
@@ -1505,7 +1505,7 @@ public static class Compiler
         {
             if (ret[i] == TokenEnum.ExitSub)
             {
-                ret[i] = TokenEnum.Jump;
+                ret[i] = TokenEnum.Goto;
                 ret[i + 1] = endsetupIdx - i - 2;
             }
             if (TokenEnum.IsParamed(ret[i]))
@@ -1568,7 +1568,7 @@ public static class Compiler
             // on the stack from Return, and the placeholder becomes a jump to EndFunction.
             if (ret[i] == TokenEnum.ReturnValue)
             {
-                ret[i] = TokenEnum.Jump;
+                ret[i] = TokenEnum.Goto;
                 ret[i + 1] = endsetupIdx - i - 2;
             }
             if (TokenEnum.IsParamed(ret[i]))
@@ -1718,7 +1718,7 @@ public static class Compiler
         ret.Add(accInt);
         ret.Add(TokenEnum.Assign);
         // 跳转至判断
-        ret.Add(TokenEnum.Jump);
+        ret.Add(TokenEnum.Goto);
         ret.Add(judgeIdx - ret.Count - 1);
         // 离体
         //确定离体地点

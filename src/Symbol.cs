@@ -35,6 +35,7 @@
     /// 组项目
     /// </summary>
     GroupItem,
+    Color,
     /// <summary>
     /// 左括号
     /// </summary>

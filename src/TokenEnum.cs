@@ -213,11 +213,54 @@ public static class TokenEnum
   public const long Multi = 240;
   public const long MultiSub = 241;
 
+  // Names Compiler.cs uses: block kinds and opcodes equal to the kinds above; the last six have no counterpart.
+  public const long Header = Empty;
+  public const long BaseData = DragExpression;
+  public const long PureData = DragSolver;
+  public const long PushN = Value;
+  public const long Number = Value;
+  public const long PushS = StringValue;
+  public const long String = StringValue;
+  public const long PushR = Reference;
+  public const long PushU = LocalReference;
+  public const long RefLocal = LocalReference;
+  public const long RetResult = Resolve;
+  public const long MakeG = Group;
+  public const long Local = PushPos;
+  public const long EndSub = PopGoto;
+  public const long EndFunction = PopReturn;
+  public const long Base = Apply;
+  public const long Ref = Alloc;
+  public const long JumpUnless = If;
+  public const long GotoStopBoard = GotoStopboard;
+  public const long Redirect = GotoStopboard;
+  public const long EndSetup = End;
+  public const long Index = GroupItem;
+  public const long PushRet = GroupAdd;
+  public const long CountG = GroupCount;
+  public const long Assign = Let;
+  public const long CallFunc = CallFunction;
+  public const long ReturnValue = Return;
+  public const long Async = CallSubAsync;
+  public const long T2 = Tuple2;
+  public const long T3 = Tuple3;
+  public const long TupleMore = Tuple4;
+  public const long StopBoard = Stopboard;
+  public const long LessEq = LessEqual;
+  public const long Plus = Add;
+  public const long AddressLocal = LocalNetworkAddress;
+  public const long Any = 224;
+  public const long AnyItem = 225;
+  public const long ArgTuple2 = 226;
+  public const long ArgTuple3 = 227;
+  public const long ArgTupleMore = 228;
+  public const long PushG = 229;
+
   /// <summary>
-  /// True for kinds 1 to 17 inclusive; Empty (0) and all higher kinds return false.
+  /// True for the kinds followed by one operand word: 1 to 17 except Resolve (8), and Stopboard (60).
   /// </summary>
   public static bool IsParamed(long tk)
   {
-    return tk >= DragExpression && tk <= GotoStopboard;
+    return tk >= DragExpression && tk <= GotoStopboard && tk != Resolve || tk == Stopboard;
   }
 }
