@@ -675,7 +675,7 @@ public class April2 : MonoBehaviour
         // 我的程序, is opened.
         if (clis.Length > 1 && File.Exists(clis[1]))
         {
-            openFile(clis[1]);
+            openFile(Path.GetFullPath(clis[1]));
         }
         else if (File.Exists(StartPath + $"\\我的程序\\启动.txt"))
         {

@@ -649,7 +649,7 @@ public class Interpreter:DecemberAccess
 			Index=(int)gotp.InternalData;
 		}
 
-		LocalReferenceNames.Pop();
+		if(LocalReferenceNames.Count>0) LocalReferenceNames.Pop();
 
 	}
 	public void PopReturn()
@@ -677,7 +677,7 @@ public class Interpreter:DecemberAccess
 		}
 		Push(value);
 
-		LocalReferenceNames.Pop();
+		if(LocalReferenceNames.Count>0) LocalReferenceNames.Pop();
 
 	}
 	public void Value()

@@ -241,16 +241,6 @@ public class Actions
     }
 
     /// <summary>
-    /// The object on the way from go to the root that handles T, as Unity's ExecuteEvents.GetEventHandler finds it.
-    /// </summary>
-    static GameObject HandlerOf<T>(GameObject go) where T : IEventSystemHandler
-    {
-        for (var t = go?.transform; t != null; t = t.parent)
-            if (t.gameObject.GetComponent<T>() != null) return t.gameObject;
-        return null;
-    }
-
-    /// <summary>
     /// Moves the mouse; the object under it is target when given, else the topmost raycast target. A held button drags.
     /// </summary>
     void MoveTo(Vector2 p, GameObject target)
@@ -261,17 +251,14 @@ public class Actions
         pointer.position = p;
         pointer.delta = p - last;
         if (target == null) target = HitAt(pointer);
-        if (pointer.pointerPress != null || pointer.pointerDrag != null)
+        if (pointer.pointerDrag != null && pointer.delta != Vector2.zero)
         {
-            if (pointer.pointerDrag != null && pointer.delta != Vector2.zero)
+            if (!dragging)
             {
-                if (!dragging)
-                {
-                    ExecuteEvents.Execute(pointer.pointerDrag, pointer, ExecuteEvents.beginDragHandler);
-                    dragging = true;
-                }
-                ExecuteEvents.Execute(pointer.pointerDrag, pointer, ExecuteEvents.dragHandler);
+                ExecuteEvents.Execute(pointer.pointerDrag, pointer, ExecuteEvents.beginDragHandler);
+                dragging = true;
             }
+            ExecuteEvents.Execute(pointer.pointerDrag, pointer, ExecuteEvents.dragHandler);
         }
         Hover(target);
     }
@@ -307,8 +294,8 @@ public class Actions
         pointer.delta = Vector2.zero;
         pointer.clickCount = 1;
         pointer.pointerPress = ExecuteEvents.ExecuteHierarchy(hovered, pointer, ExecuteEvents.pointerDownHandler)
-            ?? HandlerOf<IPointerClickHandler>(hovered);
-        pointer.pointerDrag = HandlerOf<IDragHandler>(hovered);
+            ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(hovered);
+        pointer.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(hovered);
         dragging = false;
     }
 
@@ -319,7 +306,7 @@ public class Actions
         pointer.button = button;
         if (pointer.pointerPress != null)
             ExecuteEvents.Execute(pointer.pointerPress, pointer, ExecuteEvents.pointerUpHandler);
-        if (!dragging && pointer.pointerPress != null && pointer.pointerPress == HandlerOf<IPointerClickHandler>(hovered))
+        if (!dragging && pointer.pointerPress != null && pointer.pointerPress == ExecuteEvents.GetEventHandler<IPointerClickHandler>(hovered))
             ExecuteEvents.Execute(pointer.pointerPress, pointer, ExecuteEvents.pointerClickHandler);
         if (dragging)
         {

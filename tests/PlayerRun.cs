@@ -1,0 +1,60 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+/// <summary>
+/// Runs the player the way the README does (mono Player.exe program.hpp, MONO_IOMAP=all) in a copy of its build folder,
+/// feeding the user's actions on standard input, and returns what it printed.
+/// </summary>
+static class PlayerRun
+{
+    static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
+    static readonly string Config = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name;
+
+    /// <summary>A fresh copy of the player's build folder (its start folder), for one test.</summary>
+    public static string NewStart()
+    {
+        var src = Path.Combine(Root, "examples", "Player", "bin", Config, "net48");
+        var dst = Path.Combine(Path.GetTempPath(), "player-" + Guid.NewGuid().ToString("N"));
+        foreach (var d in Directory.GetDirectories(src, "*", SearchOption.AllDirectories))
+            Directory.CreateDirectory(d.Replace(src, dst));
+        Directory.CreateDirectory(dst);
+        foreach (var f in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
+            File.Copy(f, f.Replace(src, dst));
+        return dst;
+    }
+
+    /// <summary>Assembles src (see Asm) into start/prog/name.hpp and runs it.</summary>
+    public static string Program(string src, string input = "", string name = "t")
+    {
+        var start = NewStart();
+        return Start(start, Asm.Write(Path.Combine(start, "prog", name + ".hpp"), src), input);
+    }
+
+    /// <summary>Runs the player in the start folder with the given argument (null: none) and standard input.</summary>
+    public static string Start(string start, string arg, string input = "", int seconds = 20)
+    {
+        var psi = new ProcessStartInfo("mono", "Player.exe" + (arg == null ? "" : " \"" + arg + "\""))
+        {
+            WorkingDirectory = start, UseShellExecute = false, RedirectStandardInput = true,
+            RedirectStandardOutput = true, RedirectStandardError = true, StandardOutputEncoding = Encoding.UTF8,
+        };
+        psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+        using (var p = Process.Start(psi))
+        {
+            var err = p.StandardError.ReadToEndAsync();
+            var stdin = new StreamWriter(p.StandardInput.BaseStream, new UTF8Encoding(false));
+            stdin.Write(input.Replace("\r\n", "\n"));
+            stdin.Close();
+            var output = p.StandardOutput.ReadToEndAsync();
+            if (!p.WaitForExit(seconds * 1000)) { p.Kill(); throw new TimeoutException(output.Result + err.Result); }
+            Errors = err.Result;
+            return string.Join("\n", output.Result.Replace("\r", "").Split('\n').Where(l => !l.StartsWith("[Window]")));
+        }
+    }
+
+    /// <summary>What the last run wrote to standard error (Unity's Debug log).</summary>
+    [ThreadStatic] public static string Errors;
+}
