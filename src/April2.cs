@@ -234,10 +234,11 @@ public class April2 : MonoBehaviour
 
     public IEnumerator OpenAsync(string filename)
     {
-        // A failed parse reports false but still falls through into unpacking below.
+        // A failed parse reports false and ends the open.
         if (myInterpreter.OpenRpnFile(filename, "") == false)
         {
             OpenCompleteEvent.Invoke(false);
+            yield break;
         }
         yield return null;
 

@@ -1,41 +1,98 @@
+using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Text;
 using Xunit;
 
 /// <summary>The player starts and runs a program (April2 as examples/Player joins it).</summary>
 public class PlayerTests
 {
-    static readonly string Hello = Path.GetFullPath(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory,
+    static readonly string Hello = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
         "..", "..", "..", "..", "examples", "Player", "hello.hpp"));
+    const string HelloOutput = "n=0 n*n+1=1\nn=1 n*n+1=2\nn=2 n*n+1=5\nend\n";
 
     [Fact]
     public void ProgramNamedOnTheCommandLineRuns()
     {
-        var output = PlayerRun.Start(PlayerRun.NewStart(), Hello);
-        Assert.Equal("n=0 n*n+1=1\nn=1 n*n+1=2\nn=2 n*n+1=5\nend\n", output);
+        Assert.Equal(HelloOutput, PlayerRun.Start(PlayerRun.NewStart(), Hello));
     }
-}
 
-public class AsmCheck
-{
     [Fact]
-    public void Runs()
+    public void WithoutArgumentTheStartProgramRunsOrNothing()
+    {
+        var start = PlayerRun.NewStart();
+        Assert.Equal("", PlayerRun.Start(start, null));
+        Assert.True(Directory.Exists(Path.Combine(start, "我的程序")));
+        File.Copy(Hello, Path.Combine(start, "我的程序", "hello.hpp"));
+        File.WriteAllText(Path.Combine(start, "我的程序", "启动.txt"), "hello.hpp");
+        Assert.Equal(HelloOutput, PlayerRun.Start(start, null));
+    }
+
+    [Theory]
+    [InlineData(null)]
+    [InlineData("just some text\r\n")]
+    [InlineData("3\r\n0:4\r\n")]
+    public void MissingOrBrokenFileStartsNothing(string content)
+    {
+        var start = PlayerRun.NewStart();
+        var file = Path.Combine(start, "bad.hpp");
+        if (content != null) File.WriteAllText(file, content, Encoding.Unicode);
+        Assert.Equal("", PlayerRun.Start(start, file));
+        Assert.DoesNotContain("Exception", PlayerRun.Errors);
+    }
+
+    [Fact]
+    public void ProgramFileLayoutIgnoresIndexTextAndNotes()
+    {
+        var start = PlayerRun.NewStart();
+        var words = Asm.Words("StringValue \"ok\" PrintLine End", out _);
+        var text = new StringBuilder().Append(words.Count).Append("\n");
+        foreach (var w in words) text.Append("w:").Append(w).Append(" any note\n");
+        text.Append("0\n");
+        File.WriteAllText(Path.Combine(start, "p.hpp"), text.ToString(), new UTF8Encoding(true));
+        Assert.Equal("ok\n", PlayerRun.Start(start, Path.Combine(start, "p.hpp")));
+    }
+
+    [Fact]
+    public void InstructionSetBindsEveryLineToAHandler()
+    {
+        var lines = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "sets", "instructset.txt"))
+            .Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split('|')).ToList();
+        Assert.Equal(lines.Count, lines.Select(f => long.Parse(f[0])).Distinct().Count());
+        foreach (var f in lines)
+        {
+            var m = typeof(Interpreter).GetMethod(f[1]);
+            Assert.True(m != null && m.ReturnType == typeof(void) && m.GetParameters().Length == 0, f[1]);
+            var token = typeof(TokenEnum).GetField(f[1], BindingFlags.Public | BindingFlags.Static);
+            if (token != null) Assert.Equal((long)token.GetValue(null), long.Parse(f[0]));
+        }
+    }
+
+    [Fact]
+    public void RelativeJumpsAndCallsLandOnTheirTargets()
     {
         var output = PlayerRun.Program(@"
-            Apply 0
-            Value #0 Reference 0 Let      ; x=0 -- unused
+            Apply 1
+            Value #0 Reference 0 Let
             loop:
-            StringValue ""hi"" PrintLine
-            Goto @end
-            StringValue ""no"" PrintLine
-            end:
-            PushPos @back StringValue ""f"" Value #2 CallFunction
+            Reference 0 Value #2 Less If @out      ; while x < 2
+            PushPos @back StringValue ""s"" Reference 0 CallSub
             back:
+            Reference 0 Value #1 Add Reference 0 Let
+            Goto @loop
+            StringValue ""skipped"" PrintLine
+            out:
+            PushPos @ret StringValue ""f"" Value #2 CallFunction
+            ret:
             Str PrintLine
             End
+            sub:s
+            Sub Alloc 1
+            StringValue ""s"" LocalReference 0 Str StrAdd PrintLine PopGoto 1
             function:f
             Function Alloc 1
             LocalReference 0 Value #10 Multiply PopReturn 1");
-        Assert.Equal("hi\n20\n", output);
+        Assert.Equal("s0\ns1\n20\n", output);
     }
 }
