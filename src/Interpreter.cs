@@ -665,8 +665,9 @@ public class Interpreter:DecemberAccess
 			}
 		}
 		myLocalIndex.RemoveAt(myLocalIndex.Count-1);
-		var tp=Pop().AsNumber;
-		if(tp.InternalData==-1)
+		var rp=Pop();
+		var tp=rp.AsNumber;
+		if(rp is MEmpty)
 		{
 			TriggeredEvents.Remove(EventName);
 			Index=-1;
@@ -725,10 +726,11 @@ public class Interpreter:DecemberAccess
 	public void GotoStopboard()
 	{
 		var Addr=Next();
-		Index=Addr;
+		Index=Addr+1;
 	}
 	public void Stopboard()
 	{
+		SkipNext();
 	}
 	public void Sub()
 	{
@@ -780,6 +782,8 @@ public class Interpreter:DecemberAccess
 		else
 		{
 			Pop();
+			myLocalIndex.RemoveAt(myLocalIndex.Count-1);
+			Pop();
 		}
 	}
 	public void CallSubAsync()
@@ -793,10 +797,6 @@ public class Interpreter:DecemberAccess
 			TaskIndices.Add(new CallThreadInfo(RunTime,AllEntries[nm],
 			new List<IMemory>(){val}
 			,new List<int>(){0},""));
-		}
-		else
-		{
-			Pop();
 		}
 	}
 	public void CallFunction()
@@ -813,6 +813,8 @@ public class Interpreter:DecemberAccess
 		}
 		else
 		{
+			Pop();
+			myLocalIndex.RemoveAt(myLocalIndex.Count-1);
 			Pop();
 			Push(new MEmpty());
 		}
@@ -1382,7 +1384,7 @@ public class Interpreter:DecemberAccess
 		var gr=ReadValue(gro).AsGroup;
 		if(gr.Count>0)
 		{
-			gr.MTL.Sort((a,b)=>(int)(ReadValue(a).AsNumber-ReadValue(b).AsNumber));
+			gr.MTL.Sort((a,b)=>ReadValue(a).AsNumber.CompareTo(ReadValue(b).AsNumber));
 		}
 		Push(gr);
 	}
@@ -1392,7 +1394,7 @@ public class Interpreter:DecemberAccess
 		var gr=ReadValue(gro).AsGroup;
 		if(gr.Count>0)
 		{
-			gr.MTL.Sort((a,b)=>(int)(ReadValue(b).AsNumber-ReadValue(a).AsNumber));
+			gr.MTL.Sort((a,b)=>ReadValue(b).AsNumber.CompareTo(ReadValue(a).AsNumber));
 		}
 		Push(gr);
 	}
@@ -1448,7 +1450,7 @@ public class Interpreter:DecemberAccess
 		var gr=ReadValue(prm).AsGroup;
 		if(gr.Count>0)
 		{
-			gr.MTL=gr.MTL.OrderBy(m=>Math.Sign(UnityEngine.Random.value-0.5f)).ToList();
+			gr.MTL=gr.MTL.OrderBy(m=>UnityEngine.Random.value).ToList();
 		}
 		Push(gr);
 	}
@@ -1666,7 +1668,7 @@ public class Interpreter:DecemberAccess
 	{
 		var prm1=Pop();
 		var s1=ReadValue(prm1).AsString;
-		Push(s1.All(c=>c>0x4E00 && c<0x9FBB)?Number64.One:Number64.Zero);
+		Push(s1.All(c=>c>=0x4E00 && c<0x9FBB)?Number64.One:Number64.Zero);
 	}
 
 	public void StrJoin()
@@ -1859,7 +1861,7 @@ public class Interpreter:DecemberAccess
 		var g1=Pop();
 		var v1=ReadValue(g1).AsGroup.AsV2;
 		var v2=ReadValue(g2).AsNumber;
-		var o=new Vector2N64(-Number64.Cos(v2),Number64.Sin(v2));
+		var o=new Vector2N64(Number64.Cos(v2),Number64.Sin(v2));
 		var r=v1*o;
 		Push(r);
 	}
@@ -2037,11 +2039,6 @@ public class Interpreter:DecemberAccess
 	//E辅助工具功能
 	private GameObject LoadBody(string filename)
 	{
-		var shortfilename=Path.GetFileName(filename);
-		if(AllBodies.ContainsKey(shortfilename))
-		{
-			return AllBodies[shortfilename];
-		}
 		try
 		{
 			var prjfilename=PrivatePath +"\\"+filename;
@@ -2239,16 +2236,16 @@ public class Interpreter:DecemberAccess
 	{
 		var prm=Pop();
 		var n=ReadValue(prm).AsString;
-
+		var p=new Vector3N64(0,0,0);
 		if(AllBodies.ContainsKey(n))
 		{
 			var body=AllBodies[n];
 			if(null!=body)
 			{				
-				var p=(Vector3N64)body.transform.position;
-				Push(p);
+				p=(Vector3N64)body.transform.position;
 			}
 		}		
+		Push(p);
 	}
 
 	public void GetBodyAxis()
@@ -2257,16 +2254,16 @@ public class Interpreter:DecemberAccess
 		var prm1=Pop();
 		var n=ReadValue(prm1).AsString;
 		var i=ReadValue(prm2).AsGroup.AsV3;
-
+		var p=new Vector3N64(0,0,0);
 		if(AllBodies.ContainsKey(n))
 		{
 			var body=AllBodies[n];
 			if(null!=body)
 			{				
-				var p=(Vector3N64)body.transform.TransformDirection(i);
-				Push(p);
+				p=(Vector3N64)body.transform.TransformDirection(i);
 			}
 		}	
+		Push(p);
 	}
 
 	public void BodyAttach()
@@ -2542,7 +2539,7 @@ public class Interpreter:DecemberAccess
 		var pos=ReadValue(prm2).AsGroup.AsV2;
 		var size=ReadValue(prm3).AsGroup.AsV2;
 		var background=MColor.FromMemory(ReadValue(prm4));
-		var align=(long)ReadValue(prm5).AsNumber.InternalData;
+		var align=(long)ReadValue(prm5).AsNumber;
 		if(!AllControls.ContainsKey(name))
 		{
 			var label=UnityEngine.Object.Instantiate(SrcLabel,ControlsRect);
@@ -2733,7 +2730,7 @@ public class Interpreter:DecemberAccess
 		var prm2=Pop();
 		var prm1=Pop();
 		var name=ReadValue(prm1).AsString;
-        TextAnchor cp=(TextAnchor)(int)ReadValue(prm2).AsNumber.InternalData;
+        TextAnchor cp=(TextAnchor)(int)ReadValue(prm2).AsNumber;
 		if(AllControls.ContainsKey(name))
 		{
 			var button=AllControls[name];
@@ -2796,7 +2793,7 @@ public class Interpreter:DecemberAccess
 		{
 			var button=AllControls[name];
 			button.Pivot+=cp/button.Size;
-			button.Position+=cp-button.Position;
+			button.Position+=cp;
 		}
 	}
 	public void SetControlPosition()
@@ -2902,7 +2899,7 @@ public class Interpreter:DecemberAccess
 		}
 		else
 		{
-			Push(Vector2N64.Zero);
+			Push(Number64.Zero);
 		}
 	}
 	public void GetControlSize()
@@ -3126,7 +3123,7 @@ public class Interpreter:DecemberAccess
 	{
 		var prm2=Pop();
 		var prm1=Pop();
-		var name=(KeyCode)(int)ReadValue(prm1).AsNumber.InternalData;
+		var name=(KeyCode)(int)ReadValue(prm1).AsNumber;
 		var n2=ReadValue(prm2).AsString.ToLower();
 		Keys.SetKeyDownEvent(name,n2);
 	}
@@ -3134,7 +3131,7 @@ public class Interpreter:DecemberAccess
 	{
 		var prm2=Pop();
 		var prm1=Pop();
-		var name=(KeyCode)(int)ReadValue(prm1).AsNumber.InternalData;
+		var name=(KeyCode)(int)ReadValue(prm1).AsNumber;
 		var n2=ReadValue(prm2).AsString.ToLower();
 		Keys.SetKeyUpEvent(name,n2);
 	}
@@ -3190,17 +3187,17 @@ public class Interpreter:DecemberAccess
 	{
 		var prm2=Pop();
 		var prm1=Pop();
-		var name=(KeyCode)(int)ReadValue(prm1).AsNumber.InternalData;
+		var name=(KeyCode)(int)ReadValue(prm1).AsNumber;
 		var n2=ReadValue(prm2).AsString.ToLower();
-		Keys.SetKeyDownEvent(name,n2);
+		if(Keys.KeyDownEvents.ContainsKey(name)) Keys.KeyDownEvents[name].Remove(n2);
 	}
 	public void CancelKeyUp()
 	{
 		var prm2=Pop();
 		var prm1=Pop();
-		var name=(KeyCode)(int)ReadValue(prm1).AsNumber.InternalData;
+		var name=(KeyCode)(int)ReadValue(prm1).AsNumber;
 		var n2=ReadValue(prm2).AsString.ToLower();
-		Keys.SetKeyUpEvent(name,n2);
+		if(Keys.KeyUpEvents.ContainsKey(name)) Keys.KeyUpEvents[name].Remove(n2);
 	}
 
 	public void MouseLeftUnderPress()
@@ -3221,7 +3218,7 @@ public class Interpreter:DecemberAccess
 	public void KeyUnderPress()
 	{
 		var prm1=Pop();
-		var key=(KeyCode)(int)ReadValue(prm1).AsNumber.InternalData;
+		var key=(KeyCode)(int)ReadValue(prm1).AsNumber;
 		var n=(Number64)(UnityEngine.Input.GetKey(key)?1:0);
 		Push(n);
 	}
@@ -3353,7 +3350,7 @@ public class Interpreter:DecemberAccess
 			var prjfilename=PrivatePath +"\\"+filename;
 			if(File.Exists(prjfilename))
 			{
-				clip=MP3Loader.FromMp3File(prjfilename);
+				clip=Path.GetExtension(prjfilename).ToLower()==".wav"?MP3Loader.FromWavFile(prjfilename):MP3Loader.FromMp3File(prjfilename);
 				loaded=true;
 			}
 			else
@@ -3361,14 +3358,14 @@ public class Interpreter:DecemberAccess
 				var synfilename=SharedPath +"\\"+filename;
 				if(File.Exists(synfilename))
 				{
-					clip=MP3Loader.FromMp3File(synfilename);
+					clip=Path.GetExtension(synfilename).ToLower()==".wav"?MP3Loader.FromWavFile(synfilename):MP3Loader.FromMp3File(synfilename);
 					loaded=true;
 				}
 				else
 				{
 					if(File.Exists(filename))
 					{
-						clip=MP3Loader.FromMp3File(filename);
+						clip=Path.GetExtension(filename).ToLower()==".wav"?MP3Loader.FromWavFile(filename):MP3Loader.FromMp3File(filename);
 						loaded=true;
 					}
 				}
@@ -3393,7 +3390,7 @@ public class Interpreter:DecemberAccess
 		var vol=Number64.Clamp(ReadValue(prm2).AsNumber,0,100);
 		var clip=LoadSound(name);
 		var soc=GameObject.Instantiate(SrcSoundOne);
-		soc.Play(clip,(float)vol);
+		soc.Play(clip,(float)vol/100);
 		AllControls.Add(soc.Name,soc);
 		soc.CallToDestroy=EndPlayOne;
 	}
@@ -3657,7 +3654,7 @@ public class Interpreter:DecemberAccess
 		var file=ReadValue(prm4).AsString;
 		var vol=Number64.Clamp(ReadValue(prm5).AsNumber,0,100);
 		var loop=ReadValue(prm6).AsBoolean;
-		var func=ReadValue(prm7).AsString;
+		var func=ReadValue(prm7).AsString.ToLower();
 		if(!AllControls.ContainsKey(name))
 		{
 			var movie=UnityEngine.Object.Instantiate(SrcMovie,ControlsRect);
@@ -3961,7 +3958,7 @@ public class Interpreter:DecemberAccess
 	public void HandleReceiveEasyNet()
 	{
 		var prm1=Pop();
-		var name=ReadValue(prm1).AsString;
+		var name=ReadValue(prm1).AsString.ToLower();
 		Networks.SetReceiveEventEasy(name);
 	}
 
@@ -3970,7 +3967,7 @@ public class Interpreter:DecemberAccess
 		var prm2=Pop();
 		var prm1=Pop();
 		var s1=(UInt16)(Int32)Number64.Clamp(ReadValue(prm1).AsNumber,1024,65535);
-		var name=ReadValue(prm2).AsString;		
+		var name=ReadValue(prm2).AsString.ToLower();		
 		Networks.SetReceiveEvent(s1,name);
 	}
 

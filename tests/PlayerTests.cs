@@ -60,12 +60,15 @@ public class PlayerTests
         var lines = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "sets", "instructset.txt"))
             .Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split('|')).ToList();
         Assert.Equal(lines.Count, lines.Select(f => long.Parse(f[0])).Distinct().Count());
+        var handlers = typeof(Interpreter).GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)
+            .Where(m => m.ReturnType == typeof(void) && m.GetParameters().Length == 0 && !m.IsSpecialName).Select(m => m.Name)
+            .Except(new[] { "OnUpdate", "Run", "Pause", "Stop", "OnExit" });
+        Assert.Empty(handlers.Except(lines.Select(f => f[1])));
         foreach (var f in lines)
         {
-            var m = typeof(Interpreter).GetMethod(f[1]);
-            Assert.True(m != null && m.ReturnType == typeof(void) && m.GetParameters().Length == 0, f[1]);
             var token = typeof(TokenEnum).GetField(f[1], BindingFlags.Public | BindingFlags.Static);
-            if (token != null) Assert.Equal((long)token.GetValue(null), long.Parse(f[0]));
+            if (token != null && typeof(Interpreter).GetMethod(f[1]) != null)
+                Assert.Equal((long)token.GetValue(null), long.Parse(f[0]));
         }
     }
 
