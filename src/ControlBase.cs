@@ -76,8 +76,8 @@ public class ControlBase : MonoBehaviour
             // because the stored y is already negated.
             Vector2 diff = new Vector2(value.x - thisRect.anchoredPosition.x, value.y + thisRect.anchoredPosition.y);
             // Assumes the pivot starts at (0, 1); with size 200x100 and diff (50, 25) the pivot
-            // becomes (0.25, 0.25). Zero width or height divides by zero.
-            thisRect.pivot = new Vector2(diff.x / thisRect.sizeDelta.x, diff.y / thisRect.sizeDelta.y);
+            // becomes (0.25, 0.75). Zero width or height divides by zero.
+            thisRect.pivot = new Vector2(diff.x / thisRect.sizeDelta.x, 1 - diff.y / thisRect.sizeDelta.y);
             // Shifts the anchored point by the same offset so the rectangle stays where it was on
             // screen.
             thisRect.anchoredPosition += new Vector2(diff.x, -diff.y);

@@ -1,5 +1,6 @@
 // The player's start: does Unity's part for April2 (scene, frames, the user's input) and prints the print area as it changes.
 using System;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
@@ -12,8 +13,9 @@ static class Player
 
     /// <summary>
     /// mono Player.exe [program.hpp] — April2 reads the command line itself. Actions come from standard input (see
-    /// Actions.cs); frames run at 60 a second while no action is waiting. With the input at its end the player ends
-    /// once the program has nothing left to do.
+    /// Actions.cs; `show Drawing2D` prints what the 2D drawing overlay drew in the last frame); frames run at 60 a
+    /// second while no action is waiting. With the input at its end the player ends once the program has nothing left
+    /// to do.
     /// </summary>
     static void Main()
     {
@@ -30,6 +32,8 @@ static class Player
             {
                 var line = ActionInput.ReadLine();
                 if (line == null) inputOpen = false;
+                else if (line.Trim() == "show Drawing2D")
+                    foreach (var l in Drawing2D.Frame.DefaultIfEmpty("(nothing)")) Console.WriteLine("Drawing2D: " + l);
                 else if (!actions.Do(line)) break;
                 continue;
             }

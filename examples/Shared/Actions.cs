@@ -1,6 +1,6 @@
 // Stands in for the user at mouse and keyboard: reads actions, one a line, and delivers them as Unity's event system would.
 //
-// Actions (NAME is a GameObject's name, active objects first; x,y are screen pixels from the bottom-left corner;
+// Actions (NAME is a GameObject's name, active objects first, or NAME/CHILD for a child by path; x,y are screen pixels from the bottom-left corner;
 // a button is left, right or middle, left when left out; each action runs one frame after it unless noted):
 //   point NAME            move the mouse onto NAME (pointer exit/enter)
 //   mouse x,y             move the mouse to a screen point (pointer exit/enter; drags what is held)
@@ -8,10 +8,13 @@
 //   up [NAME] [button]    release it on NAME (or where the mouse is): pointer up, click, drop, end of drag
 //   click [NAME] [button] down and up on NAME, a frame each
 //   drag NAME TO [button] press on NAME, move in steps (a frame each) to the object TO or the point x,y, release
-//   type NAME text…       put the text into the input field on or under NAME (value changed, end edit)
-//   key KEY               press and release a key (a KeyCode name: A, Return, Space, UpArrow, F1, Alpha1 …), a frame each
+//   type NAME text…       put the text into the input field on or under NAME (value changed, end edit), or choose the
+//                         option with that text in the dropdown on or under NAME
+//   key KEY [down|up]     press and release a key (a KeyCode name: A, Return, Space, UpArrow, F1, Alpha1 …), a frame each;
+//                         with down or up only press it (held until up) or only release it
 //   wait N                run N frames (a frame is 1/60 s)
-//   show NAME             print the texts of NAME and the objects under it (no frame)
+//   show NAME             print the texts, pictures and tints of NAME and the objects under it, and whether
+//                         NAME is hidden or off screen (no frame)
 //   quit                  end
 // Empty lines and lines starting with # are skipped. Actions given together run back to back, so let the program
 // run with wait first. A yes/no message box takes the next input line as its answer (y or 是 is yes), so write the
@@ -120,6 +123,14 @@ public class Actions
             case "type":
             {
                 var field = Under(go).Select(o => o.GetComponent<InputField>()).FirstOrDefault(f => f != null);
+                var dropdown = Under(go).Select(o => o.GetComponent<Dropdown>()).FirstOrDefault(d => d != null);
+                if (field == null && dropdown != null)
+                {
+                    var option = line.Substring(line.IndexOf(arg, parts[0].Length, StringComparison.Ordinal) + arg.Length).Trim();
+                    dropdown.value = dropdown.options.FindIndex(o => o.text == option);
+                    frame();
+                    break;
+                }
                 if (field == null)
                 {
                     output.WriteLine($"[action] no input field on {arg}");
@@ -134,9 +145,9 @@ public class Actions
             case "key":
                 if (arg == null || !Enum.IsDefined(typeof(KeyCode), arg)) goto default;
                 var key = (KeyCode)Enum.Parse(typeof(KeyCode), arg);
-                Input.SetKey(key, true);
-                frame();
-                Input.SetKey(key, false);
+                if (parts.Length < 3 || parts[2] == "down") Input.SetKey(key, true);
+                if (parts.Length < 3) frame();
+                if (parts.Length < 3 || parts[2] == "up") Input.SetKey(key, false);
                 frame();
                 break;
             case "wait":
@@ -156,10 +167,12 @@ public class Actions
     }
 
     /// <summary>
-    /// The object of that name, an active one before an inactive one; null if there is none.
+    /// The object of that name, an active one before an inactive one; null if there is none. NAME/CHILD/… is a child by path.
     /// </summary>
     public static GameObject Find(string name)
     {
+        var slash = name.IndexOf('/');
+        if (slash > 0) return Find(name.Substring(0, slash))?.transform.Find(name.Substring(slash + 1))?.gameObject;
         GameObject inactive = null;
         foreach (var go in EngineLoop.AllObjects)
         {
@@ -186,9 +199,21 @@ public class Actions
     void Show(GameObject go)
     {
         var any = false;
+        var corners = new Vector3[4];
+        (go.transform as RectTransform)?.GetWorldCorners(corners);
+        if (!go.activeInHierarchy) output.WriteLine($"{go.name}: (hidden)");
+        else if (go.transform is RectTransform && (corners.All(c => c.x <= 0) || corners.All(c => c.x >= Screen.width) ||
+            corners.All(c => c.y <= 0) || corners.All(c => c.y >= Screen.height)))
+            output.WriteLine($"{go.name}: (off screen)");
         foreach (var o in Under(go))
         {
+            // Pictures and tints other than plain white show too, and the sprite of an Image.
+            var raw = o.GetComponent<RawImage>();
+            var sprite = o.GetComponent<Image>()?.sprite;
             var text = o.GetComponent<InputField>()?.text ?? o.GetComponent<Text>()?.text;
+            if (raw != null && (raw.texture != null || raw.color != Color.white))
+                text = $"[picture {(raw.texture == null ? "none" : raw.texture.width + "x" + raw.texture.height)} {raw.color}]" + text;
+            if (sprite != null) text = $"[sprite {sprite.name}]" + text;
             if (text == null) continue;
             output.WriteLine($"{o.name}: {text.Replace("\n", "\\n")}");
             any = true;

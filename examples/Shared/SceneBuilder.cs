@@ -236,6 +236,11 @@ public static class SceneBuilder
         pauseSwitch.thisImage = image.AddComponent<Image>();
         pauseSwitch.thisImage.raycastTarget = false;
         pauseSwitch.AllStprites = new Sprite[2];
+        for (var i = 0; i < 2; i++)
+        {
+            pauseSwitch.AllStprites[i] = Sprite.Create(new Texture2D(40, 40), new Rect(0, 0, 40, 40), new Vector2(0.5f, 0.5f));
+            pauseSwitch.AllStprites[i].name = i == 0 ? "Run" : "Pause";
+        }
         return image;
     }
 
