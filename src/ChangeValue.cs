@@ -20,11 +20,9 @@ public class ChangeValue : Operate {
         GameObject ChangedDrag = GameObject.Find(ChangedName);
         if (ChangedDrag != null) {
             DragExpression Drag = ChangedDrag.GetComponent<DragExpression>();
-            // Content and the input text are both set so the stored value and the shown text agree
-            // before the change handler runs.
-            Drag.Content = AfterValue;
-            Drag.ContentInput.text = AfterValue.AsString;
-            Drag.OnValueChanging();
+            // OnLoad shows the value the block's own way (input text, dropdown choice, colour); a dropdown
+            // with a value list loads by index, and a copy keeps later edits out of the history.
+            Drag.OnLoad(Drag is DragEnumeration e && e.ValueList != null ? (Number64)e.ValueList.IndexOf(AfterValue) : AfterValue.Clone());
         }
     }
 
@@ -32,9 +30,7 @@ public class ChangeValue : Operate {
         GameObject ChangedDrag = GameObject.Find(ChangedName);
         if (ChangedDrag != null) {
             DragExpression Drag = ChangedDrag.GetComponent<DragExpression>();
-            Drag.Content = BeforeValue;
-            Drag.ContentInput.text = BeforeValue.AsString;
-            Drag.OnValueChanging();
+            Drag.OnLoad(Drag is DragEnumeration e && e.ValueList != null ? (Number64)e.ValueList.IndexOf(BeforeValue) : BeforeValue.Clone());
         }
     }
 }

@@ -26,5 +26,6 @@
     Action_Requires_Sub = 44,
     Func_Requires_Function = 45,
     Local_Network_Address_NotReady = 46,
-    Param_Requires_RegularLocalRef = 47
+    Param_Requires_RegularLocalRef = 47,
+    Express_Error = 48
     };

@@ -67,8 +67,7 @@ public static class Compiler
                     wi = j;
                     break;
                 }
-                if (TokenEnum.IsParamed(t[j]))
-                    j++;
+                j += Width(t, j) - 1;
             }
             // AllProgram.Count is read before AddRange, so the entry is the fragment's offset plus
             // the position of its header opcode.
@@ -85,8 +84,7 @@ public static class Compiler
             {
                 AllStopboardEntries[AllProgram[i + 1]] = (long)i;
             }
-            if (TokenEnum.IsParamed(AllProgram[i]))
-                i++;
+            i += Width(AllProgram, i) - 1;
         }
 
         // Second pass swaps each goto operand, which holds an AllStopboards index, for the
@@ -98,8 +96,7 @@ public static class Compiler
             {
                 AllProgram[i + 1] = AllStopboardEntries[AllProgram[i + 1]];
             }
-            if (TokenEnum.IsParamed(AllProgram[i]))
-                i++;
+            i += Width(AllProgram, i) - 1;
         }
         Result = ErrorString();
         return AllErrors.Count == 0;
@@ -267,6 +264,9 @@ public static class Compiler
                 case CompileErrorEnum.Param_Requires_RegularLocalRef:
                     str.AppendLine("第" + right.Item3 + "行：子程序的参数必须只包含局部变量引用。");
                     break;
+                case CompileErrorEnum.Express_Error:
+                    str.AppendLine("第" + right.Item3 + "行：表达式有错误：" + right.Item2);
+                    break;
             }
         }
 
@@ -382,11 +382,11 @@ public static class Compiler
                 bool anystop = false;
                 // The Where lambda sets anystop as a side effect whenever any name matches. It
                 // runs lazily inside Any, which stops at the first reachable match. A goto is
-                // reachable only when its cycle path starts with the stopboard's cycle path,
-                // meaning the same or an outer loop. When nothing is reachable, anystop tells
+                // reachable only when its cycle path (innermost loop first) ends with the
+                // stopboard's cycle path, meaning the same or an outer loop. When nothing is reachable, anystop tells
                 // "undeclared" apart from "unreachable".
                 if (!AllStopboards.Values.Where(v => { bool same = v.Item1.ToLower() == sm; if (same) anystop = true; return same; })
-                    .Any(v => { return cyc.StartsWith(v.Item2); }))
+                    .Any(v => { return cyc.EndsWith(v.Item2); }))
                 {
                     if (!anystop) AllErrors.Add(new ValueTuple<CompileErrorEnum, string, string>(CompileErrorEnum.Undecleard_Stop, sm, de.Line.ToString()));
                     else if (anystop) AllErrors.Add(new ValueTuple<CompileErrorEnum, string, string>(CompileErrorEnum.Unreachable_Goto, sm, de.Line.ToString()));
@@ -433,7 +433,7 @@ public static class Compiler
         int cntw = 0;
         foreach (DragExpression sl in OverRun(DragManager.myWorld, TokenEnum.Reference))
         {
-            if (sl.Line != l && sl.Content.AsString == rn)
+            if (sl.Line != l && sl.Content.AsString.ToLower() == rn)
             {
                 // At most six line numbers are listed, then "等" is added. Repeated entries on the
                 // same line are counted once, through the check against l.
@@ -463,7 +463,7 @@ public static class Compiler
         int cntw = 0;
         foreach (DragExpression sl in OverRun(subde, TokenEnum.RefLocal))
         {
-            if (sl.Line != l && sl.Content.AsString == rn)
+            if (sl.Line != l && sl.Content.AsString.ToLower() == rn)
             {
                 if (cntw > 5)
                 {
@@ -491,7 +491,7 @@ public static class Compiler
         int cntw = 0;
         foreach (DragExpression sl in OverRun(subde, TokenEnum.StopBoard))
         {
-            if (sl.Line != l && sl.Content.AsString == rn)
+            if (sl.Line != l && sl.Content.AsString.ToLower() == rn)
             {
                 if (cntw > 5)
                 {
@@ -519,7 +519,7 @@ public static class Compiler
         int cntw = 0;
         foreach (DragExpression sl in OverRun(DragManager.myWorld, TokenEnum.Sub, TokenEnum.Function))
         {
-            if (sl.Line != l && sl.Content.AsString == rn)
+            if (sl.Line != l && sl.Content.AsString.ToLower() == rn)
             {
                 if (cntw > 5)
                 {
@@ -836,7 +836,7 @@ public static class Compiler
     }
     public static List<long> ElseIf(DragExpression de)
     {
-        switch (de.PrevPeer().TokenIndex)
+        switch (de.Parent.InsertSlots.Slots.TakeWhile(p => p != de).LastOrDefault(p => p.TokenIndex != TokenEnum.Rem)?.TokenIndex)
         {
             case TokenEnum.ElseIf:
             case TokenEnum.If:
@@ -851,7 +851,7 @@ public static class Compiler
     }
     public static List<long> Else(DragExpression de)
     {
-        switch (de.PrevPeer().TokenIndex)
+        switch (de.Parent.InsertSlots.Slots.TakeWhile(p => p != de).LastOrDefault(p => p.TokenIndex != TokenEnum.Rem)?.TokenIndex)
         {
             case TokenEnum.ElseIf:
             case TokenEnum.If:
@@ -883,15 +883,18 @@ public static class Compiler
                 src[i] = TokenEnum.Goto;
                 src[i + 1] = cont - i - 2;
             }
-            else if (src[i] == TokenEnum.PushS)
-            {
-                i += (int)src[i+1];
-                i ++;
-            }            
-            else if (TokenEnum.IsParamed(src[i]))
-                i++;
-
+            i += Width(src, i) - 1;
         }
+    }
+    /// <summary>
+    /// Words the opcode at i takes with its operands: a text's count and data words, the one operand
+    /// of IsParamed kinds and of the placeholders Break, Continue, ExitSub and Return, or none.
+    /// </summary>
+    private static int Width(List<long> p, int i)
+    {
+        long t = p[i];
+        if (t == TokenEnum.PushS) return (int)p[i + 1] + 2;
+        return TokenEnum.IsParamed(t) || t == TokenEnum.Break || t == TokenEnum.Continue || t == TokenEnum.ExitSub || t == TokenEnum.ReturnValue ? 2 : 1;
     }
 
     public static List<long> For(DragExpression de)
@@ -1236,7 +1239,7 @@ public static class Compiler
         ret.Add(-ret.Count-1);
         // 离体
         //确定离体地点
-        ret[unlessIdx + 1] = (ret.Count - unlessIdx -1);
+        ret[unlessIdx + 1] = (ret.Count - unlessIdx - 2);
         int outIdx = ret.Count;
         ReplaceBreakContinue(ret, outIdx, judgeIdx);
         return ret;
@@ -1254,10 +1257,8 @@ public static class Compiler
         // 判断条件
         ret.AddRange(de.Slots[0].Compile());
         ret.Add(TokenEnum.JumpUnless);
-        // On false, the operand 1 skips the single Jump opcode that follows. Execution then lands
-        // on that Jump's operand slot, so this value is tied to the interpreter treating the
-        // operand as part of the skipped width.
-        ret.Add(1);
+        // On false, the operand 2 skips the Jump that follows, opcode and operand.
+        ret.Add(2);
         ret.Add(TokenEnum.Goto);
         // Jumps back to index 0, the start of the body. A true condition therefore repeats the
         // body.
@@ -1322,7 +1323,7 @@ public static class Compiler
         // 将中缀表达式转换为程序段
         var tmpfp = new List<long>();
         string frxs = de.Content.AsString;
-        string path = de.SubPath();
+        string path = de.SubPath(), bad = "";
         bool GoNode(GTreeNode n)
         {
             if (n.Terms != null)
@@ -1377,7 +1378,10 @@ public static class Compiler
                             break;
                         }
                         else
+                        {
+                            bad = "没有变量【" + n.Value.AsString + "】。";
                             return false;
+                        }
                     case Symbol.Group:
                         tmpfp.Add(TokenEnum.MakeG);
                         tmpfp.Add(n.Value.AsNumber.InternalData);
@@ -1396,12 +1400,13 @@ public static class Compiler
         iscrip.Compile(frxs);
         Debug.Log(iscrip.Info);
         Debug.Log(iscrip.Result);
-        // GoNode's result is ignored, so an unresolved name or unknown operator just leaves the
-        // output for that node partial.
+        // A syntax error, or a name that is no variable, is a compile error of this line.
+        if (iscrip.Result.Length > 0) bad = iscrip.Result.Trim();
         foreach (var node in iscrip.NodesResult.Values)
         {
-            GoNode(node);
+            if (bad.Length == 0) GoNode(node);
         }
+        if (bad.Length > 0) AllErrors.Add(new ValueTuple<CompileErrorEnum, string, string>(CompileErrorEnum.Express_Error, bad, de.Line.ToString()));
         return tmpfp;
     }
     public static List<long> Setup(DragExpression de)
@@ -1444,8 +1449,7 @@ public static class Compiler
                 ret[i] = TokenEnum.Goto;
                 ret[i + 1] = setupSize - i - 2;
             }
-            if (TokenEnum.IsParamed(ret[i]))
-                i++;
+            i += Width(ret, i) - 1;
         }
         //记录变量名
         ret[1] = AllReferences.Count;
@@ -1508,8 +1512,7 @@ public static class Compiler
                 ret[i] = TokenEnum.Goto;
                 ret[i + 1] = endsetupIdx - i - 2;
             }
-            if (TokenEnum.IsParamed(ret[i]))
-                i++;
+            i += Width(ret, i) - 1;
         }
         var path = de.SubPath();
         if (!AllLocalReferences.ContainsKey(path)) AllLocalReferences.Add(path, new SortedList<string, string>());
@@ -1571,8 +1574,7 @@ public static class Compiler
                 ret[i] = TokenEnum.Goto;
                 ret[i + 1] = endsetupIdx - i - 2;
             }
-            if (TokenEnum.IsParamed(ret[i]))
-                i++;
+            i += Width(ret, i) - 1;
         }
         var path = de.SubPath();
         if (!AllLocalReferences.ContainsKey(path)) AllLocalReferences.Add(path, new SortedList<string, string>());
@@ -1757,9 +1759,8 @@ public static class Compiler
         Number64 col = de.Content.AsNumber;
         List<long> ret = new List<long>();
         ret.Add(TokenEnum.PushN);
-        // Pushes the number's integer value cast to long, not its Number64 internal form as Value2
-        // does. The interpreter must read this operand as a plain integer.
-        ret.Add((long)col.AsNumber);
+        // Pushes the number's internal form as Value2 does; the interpreter reads alignments by value.
+        ret.Add(col.InternalData);
         return ret;
 
     }
@@ -1784,7 +1785,7 @@ public static class Compiler
         Number64 col = de.Content.AsNumber;
         List<long> ret = new List<long>();
         ret.Add(TokenEnum.PushN);
-        ret.Add((long)col.AsNumber);
+        ret.Add(col.InternalData);
         return ret;
 
     }

@@ -302,6 +302,7 @@ public abstract class DragExpression : MonoBehaviour,
                     des.Add(sel);
                     copyUses.Add(DeepCopy(sel));
                 }
+                foreach (var copy in copyUses) copy.SetSelected(false);   //复制品留在原处, 不再选中
 
 
                 string name = "复制的语句" + DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss").Replace(" ","_");

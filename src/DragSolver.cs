@@ -55,8 +55,9 @@ public class DragSolver: DragExpression
       else if (TokenIndex == TokenEnum.LocalReference)
       {
         ToolTipManager.myTipText.text = "局部变量:" + Content.AsString;
-        // Only the innermost local scope is searched; Peek throws if the scope stack is empty.
+        // Only the innermost local scope is searched, from the base of its frame; Peek throws if the scope stack is empty.
         int i = DragManager.myInterpreter.LocalReferenceNames.Peek().FindIndex(n => n == Content.AsString.ToLower());
+        if (i > -1) i += DragManager.myInterpreter.myLocalIndex.Last();
         if (i > -1 && i < DragManager.myInterpreter.myLocalMemory.Count)
         {
           ToolTipManager.myTipText.text = ToolTipManager.Say("局部变量:" + Content.AsString, DragManager.myInterpreter.myLocalMemory[i].ToString());

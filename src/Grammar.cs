@@ -167,7 +167,7 @@ public class Inscription
         char[] dest = src.ToCharArray();
         foreach (Match m in matches)
         {
-            Console.WriteLine(string.Format("项目：{0} {1} {2}", m.Value, m.Index, m.Length));
+            UnityEngine.Debug.Log(string.Format("项目：{0} {1} {2}", m.Value, m.Index, m.Length));
             // offset and offlen strip the delimiters: with offset 1 and offlen 2, "\"ab\"" becomes
             // "ab".
             string value = m.Value.Substring(offset, m.Length - offlen);
@@ -204,7 +204,7 @@ public class Inscription
         MatchCollection matches2 = Regex.Matches(src, @"\|/\||<[+\-*/×·@|_]>|\([+\-*/×·|_]\)");
         foreach (Match m in matches2)
         {
-            Console.WriteLine(string.Format("运算符：{0} {1} {2}", m.Value, m.Index, m.Length));
+            UnityEngine.Debug.Log(string.Format("运算符：{0} {1} {2}", m.Value, m.Index, m.Length));
             nodes.Add(m.Index, new GTreeNode(Operators[m.Value], new MEmpty()));
             for (int i = 0; i < m.Length; i++)
             {
@@ -218,7 +218,7 @@ public class Inscription
         MatchCollection matches3 = Regex.Matches(src, @"[&+\-*/%^(),{}\[\]]");
         foreach (Match m in matches3)
         {
-            Console.WriteLine(string.Format("运算符：{0} {1} {2}", m.Value, m.Index, m.Length));
+            UnityEngine.Debug.Log(string.Format("运算符：{0} {1} {2}", m.Value, m.Index, m.Length));
             nodes.Add(m.Index, new GTreeNode(Operators[m.Value], new MEmpty()));
             for (int i = 0; i < m.Length; i++)
             {
@@ -242,32 +242,33 @@ public class Inscription
 
         string src2 = src.Replace("\\\"", Quote.ToString()); // 自定义的所有转义过的双引号内的文本
         string src3 = CompileAndReplace(src2, @"\"".*?\""", Symbol.Text, 1, 2);
-        Console.WriteLine(src3);
+        UnityEngine.Debug.Log(src3);
         src3 = src3.Replace("\\'", SQuote.ToString()).Replace("\\`", CQuote.ToString()); // 自定义的所有转义过的单引号内的文本
         string src31 = CompileAndReplace(src3, "'.*?'", Symbol.Reference, 1, 2);
-        Console.WriteLine(src31);
+        UnityEngine.Debug.Log(src31);
         string src32 = CompileAndReplace(src31, "`.*?`", Symbol.Reference, 1, 2);
-        Console.WriteLine(src32);
+        UnityEngine.Debug.Log(src32);
 
-        // Whitespace is removed only after quoted spans are masked. Node keys are positions in the
-        // string at each pass, so later keys refer to the compacted text. The class also includes
-        // the full-width space.
-        src32 = Regex.Replace(src32, @"[ \f\n\t\r\v　]+", "");
+        // Whitespace is removed only after quoted spans are masked; the nodes found so far are moved
+        // to their positions in the compacted text, where the later passes key theirs. The class
+        // also includes the full-width space.
+        string ws = @"[ \f\n\t\r\v　]+", spaced = src32;
+        nodes = new SortedList<int, GTreeNode>(nodes.ToDictionary(p => Regex.Replace(spaced.Substring(0, p.Key), ws, "").Length, p => p.Value));
+        src32 = Regex.Replace(src32, ws, "");
         // A decimal needs digits on both sides: "3." gives the value 3 and leaves a stray "." that
-        // becomes a reference.
-        string src4 = CompileAndReplace(src32, @"[0-9]+(\.[0-9]+)?", Symbol.Value, 0, 0);
-        Console.WriteLine(src4);
+        // becomes a reference. Digits that go on a name ("x1") stay part of the name.
+        string src4 = CompileAndReplace(src32, @"(?<!\w)[0-9]+(\.[0-9]+)?", Symbol.Value, 0, 0);
+        UnityEngine.Debug.Log(src4);
 
         string src5 = CompileOperators(src4);
-        Console.WriteLine(src5);
+        UnityEngine.Debug.Log(src5);
 
         // 如果还有剩余的内容，一定是未定义的变量
         CompileAndReplace(src5, "[^\xFF]+", Symbol.Reference, 0, 0);
-        Console.WriteLine(src3);
+        UnityEngine.Debug.Log(src3);
 
-        // nodes.Keys.First throws on an empty expression, since nothing has been added for it to
-        // return.
-        int lastadd = GoGrammar(nodes.Keys.First(), nodes.Keys.Last());
+        // An empty expression has no nodes and is a syntax error.
+        int lastadd = nodes.Count == 0 ? -1 : GoGrammar(nodes.Keys.First(), nodes.Keys.Last());
         // A full reduction leaves exactly one node; any leftover node means operands or operators
         // did not pair up.
         if (nodes.Count > 1 || lastadd == -1) resultSB.AppendLine("有语法错误。");
@@ -582,11 +583,11 @@ public class Inscription
             for (index = startIndex; index < nodes.Keys.Count - 1 && nodes.Keys[index + 1] <= end; index++)
             {
                 // 得到未化简完成的三个元素的键(表达式中实际位置)
-                int pre = index == 0 ? -1 : nodes.Keys[index - 1];
+                int pre = index == startIndex ? -1 : nodes.Keys[index - 1];
                 int post = nodes.Keys[index + 1];
                 int single = nodes.Keys[index];
                 // 得到未化简完成的三个元素
-                GTreeNode left = index == 0 ? null : nodes[pre];
+                GTreeNode left = index == startIndex ? null : nodes[pre];
                 GTreeNode right = nodes[post];
                 GTreeNode operatorN = nodes[single];
                 if (operatorN.Operator == Symbol.Minus ||
@@ -637,16 +638,17 @@ public class Inscription
                 GTreeNode left = nodes[pre];
                 GTreeNode right = nodes[post];
                 GTreeNode operatorN = nodes[single];
-                // DevideNV3 is not listed here, so it is never reduced by this pass.
                 if ((operatorN.Operator == Symbol.Multiply ||
                     operatorN.Operator == Symbol.Devide ||
                     operatorN.Operator == Symbol.Modulus ||
                     operatorN.Operator == Symbol.DevideInt ||
                     operatorN.Operator == Symbol.MultiplyNV2 ||
+                    operatorN.Operator == Symbol.DevideNV2 ||
                     operatorN.Operator == Symbol.MultiplyIV2 ||
                     operatorN.Operator == Symbol.CrossV2 ||
                     operatorN.Operator == Symbol.DotV2 ||
                     operatorN.Operator == Symbol.MultiplyNV3 ||
+                    operatorN.Operator == Symbol.DevideNV3 ||
                     operatorN.Operator == Symbol.CrossV3 ||
                     operatorN.Operator == Symbol.DotV3) && left.IsTerm && right.IsTerm)
                 {

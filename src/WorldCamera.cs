@@ -98,13 +98,12 @@ public class WorldCamera : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Angles are in degrees. Position is built around the origin, not around t, so it only orbits
-	/// t when t is zero.
+	/// Angles are in degrees; Position orbits t.
 	/// </summary>
 	public void SetThirdPerson(Vector3 t, float th, float ph, float rh) {
 		th = th*Mathf.PI/180.0f;
 		ph = ph*Mathf.PI/180.0f;
-		this.Position = new Vector3(Mathf.Cos(th)*Mathf.Cos(ph), Mathf.Sin(ph), Mathf.Sin(th)*Mathf.Cos(ph))*rh;
+		this.Position = t + new Vector3(Mathf.Cos(th)*Mathf.Cos(ph), Mathf.Sin(ph), Mathf.Sin(th)*Mathf.Cos(ph))*rh;
 		this.Target = t;
 
 		// ph is clamped here after Position is already built, so the clamp changes only the choice

@@ -204,7 +204,7 @@ namespace UnityEngine.Video
         string m_Url = "";
         bool preparing, wantPlay;
         int prepareFrame;
-        readonly Dictionary<ushort, float> volumes = new Dictionary<ushort, float>();
+        readonly List<float> volumes = new List<float>();
         public bool isPrepared { get; private set; }
         public bool isPlaying { get; private set; }
         public double time { get; set; }
@@ -217,8 +217,8 @@ namespace UnityEngine.Video
             get { return m_Url; }
             set { if (m_Url == value) return; m_Url = value ?? ""; Stop(); if (playOnAwake && isActiveAndEnabled && m_Url != "") Play(); }
         }
-        public float GetDirectAudioVolume(ushort trackIndex) => volumes.TryGetValue(trackIndex, out var v) ? v : 1f;
-        public void SetDirectAudioVolume(ushort trackIndex, float volume) => volumes[trackIndex] = Mathf.Clamp01(volume);
+        public float GetDirectAudioVolume(ushort trackIndex) => trackIndex < volumes.Count ? volumes[trackIndex] : 1f;
+        public void SetDirectAudioVolume(ushort trackIndex, float volume) { while (volumes.Count <= trackIndex) volumes.Add(1f); volumes[trackIndex] = Mathf.Clamp01(volume); }
         public void Prepare() { if (isPrepared || preparing) return; preparing = true; prepareFrame = Time.frameCount; }
         public void Play() { if (isPrepared) isPlaying = true; else { wantPlay = true; Prepare(); } }
         public void Pause() { isPlaying = false; wantPlay = false; }
