@@ -11,45 +11,14 @@ using Xunit;
 /// </summary>
 static class EditorRun
 {
-    static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
-    static readonly string Config = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name;
-
-    /// <summary>A fresh copy of the editor's build folder.</summary>
-    public static string NewStart()
-    {
-        var src = Path.Combine(Root, "examples", "Editor", "bin", Config, "net48");
-        var dst = Path.Combine(Path.GetTempPath(), "editor-" + Guid.NewGuid().ToString("N"));
-        foreach (var d in Directory.GetDirectories(src, "*", SearchOption.AllDirectories))
-            Directory.CreateDirectory(d.Replace(src, dst));
-        Directory.CreateDirectory(dst);
-        foreach (var f in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
-            if (!f.EndsWith(".hps") && !f.EndsWith("剪贴板.txt")) File.Copy(f, f.Replace(src, dst));
-        return dst;
-    }
+    /// <summary>A fresh copy of the editor's build folder, without saved programs or clipboard.</summary>
+    public static string NewStart() => PlayerRun.NewStart("Editor", f => !f.EndsWith(".hps") && !f.EndsWith("剪贴板.txt"));
 
     /// <summary>Runs the editor in start (a new copy when null) with the actions, one a line; returns standard output.</summary>
-    public static string Run(string actions, string start = null)
-    {
-        var psi = new ProcessStartInfo("mono", "Editor.exe")
-        {
-            WorkingDirectory = start ?? NewStart(), UseShellExecute = false, RedirectStandardInput = true,
-            RedirectStandardOutput = true, RedirectStandardError = true, StandardOutputEncoding = Encoding.UTF8,
-        };
-        psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-        using (var p = Process.Start(psi))
-        {
-            var err = p.StandardError.ReadToEndAsync();
-            var stdin = new StreamWriter(p.StandardInput.BaseStream, new UTF8Encoding(false));
-            stdin.Write(string.Join("\n", actions.Split('\n').Select(l => l.Trim())) + "\nquit\n");
-            stdin.Close();
-            var output = p.StandardOutput.ReadToEndAsync();
-            if (!p.WaitForExit(60000)) { p.Kill(); throw new TimeoutException(output.Result + err.Result); }
-            Errors = err.Result;
-            return output.Result.Replace("\r", "");
-        }
-    }
+    public static string Run(string actions, string start = null) =>
+        PlayerRun.Exec("Editor", start ?? NewStart(), "", string.Join("\n", actions.Split('\n').Select(l => l.Trim())) + "\nquit\n", 60);
 
-    [ThreadStatic] public static string Errors;
+    public static string Errors => PlayerRun.Errors;
 }
 
 public class EditorTests

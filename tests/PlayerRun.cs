@@ -5,24 +5,24 @@ using System.Linq;
 using System.Text;
 
 /// <summary>
-/// Runs the player the way the README does (mono Player.exe program.hpp, MONO_IOMAP=all) in a copy of its build folder,
-/// feeding the user's actions on standard input, and returns what it printed.
+/// Runs the player (and the editor) the way the README does (mono Player.exe program.hpp, MONO_IOMAP=all) in a copy of its
+/// build folder, feeding the user's actions on standard input, and returns what it printed.
 /// </summary>
 static class PlayerRun
 {
     static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
     static readonly string Config = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name;
 
-    /// <summary>A fresh copy of the player's build folder (its start folder), for one test.</summary>
-    public static string NewStart()
+    /// <summary>A fresh copy of a start's build folder (Player or Editor), for one test; keep picks the files copied.</summary>
+    public static string NewStart(string app = "Player", Func<string, bool> keep = null)
     {
-        var src = Path.Combine(Root, "examples", "Player", "bin", Config, "net48");
-        var dst = Path.Combine(Path.GetTempPath(), "player-" + Guid.NewGuid().ToString("N"));
+        var src = Path.Combine(Root, "examples", app, "bin", Config, "net48");
+        var dst = Path.Combine(Path.GetTempPath(), app.ToLower() + "-" + Guid.NewGuid().ToString("N"));
         foreach (var d in Directory.GetDirectories(src, "*", SearchOption.AllDirectories))
             Directory.CreateDirectory(d.Replace(src, dst));
         Directory.CreateDirectory(dst);
         foreach (var f in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
-            File.Copy(f, f.Replace(src, dst));
+            if (keep == null || keep(f)) File.Copy(f, f.Replace(src, dst));
         return dst;
     }
 
@@ -34,9 +34,14 @@ static class PlayerRun
     }
 
     /// <summary>Runs the player in the start folder with the given argument (null: none) and standard input.</summary>
-    public static string Start(string start, string arg, string input = "", int seconds = 20)
+    public static string Start(string start, string arg, string input = "", int seconds = 20) =>
+        string.Join("\n", Exec("Player", start, arg == null ? "" : " \"" + arg + "\"", input, seconds).Split('\n')
+            .Where(l => !l.StartsWith("[Window]")));
+
+    /// <summary>Runs mono app.exe args in start with the input; its standard output without carriage returns.</summary>
+    public static string Exec(string app, string start, string args, string input, int seconds)
     {
-        var psi = new ProcessStartInfo("mono", "Player.exe" + (arg == null ? "" : " \"" + arg + "\""))
+        var psi = new ProcessStartInfo("mono", app + ".exe" + args)
         {
             WorkingDirectory = start, UseShellExecute = false, RedirectStandardInput = true,
             RedirectStandardOutput = true, RedirectStandardError = true, StandardOutputEncoding = Encoding.UTF8,
@@ -51,7 +56,7 @@ static class PlayerRun
             var output = p.StandardOutput.ReadToEndAsync();
             if (!p.WaitForExit(seconds * 1000)) { p.Kill(); throw new TimeoutException(output.Result + err.Result); }
             Errors = err.Result;
-            return string.Join("\n", output.Result.Replace("\r", "").Split('\n').Where(l => !l.StartsWith("[Window]")));
+            return output.Result.Replace("\r", "");
         }
     }
 
