@@ -302,12 +302,10 @@ public abstract class DragExpression : MonoBehaviour,
                     des.Add(sel);
                     copyUses.Add(DeepCopy(sel));
                 }
-                foreach (var copy in copyUses) copy.SetSelected(false);   //复制品留在原处, 不再选中
 
 
                 string name = "复制的语句" + DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss").Replace(" ","_");
                 drag = DragManager.MakeMulti(des, name, DragManager.SelectedDrags[0] is DragSub);
-                drag.gameObject.name = name;
                 (drag as IMulti).MultiName = name;
                 DraggedMulti = drag;
                 drag.transform.SetParent(DragManager.MainRect);       //拖动新生成的语句
@@ -319,6 +317,7 @@ public abstract class DragExpression : MonoBehaviour,
 
                 drag.isDragSrc = false;                             //被复制的这些语句
                 drag.isInInsert = false;                            //不再是源头
+                drag.Parent = null;                                 //复制品已占了原来的位置
                 drag.transform.SetParent(DragManager.MainRect);       //拖动新生成的语句
                 DragManager.CurrentFrom = DragOperateEnum.Create;
             }
@@ -336,7 +335,6 @@ public abstract class DragExpression : MonoBehaviour,
             #region Attach Here
             string name = "移动的语句" + DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss").Replace(" ","_");
             drag = DragManager.MakeMulti(des, name, DragManager.SelectedDrags[0] is DragSub);
-            drag.gameObject.name = name;
             (drag as IMulti).MultiName = name;
             DraggedMulti = drag;
             drag.transform.SetParent(DragManager.MainRect);       //拖动新生成的语句
@@ -462,7 +460,7 @@ public abstract class DragExpression : MonoBehaviour,
             foreach (InsertEmpty insert in DragManager.AllInserts)
             {
                 var rect = insert.GetComponent<RectTransform>();
-                if (insert.AmFolded == false && RectTransformUtility.RectangleContainsScreenPoint(rect, eventData.position))
+                if (insert.AmFolded == false && insert.gameObject.activeInHierarchy && RectTransformUtility.RectangleContainsScreenPoint(rect, eventData.position))
                 {
                     if (insert.InsertParent.InsertType == BaseTokenIndex)
                     {
@@ -480,7 +478,7 @@ public abstract class DragExpression : MonoBehaviour,
             foreach (Empty slot in DragManager.AllEmpties)
             {
                 var rect = slot.GetComponent<RectTransform>();
-                if (RectTransformUtility.RectangleContainsScreenPoint(rect, eventData.position))
+                if (slot.gameObject.activeInHierarchy && RectTransformUtility.RectangleContainsScreenPoint(rect, eventData.position))
                 {
                     if (this is DragSolver)
                     {
@@ -613,6 +611,8 @@ public abstract class DragExpression : MonoBehaviour,
                 else if (DragManager.CurrentTo == DragOperateEnum.Insert)
                     Operation = new InsertMultiToInsert(DragManager.DragFromParent, DragManager.DragFromIndex,
                         DragManager.DragUnpackToIndex, DragManager.DragUnpackParent,srcCodes.Length);
+                else if (DragManager.CurrentTo == DragOperateEnum.Delete)
+                    Operation = new InsertMultiToDelete(string.Concat(srcCodes), DragManager.DragFromParent, DragManager.DragFromIndex);
                 break;
             }
             case DragOperateEnum.Free:
@@ -703,7 +703,7 @@ public abstract class DragExpression : MonoBehaviour,
         //被选中的组件类型与插槽类型不同时 不捕获
 
         foreach (Empty slot in DragManager.AllEmpties)
-            if(this is DragSolver && RectTransformUtility.RectangleContainsScreenPoint(slot.Shape, eventData.position))
+            if(this is DragSolver && slot.gameObject.activeInHierarchy && RectTransformUtility.RectangleContainsScreenPoint(slot.Shape, eventData.position))   //折叠里的插槽看不见, 不接收
             {
                 slot.Parent.OnAttach(slot, this);
                 return 1;
@@ -711,7 +711,7 @@ public abstract class DragExpression : MonoBehaviour,
         foreach (InsertEmpty insert in DragManager.AllInserts)
         {
             var rect = insert.GetComponent<RectTransform>();
-            if (insert.AmFolded == false && insert.InsertParent.InsertType == BaseTokenIndex && RectTransformUtility.RectangleContainsScreenPoint(rect, eventData.position))
+            if (insert.AmFolded == false && insert.gameObject.activeInHierarchy && insert.InsertParent.InsertType == BaseTokenIndex && RectTransformUtility.RectangleContainsScreenPoint(rect, eventData.position))
             {
                         if (TokenIndex == 240
                             || TokenIndex == 241 && InsertSlots.InsertCount > 0)      //拿超级模块来拆
@@ -1236,6 +1236,7 @@ public abstract class DragExpression : MonoBehaviour,
     private protected static void DeepGo(DragExpression de, DragExpression copyde)
     {
         copyde.OnCopy(de, de.gameObject.name);
+        copyde.SetSelected(false);                              //复制品留在原处, 不再选中
 
 
         if (de.Slots != null)

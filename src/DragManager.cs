@@ -823,6 +823,18 @@ public partial class DragManager : MonoBehaviour
         return de;
     }
 
+    /// <summary>
+    /// Runs an undo or redo step with every folded body open, since the steps find blocks by name with
+    /// GameObject.Find, which skips inactive objects; the bodies fold again afterwards.
+    /// </summary>
+    public static void Unfolded(Action step)
+    {
+        var folded = AllDrags.Where(de => de != null && de.InsertSlots != null && de.InsertSlots.AmFolded).ToList();
+        foreach (DragExpression de in folded) de.InsertSlots.OnFold();
+        step();
+        foreach (DragExpression de in folded) de.InsertSlots.OnFold();
+    }
+
     /// <summary>Lays out a subtree from the leaves up.</summary>
     static void ComposeAll(DragExpression de)
     {

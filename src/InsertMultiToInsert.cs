@@ -24,15 +24,15 @@ public class InsertMultiToInsert : Operate {
         if (FromP != null && ToP != null) {
             DragExpression FromParent = FromP.GetComponent<DragExpression>();
             DragExpression ToParent = ToP.GetComponent<DragExpression>();
-            // Moved last to first, each into the same target index, so the run keeps its order on
-            // the destination.
-            for (int i = Count - 1; i >= 0; i--) {
-                // The source is read at FromInsertIndex + i from the end, so earlier indices stay
-                // valid while later rows leave.
-                DragExpression Drag = FromParent.InsertSlots[FromInsertIndex + i];
-                FromParent.InsertSlots.OnReject(Drag);
-                ToParent.InsertSlots.OnInsert(ToParent.InsertSlots.Inserts[ToInsertIndex], Drag, true);
+            // The indices were taken with the whole run out of its list (the same list when moving within one), so
+            // every row leaves first; then they go in last to first at the same target index, keeping their order.
+            var Drags = new DragExpression[Count];
+            for (int i = 0; i < Count; i++) {
+                Drags[i] = FromParent.InsertSlots[FromInsertIndex];
+                FromParent.InsertSlots.OnReject(Drags[i]);
             }
+            for (int i = Count - 1; i >= 0; i--)
+                ToParent.InsertSlots.OnInsert(ToParent.InsertSlots.Inserts[ToInsertIndex], Drags[i], true);
         }
     }
 
@@ -42,13 +42,14 @@ public class InsertMultiToInsert : Operate {
         if (FromP != null && ToP != null) {
             DragExpression FromParent = FromP.GetComponent<DragExpression>();
             DragExpression ToParent = ToP.GetComponent<DragExpression>();
-            // The reverse walk mirrors OnDo, putting each row back at FromInsertIndex so the
-            // original order returns.
-            for (int i = Count - 1; i >= 0; i--) {
-                DragExpression Drag = ToParent.InsertSlots[ToInsertIndex + i];
-                ToParent.InsertSlots.OnReject(Drag);
-                FromParent.InsertSlots.OnInsert(FromParent.InsertSlots.Inserts[FromInsertIndex], Drag, true);
+            // Mirrors OnDo: the whole run leaves, then goes back at FromInsertIndex.
+            var Drags = new DragExpression[Count];
+            for (int i = 0; i < Count; i++) {
+                Drags[i] = ToParent.InsertSlots[ToInsertIndex];
+                ToParent.InsertSlots.OnReject(Drags[i]);
             }
+            for (int i = Count - 1; i >= 0; i--)
+                FromParent.InsertSlots.OnInsert(FromParent.InsertSlots.Inserts[FromInsertIndex], Drags[i], true);
         }
     }
 }

@@ -49,7 +49,7 @@ public abstract class Operate {
     public static void Undo() {
         if (Ready && CanUndo) {
             // Undo runs before the cursor moves, so the step reversed is the one at the cursor.
-            AllOperates[OperateIndex].OnUndo();
+            DragManager.Unfolded(AllOperates[OperateIndex].OnUndo);   // folded blocks are found too
             OperateIndex--;
             OnDone.Invoke();
         }
@@ -58,7 +58,7 @@ public abstract class Operate {
     public static void Redo() {
         if (Ready && CanRedo) {
             // The step redone is the one just past the cursor, then the cursor advances onto it.
-            AllOperates[OperateIndex+1].OnDo();
+            DragManager.Unfolded(AllOperates[OperateIndex+1].OnDo);
             OperateIndex++;
             OnDone.Invoke();
         }

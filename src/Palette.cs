@@ -146,7 +146,7 @@ public class Palette: DragSolver
     // Only a changed colour is pushed as one undoable operation covering the whole edit session.
     if (Content as MColor != LastContent)
     {
-      Operate.Do(new ChangeValue(this, LastContent, Content));
+      Operate.Do(new ChangeValue(this, LastContent, Content.Clone()));   // a copy: the R/G/B/A edits change Content in place
     }
     PanelRect.gameObject.SetActive(false);
     BackRect.gameObject.SetActive(false);

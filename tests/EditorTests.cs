@@ -43,6 +43,10 @@ public class EditorTests
 
     static void NoErrors() => Assert.DoesNotContain("Error", EditorRun.Errors);
 
+    /// <summary>The kinds of the numbered statements in a tree, in order ("Setup,Print,…").</summary>
+    static string Order(string tree) =>
+        string.Join(",", System.Text.RegularExpressions.Regex.Matches(tree, @"Drag\d+_(\w+) #").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value));
+
     [Fact]
     public void PaletteCategoryShowsItsBlocks()
     {
@@ -101,23 +105,72 @@ public class EditorTests
         NoErrors();
     }
 
-    // A band from beside the If's body around Print and Let selects the If's top row (its corner is in the band).
-    const string Band = "mouse 320,610\ndown\nmouse 900,450\nup\n";
+    // A band from beside the If's body around Print and Let selects the If's top row (its corner is in the band);
+    // InnerBand, starting right of the If's corner, selects Print and Let.
+    const string Band = "mouse 320,610\ndown\nmouse 900,450\nup\n", InnerBand = "mouse 340,600\ndown\nmouse 900,450\nup\n";
+
+    [Fact]
+    public void DeleteSelectionOnPaletteUndoRedo()
+    {
+        var trees = Trees(EditorRun.Run(Program + "\n" + InnerBand + "drag Drag4_Print 100,300\ntree\nclick UndoCom\ntree\nclick RedoCom\ntree"));
+        Assert.Equal("Setup,If", Order(trees[0]));
+        Assert.Equal(Blocks(" 全部程序\n  Insert1\n" + Start), Blocks(trees[1]));
+        Assert.Equal(Order(trees[0]), Order(trees[2]));
+        NoErrors();
+    }
 
     [Fact]
     public void SelectMoveAndCtrlCopy()
     {
-        var output = EditorRun.Run(Program + "\n" + Band + "tree\ndrag Drag4_Print 1000,200\ntree");
-        output += EditorRun.Run(Program + "\nkey LeftControl down\ndrag Drag4_Print 1000,200\nkey LeftControl up\n" +
-            Band + "key LeftControl down\ndrag Drag3_If 1000,400\nkey LeftControl up\ntree");
+        var output = EditorRun.Run(Program + "\n" + Band + "tree\ndrag Drag4_Print 1000,200\ntree\nclick UndoCom\n" +
+            "key LeftControl down\ndrag Drag4_Print 1000,200\nkey LeftControl up\n" + Band + "key LeftControl down\ndrag Drag3_If 1000,400\nkey LeftControl up\ntree\n" +
+            // A block holding the selection is copied: neither the copies left in place nor the dragged ones stay selected.
+            InnerBand + "tree\nkey LeftControl down\ndrag Drag3_If 700,150\nkey LeftControl up\ntree");
         var trees = Trees(output).Select(Blocks).ToArray();
         Assert.Contains("Drag3_If #2 如果 那么 [selected]\n", trees[0]);
-        Assert.Contains("Drag2_Setup #1 程序开始\n移动的语句", trees[1]);
+        Assert.Contains("Drag2_Setup #1 程序开始\nDrag7_Multi 移动的语句", trees[1]);
         Assert.Contains("\n  Drag3_If 如果 那么\n", trees[1]);
         // The copies stay in place with the originals' names (no longer selected); the dragged originals are new blocks.
         Assert.Contains("Drag3_If #2 如果 那么\n      Empty0\n      Drag4_Print #3 打印\n        Drag6_StringValue 你好\n      Drag5_Let #4", trees[2]);
-        Assert.Contains("\nDrag7_Print 打印\n  Drag8_StringValue 你好\n复制的语句", trees[2]);
-        Assert.Contains("\n  Drag9_If 如果 那么\n", trees[2]);
+        Assert.Contains("\nDrag12_Print 打印\n  Drag13_StringValue 你好\nDrag21_Multi 复制的语句", trees[2]);
+        Assert.Contains("\n  Drag14_If 如果 那么\n", trees[2]);
+        Assert.Contains("Drag4_Print #3 打印 [selected]\n", trees[3]);
+        Assert.Contains("\nDrag22_If 如果 那么\n", trees[4]);
+        Assert.DoesNotContain("[selected]", trees[4]);
+        NoErrors();
+    }
+
+    [Fact]
+    public void CtrlCopiedBlockLeavesItsParent()
+    {
+        // The dragged original leaves the If to its copy: moved again and undone, it goes back to free space, not into the If's slot.
+        var tree = Trees(EditorRun.Run(Program + "\nkey LeftControl down\ndrag Drag4_Print 1000,200\nkey LeftControl up\ndrag Drag7_Print 1000,400\nclick UndoCom\ntree"))[0];
+        Assert.Contains("Drag3_If #2 如果 那么\n      Empty0\n", tree);
+        Assert.EndsWith("\nDrag7_Print 打印\n  Drag8_StringValue 你好\n", tree);
+        NoErrors();
+    }
+
+    // Print, Let, Cls, Rem and End in Setup; the band selects Let and Cls.
+    const string Rows = "click 基本\ndrag Print Drag2_Setup/Inserts/Insert2\ndrag Let Drag2_Setup/Inserts/Insert4\ndrag Cls Drag2_Setup/Inserts/Insert5\n" +
+        "drag Rem Drag2_Setup/Inserts/Insert6\ndrag End Drag2_Setup/Inserts/Insert7\nmouse 320,580\ndown\nmouse 900,500\nup\n";
+
+    [Fact]
+    public void MoveRowsWithinOneListUndoRedo()
+    {
+        // Let and Cls go to the end of their own list (the last gap is Insert6 once they are out).
+        var trees = Trees(EditorRun.Run(Rows + "down Drag4_Let\nmouse 800,300\npoint Drag2_Setup/Inserts/Insert6\nup\ntree\nclick UndoCom\ntree\nclick RedoCom\ntree"));
+        Assert.Equal(new[] { "Setup,Print,Rem,End,Let,Cls", "Setup,Print,Let,Cls,Rem,End", "Setup,Print,Rem,End,Let,Cls" }, trees.Select(Order));
+        NoErrors();
+    }
+
+    [Fact]
+    public void TwoMovedSelectionsUndoApart()
+    {
+        // Two selections moved out within the same second make two packages; undo takes back only the second.
+        var tree = Trees(EditorRun.Run(Rows + "drag Drag4_Let 1000,200\nmouse 320,580\ndown\nmouse 900,400\nup\ndrag Drag6_Rem 1000,500\nclick UndoCom\ntree"))[0];
+        Assert.Equal("Setup,Print,Rem,End", Order(tree));
+        Assert.Contains("\nDrag8_Multi 移动的语句", tree);
+        Assert.DoesNotContain("Drag9_Multi", tree);
         NoErrors();
     }
 
@@ -150,6 +203,16 @@ public class EditorTests
     }
 
     [Fact]
+    public void UndoRedoColourSteps()
+    {
+        // Each closing of the colour editor is one step; a later edit does not change an earlier one.
+        var output = EditorRun.Run("click 界面\ndrag Palette 900,300\nclick Drag3_Palette/ColorSample\ntype Drag3_Palette/PanelRect/InputG 7\nclick Drag3_Palette/BackRect\n" +
+            "click Drag3_Palette/ColorSample\ntype Drag3_Palette/PanelRect/InputB 9\nclick Drag3_Palette/BackRect\nclick UndoCom\nclick UndoCom\nclick RedoCom\ntree");
+        Assert.EndsWith("\nDrag3_Palette 255,7,255,255\n", Trees(output)[0]);
+        NoErrors();
+    }
+
+    [Fact]
     public void UndoCursorAndDropCategories()
     {
         // Undo with nothing done does nothing; a new step after an undo drops the redo tail.
@@ -178,6 +241,27 @@ public class EditorTests
         Assert.Contains("BreakItem: (hidden)\nText: 断点\nText: 断点\n", output);
         Assert.Contains("Drag2_Setup #1 程序开始\n", trees[2]);
         Assert.DoesNotContain("Drag4_Print", trees[2]);
+        NoErrors();
+    }
+
+    [Fact]
+    public void FoldedBodyTakesNoDrops()
+    {
+        // A Value dropped where the folded If's Let has its second slot stays free.
+        var tree = Trees(EditorRun.Run(Program + "\nclick Drag3_If/Fold(Clone)\nclick 基本\ndrag Value Drag5_Let/Empty1\nclick Drag3_If/Fold(Clone)\ntree"))[0];
+        Assert.Contains("Drag5_Let #4 让 等于\n        Empty0\n        Empty1\n", tree);
+        Assert.EndsWith("\nDrag7_Value 0\n", tree);
+        NoErrors();
+    }
+
+    [Fact]
+    public void UndoRedoInsideFoldedBody()
+    {
+        const string fold = "click Drag3_If/Fold(Clone)\n";
+        var trees = Trees(EditorRun.Run(Program + "\ntype Drag6_StringValue 再见\ndrag Drag5_Let Drag3_If/Inserts/Insert4\n" + fold +
+            "click UndoCom\nclick UndoCom\n" + fold + "tree\n" + fold + "click RedoCom\nclick RedoCom\n" + fold + "tree"));
+        Assert.Equal(Blocks(" 全部程序\n  Insert1\n" + Start), Blocks(trees[0]));
+        Assert.Contains("Drag5_Let #3 让 等于\n        Empty0\n        Empty1\n      Insert6\n      Drag4_Print #4 打印\n        Drag6_StringValue 再见\n", trees[1]);
         NoErrors();
     }
 
