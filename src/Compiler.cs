@@ -205,7 +205,7 @@ public static class Compiler
                     break;
                 case CompileErrorEnum.Namesake_Stop_Sub:
                     str.AppendLine("声明了重名的路牌和子程序【" + right.Item2 + "】。");
-                    str.AppendLine(FindStopboardName(right.Item2, AllSubs[right.Item2].Item2));
+                    str.AppendLine(FindStopboardName(right.Item2, AllStopboards[right.Item3].Item3));
                     str.AppendLine(FindSubName(right.Item2));
                     break;
                 case CompileErrorEnum.Namesake_Ref_LocalRef:
@@ -404,7 +404,7 @@ public static class Compiler
             {
                 if (AllLocalReferences[path].ContainsKey(key)) AllErrors.Add(new ValueTuple<CompileErrorEnum, string, string>(CompileErrorEnum.Namesake_Stop_LocalRef, key, path));
             }
-            if (AllSubs.ContainsKey(key)) AllErrors.Add(new ValueTuple<CompileErrorEnum, string, string>(CompileErrorEnum.Namesake_Stop_Sub, key, ""));
+            if (AllSubs.ContainsKey(key)) AllErrors.Add(new ValueTuple<CompileErrorEnum, string, string>(CompileErrorEnum.Namesake_Stop_Sub, key, sl.Key));
         }
         foreach (var rk in AllReferences.Keys)
         {
@@ -1419,6 +1419,8 @@ public static class Compiler
         if (DragManager.UseDebug)
         {
             dataCnt = DragManager.AllReferenceInfo.Count;
+            // Reserved before the body: a Sub nested in it adds its own table first.
+            DragManager.AllReferenceInfo.AddRange(new string[2][]);
             ret.Add(TokenEnum.BaseData);
             ret.Add(dataCnt);
         }
@@ -1428,7 +1430,7 @@ public static class Compiler
         ret.Add(0);
         if (DragManager.UseDebug)
         {
-            refCnt = DragManager.AllReferenceInfo.Count + 1;
+            refCnt = dataCnt + 1;
             ret.Add(TokenEnum.PureData);
             ret.Add(refCnt);
         }
@@ -1454,20 +1456,20 @@ public static class Compiler
         //记录变量名
         ret[1] = AllReferences.Count;
         if (DragManager.UseDebug)
-            DragManager.AllReferenceInfo.Add(AllReferences.Keys.ToArray());
+            DragManager.AllReferenceInfo[dataCnt] = AllReferences.Keys.ToArray();
         if (AllLocalReferences.ContainsKey("þSetup"))
         {
             // The local slot count is read after compiling, so it includes hidden loop counters
             // added by ForCount, ForEach and Select.
             ret[refIdx + 1] = AllLocalReferences["þSetup"].Count;
             if (DragManager.UseDebug)
-                DragManager.AllReferenceInfo.Add(AllLocalReferences["þSetup"].Keys.ToArray());
+                DragManager.AllReferenceInfo[refCnt] = AllLocalReferences["þSetup"].Keys.ToArray();
         }
         else
         {
             ret[refIdx + 1] = 0;
             if (DragManager.UseDebug)
-                DragManager.AllReferenceInfo.Add(new string[0]);
+                DragManager.AllReferenceInfo[refCnt] = new string[0];
         }
         ret.Add(TokenEnum.EndSetup);
         return ret;
@@ -1494,6 +1496,7 @@ public static class Compiler
         if (DragManager.UseDebug)
         {
             dataCnt = DragManager.AllReferenceInfo.Count;
+            DragManager.AllReferenceInfo.Add(null);
             ret.Add(TokenEnum.PureData);
             ret.Add(dataCnt);
         }
@@ -1521,7 +1524,7 @@ public static class Compiler
         // known once the body has compiled.
         ret[refIdx] = AllLocalReferences[path].Count;
         if (DragManager.UseDebug)
-            DragManager.AllReferenceInfo.Add(AllLocalReferences[path].Keys.ToArray());
+            DragManager.AllReferenceInfo[dataCnt] = AllLocalReferences[path].Keys.ToArray();
         ret.Add(TokenEnum.EndSub);
         ret.Add(AllLocalReferences[path].Count);
 
@@ -1554,6 +1557,7 @@ public static class Compiler
         if (DragManager.UseDebug)
         {
             dataCnt = DragManager.AllReferenceInfo.Count;
+            DragManager.AllReferenceInfo.Add(null);
             ret.Add(TokenEnum.PureData);
             ret.Add(dataCnt);
         }
@@ -1581,7 +1585,7 @@ public static class Compiler
 
         ret[refIdx] = AllLocalReferences[path].Count;
         if (DragManager.UseDebug)
-            DragManager.AllReferenceInfo.Add(AllLocalReferences[path].Keys.ToArray());
+            DragManager.AllReferenceInfo[dataCnt] = AllLocalReferences[path].Keys.ToArray();
         ret.Add(TokenEnum.EndFunction);
         ret.Add(AllLocalReferences[path].Count);
         AllSubPrograms[key] = ret;

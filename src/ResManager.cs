@@ -263,6 +263,7 @@ public class ResManager : MonoBehaviour
     public void SetModelPlayer(string fullName)
     {
         ModelPlayer.Clear();
+        foreach (Transform t in ModelPlayer.Scenario) Destroy(t.gameObject);
         ModelPlayer.CreateModel(fullName);
     }
 }

@@ -228,11 +228,11 @@ public class CompilerTests
     }
 
     // Through the editor start (EditorRun): programs opened from the project list. Each line of a program is
-    // "depth place Name [value]" (place r, i or s{n}), written as the editor saves it.
+    // "depth place Name [value]" (place r, i or s{n}), written as the editor saves it; roots lie where a new program's does.
     static string Open(string start, string name, string program)
     {
         var lines = program.Trim().Split('\n').Select(l => l.Trim().Split(new[] { ' ' }, 4)).Select((p, k) =>
-            $"{p[0]} {p[1]} t:{p[2]}{(p.Length > 3 ? " v:" + p[3] : "")} x:0 y:0 d:Drag{k + 1}_{p[2]}");
+            $"{p[0]} {p[1]} t:{p[2]}{(p.Length > 3 ? " v:" + p[3] : "")} x:300 y:660 d:Drag{k + 1}_{p[2]}");
         Directory.CreateDirectory(Path.Combine(start, "我的程序"));
         File.WriteAllText(Path.Combine(start, "我的程序", name + ".hps"), string.Join("\n", lines) + "\n");
         return "click ProjectCom\nclick " + name + "\n";
@@ -329,6 +329,7 @@ public class CompilerTests
             click RunCom
             wait 5
             show RunningPoint
+            tree
             point Drag11_Sub
             point Drag13_PrintLine
             point Drag14_LocalReference
@@ -339,30 +340,113 @@ public class CompilerTests
             drag Drag13_PrintLine 900,500
             click DebugRunOneCom
             wait 3
+            tree
             click StopCom
-            show RunningPoint
-            tree", start);
-        Assert.StartsWith("RunningPoint: (off screen)\nRunningPoint: (no text)\nTipText: <size=24>局部变量:k</size>\\n5\n" +
-            "TipText: <size=24>全局变量:n</size>\\n41\n5\nRunningPoint: (hidden)\n", output);
+            show RunningPoint", start);
+        // The marker stands by the paused line: the breakpoint's, then the next one after a step; Stop hides it.
+        Assert.StartsWith("RunningPoint: (no text)\nDrag1_Subs", output);
+        Assert.Contains("Drag13_PrintLine #6 打印一行 [break] [running]\n", output);
+        Assert.Contains("TipText: <size=24>局部变量:k</size>\\n5\nTipText: <size=24>全局变量:n</size>\\n41\n5\nDrag1_Subs", output);
         Assert.Contains("Drag13_PrintLine #6 打印一行 [break]\n", output);
+        Assert.Contains("Drag15_PrintLine #7 打印一行 [running]\n", output);
+        Assert.EndsWith("RunningPoint: (hidden)\nRunningPoint: (no text)\n", output);
         Assert.DoesNotContain("Error", EditorRun.Errors);
     }
 
+    // A stopboard named like a sub: the message gives the stopboard's line in its own sub. A Sub nested in Setup (only a
+    // hand-written file can do that; the editor refuses the drop): the debug names still match Setup's globals.
     [Fact]
-    public void ResourcesAddPickAndDelete()
+    public void StopboardSubClashAndNestedSubDebugNames()
     {
         var start = EditorRun.NewStart();
-        var png = Path.Combine(start, "red.png");
-        File.WriteAllBytes(png, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAMAAAACCAIAAAASFvFNAAAAEElEQVR4nGP4z8AAQQxwFgBB0gX7h/C5SAAAAABJRU5ErkJggg=="));
-        var output = EditorRun.Run(Open(start, "r", "0 r Subs\n1 i Setup\n2 i PrintLine\n3 s0 Picture (s)red.png") + $@"show Drag4_Picture
+        var output = EditorRun.Run(Open(start, "st", "0 r Subs\n1 i Setup\n2 i Stopboard (s)a\n1 i Sub (s)a\n2 s0 LocalReference (s)k") +
+            "click RunCom\nwait 2\n" + Open(start, "n", @"0 r Subs
+            1 i Setup
+            2 i Let
+            3 s0 Reference (s)n
+            3 s1 Value (n)41
+            2 i Sub (s)h
+            3 s0 LocalReference (s)q
+            2 i PrintLine
+            3 s0 Reference (s)n") + "click Drag8_PrintLine right\nclick RunCom\nwait 5\npoint Drag3_Let\npoint Drag9_Reference\nshow TipText\nclick StopCom", start);
+        Assert.Equal("[MessageBox] 编译: 声明了重名的路牌和子程序【a】。\n路牌【a】在第2行出现过。\n子程序【a】在第3行出现过。\n" +
+            "TipText: <size=24>全局变量:n</size>\\n41\n", output.Replace("\n\n", "\n"));
+        Assert.DoesNotContain("Error", EditorRun.Errors);
+    }
+
+    // One file of each kind added through the browser (the movie and the model to the shared folder), previewed (the model
+    // twice), picked for its block ("?" icons 1x1 while missing, kind icons 2x2), exported and run by the player, which
+    // unpacks them; then the picture is deleted.
+    [Fact]
+    public void ResourcesAddPreviewPickExportAndDelete()
+    {
+        var start = EditorRun.NewStart();
+        foreach (var (name, data) in new[] {
+            ("red.png", Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAMAAAACCAIAAAASFvFNAAAAEElEQVR4nGP4z8AAQQxwFgBB0gX7h/C5SAAAAABJRU5ErkJggg==")),
+            ("beep.wav", Convert.FromBase64String("UklGRkQAAABXQVZFZm10IBAAAAABAAEAQB8AAIA+AAACABAAZGF0YSAAAAAAAQIDBAUGBwgJCgsMDQ4PEBESExQVFhcYGRobHB0eHw==")),
+            ("clip.mp4", new byte[] { 1 }),
+            ("box.nvm", System.Text.Encoding.ASCII.GetBytes("8\na:0,0,0\nd:1\nc:255,0,0,255\nu:3\nv:0,0,0,0,0,1,0,0\nv:1,0,0,0,0,1,1,0\nv:0,1,0,0,0,1,0,1\nj:0,1,2\n")) })
+            File.WriteAllBytes(Path.Combine(start, name), data);
+        var output = EditorRun.Run(Open(start, "r", @"0 r Subs
+            1 i Setup
+            2 i CreateImage
+            3 s0 StringValue (s)I
+            3 s1 Tuple2
+            4 s0 Value (n)300
+            4 s1 Value (n)100
+            3 s2 Tuple2
+            4 s0 Value (n)50
+            4 s1 Value (n)50
+            3 s3 Picture (s)red.png
+            2 i CreateSoundPlayer
+            3 s0 StringValue (s)s
+            3 s1 Sound (s)beep.wav
+            3 s2 Value (n)100
+            3 s3 Value (n)0
+            2 i PrintLine
+            3 s0 GetSoundPlayerLength
+            4 s0 StringValue (s)s
+            2 i PrintLine
+            3 s0 Movie (s)clip.mp4
+            2 i PrintLine
+            3 s0 Model (s)box.nvm") + $@"show Drag11_Picture
+            show Drag14_Sound
             click ResCom
-            type ResPathInput {png}
+            type ResPathInput {start}/red.png
             click AddResCom
             show ResContent
+            click SoundResCom
+            type ResPathInput {start}/beep.wav
+            click AddResCom
+            show ResContent
+            click Res_beep.wav
+            click SharedResCom
+            click MovieResCom
+            type ResPathInput {start}/clip.mp4
+            click AddResCom
+            click Res_clip.mp4
+            show MoviePreview
+            click ModelResCom
+            type ResPathInput {start}/box.nvm
+            click AddResCom
+            click Res_box.nvm
+            click Res_box.nvm
+            show box
             click ExitResCom
-            click Drag4_Picture/Thumb
+            click Drag23_Model/Thumb
+            click Res_box.nvm
+            click Drag21_Movie/Thumb
+            click Res_clip.mp4
+            click Drag14_Sound/Thumb
+            click MyResCom
+            click Res_beep.wav
+            click Drag11_Picture/Thumb
             click Res_red.png
-            show Drag4_Picture
+            show Drag11_Picture
+            show Drag14_Sound
+            show Drag21_Movie
+            show Drag23_Model
+            click CompileCom
             click ResCom
             click SharedResCom
             show ResFolderText
@@ -370,11 +454,18 @@ public class CompilerTests
             click Res_red.png/Selector
             click DelResCom
             show ResContent", start);
-        Assert.Equal("Drag4_Picture: (off screen)\nThumb: [picture 2x2 RGBA(1.000, 1.000, 1.000, 1.000)]\nNameText: 图片资源\\n未设置\n" +
-            "Thumb: [picture 3x2 RGBA(1.000, 1.000, 1.000, 1.000)]\nFilenameText: 3 * 2\\nred.png\n" +
-            "Drag4_Picture: (off screen)\nThumb: [picture 3x2 RGBA(1.000, 1.000, 1.000, 1.000)]\nNameText: 3*2\\nred.png\n" +
-            "ResFolderText: 共享资源：" + Path.Combine(start, "我的程序") + "\\共享资源\nResContent: (no text)\n", output);
-        Assert.False(File.Exists(Path.Combine(start, "我的程序", "r_资源", "red.png")));
+        const string W = " RGBA(1.000, 1.000, 1.000, 1.000)]\n";
+        var folder = Path.Combine(start, "我的程序");
+        Assert.Equal("Thumb: [picture 1x1" + W + "NameText: 图片资源\\n未设置\nThumb: [picture 1x1" + W + "NameText: 声音资源\\n未设置\n" +
+            "Thumb: [picture 3x2" + W + "FilenameText: 3 * 2\\nred.png\nFilenameText: beep.wav\nMoviePreview: [picture 330x200" + W +
+            "box: (no text)\nThumb: [picture 3x2" + W + "NameText: 3*2\\nred.png\nThumb: [picture 2x2" + W + "NameText: 声音资源\\nbeep.wav\n" +
+            "Thumb: [picture 2x2" + W + "NameText: 视频资源\\nclip.mp4\nThumb: [picture 2x2" + W + "NameText: 模型资源\\nbox.nvm\n" +
+            "[MessageBox] 编译导出: 已导出r.hpp\nResFolderText: 共享资源：" + folder + "\\共享资源\nResContent: (no text)\n", output);
+        Assert.False(File.Exists(Path.Combine(folder, "r_资源", "red.png")));
         Assert.DoesNotContain("Error", EditorRun.Errors);
+        var player = PlayerRun.NewStart();
+        Assert.Equal("0.002\nclip.mp4\nbox.nvm\nI: [picture 3x2" + W, PlayerRun.Start(player, Path.Combine(folder, "r.hpp"), "wait 30\nshow I\n"));
+        Assert.True(new[] { "运行时资源/red.png", "运行时资源/beep.wav", "运行时共享资源/clip.mp4", "运行时共享资源/box.nvm" }
+            .All(f => File.Exists(Path.Combine(player, f))));
     }
 }

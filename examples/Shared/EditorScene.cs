@@ -152,7 +152,8 @@ public static class EditorScene
 
     /// <summary>
     /// The program area as text, one object a line, children indented under their block: a block's name, line number
-    /// (#n), captions and values, [folded], [break] and [selected]; its slots (Empty objects or nested blocks) and its list's gaps
+    /// (#n), captions and values, [folded], [break], [selected] and [running] (the running-line marker is level with its
+    /// line number, on its left); its slots (Empty objects or nested blocks) and its list's gaps
     /// (Insert objects) between the listed blocks, in order. These are the names that actions can aim at.
     /// </summary>
     public static string Tree()
@@ -176,6 +177,7 @@ public static class EditorScene
         if (de.InsertSlots != null && de.InsertSlots.AmFolded) sb.Append(" [folded]");
         if (de.Break) sb.Append(" [break]");
         if (de.IsSelectedSelf) sb.Append(" [selected]");
+        if (DragManager.RunningPoint.activeInHierarchy && de.LineNumber != null && Beside(DragManager.RunningEdge, de.LineNumber.rectTransform)) sb.Append(" [running]");
         sb.Append('\n');
         if (de.Slots != null)
             foreach (var s in de.Slots)
@@ -187,6 +189,16 @@ public static class EditorScene
                 sb.Append(indent).Append("  ").Append(de.InsertSlots.Inserts[i].name).Append('\n');
                 if (i < de.InsertSlots.SlotCount) Tree(sb, de.InsertSlots.Slots[i], indent + "  ");
             }
+    }
+
+    /// <summary>Whether the marker's middle is level with the line and the marker lies left of it.</summary>
+    static bool Beside(RectTransform marker, RectTransform line)
+    {
+        Vector3[] m = new Vector3[4], l = new Vector3[4];
+        marker.GetWorldCorners(m);
+        line.GetWorldCorners(l);
+        float y = (m[0].y + m[1].y) / 2;
+        return y >= l[0].y && y <= l[1].y && m[2].x <= l[0].x;
     }
 
     /// <summary>A side panel slid off to the left (x -420) until its button shows it.</summary>

@@ -55,8 +55,10 @@ public static class ResourceScene
 
         res.SoundPlayer = panel.AddComponent<AudioSource>();
         var screen = SceneBuilder.Box("MoviePreview", panel.transform, 420, 110, 330, 200);
-        screen.AddComponent<RawImage>();
+        var movieTexture = new RenderTexture(330, 200, 0);
+        screen.AddComponent<RawImage>().texture = movieTexture;
         res.MoviePlayer = screen.AddComponent<VideoPlayer>();
+        res.MoviePlayer.targetTexture = movieTexture;
 
         // The model preview: its own builder under a pivot that ModelCamera turns, seen by a camera into ModelView.
         var view = SceneBuilder.Box("ModelView", panel.transform, 420, 320, 330, 270);
@@ -81,13 +83,13 @@ public static class ResourceScene
         turner.thisCanvas = view.AddComponent<RawImage>();
         turner.SetZ(10);
 
-        res.PictureQuestion = Icon("PictureQuestion");
+        res.PictureQuestion = Icon("PictureQuestion", 1);
         res.SoundIcon = Icon("SoundIcon");
-        res.SoundQuestion = Icon("SoundQuestion");
+        res.SoundQuestion = Icon("SoundQuestion", 1);
         res.MovieIcon = Icon("MovieIcon");
-        res.MovieQuestion = Icon("MovieQuestion");
+        res.MovieQuestion = Icon("MovieQuestion", 1);
         res.ModelIcon = Icon("ModelIcon");
-        res.ModelQuestion = Icon("ModelQuestion");
+        res.ModelQuestion = Icon("ModelQuestion", 1);
     }
 
     static Button Find(GameObject panel, string name) => panel.transform.Find(name).GetComponent<Button>();
@@ -116,5 +118,6 @@ public static class ResourceScene
         return box.AddComponent<Toggle>();
     }
 
-    static Texture2D Icon(string name) => new Texture2D(2, 2) { name = name };
+    /// <summary>An icon: the "?" ones 1x1, the others 2x2, so that show tells them apart.</summary>
+    static Texture2D Icon(string name, int size = 2) => new Texture2D(size, size) { name = name };
 }
