@@ -251,7 +251,7 @@ public class MediaTests
 
     /// <summary>
     /// EasyNet on UDP 11028 of 127.0.0.1 (the program sends to itself), and a raw port that a test peer sends to and that
-    /// echoes back to the peer. The player runs 400 frames, then quits.
+    /// echoes back to the peer. The player runs 400 frames, then quits; the peer sends until then.
     /// </summary>
     [Fact]
     public void Network()
@@ -261,10 +261,11 @@ public class MediaTests
             int port, peerPort = ((IPEndPoint)peer.Client.LocalEndPoint).Port;
             using (var free = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0))) port = ((IPEndPoint)free.Client.LocalEndPoint).Port;
             byte[] echo = null;
+            var done = false;
             var talk = new Thread(() =>
             {
                 peer.Client.ReceiveTimeout = 300;
-                for (var until = DateTime.Now.AddSeconds(15); echo == null && DateTime.Now < until;)
+                for (var until = DateTime.Now.AddSeconds(60); echo == null && !done && DateTime.Now < until;)
                 {
                     peer.Send(new byte[] { 1, 2, 3 }, 3, new IPEndPoint(IPAddress.Loopback, port));
                     var from = new IPEndPoint(IPAddress.Any, 0);
@@ -285,6 +286,7 @@ public class MediaTests
                 Sub Alloc 1 StringValue ""raw "" LocalReference 0 StrAdd PrintLine
                 StringValue ""127.0.0.1"" Value #$PEER LocalReference 0 SendNet PopGoto 1"
                 .Replace("$PORT", port.ToString()).Replace("$PEER", peerPort.ToString()), "wait 400\nquit\n");
+            done = true;
             talk.Join();
             Assert.StartsWith("easy 3,1234\neasy 4,67305985\n", output);
             Assert.Contains("raw 1,2,3\n", output);

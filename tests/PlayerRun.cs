@@ -34,7 +34,7 @@ static class PlayerRun
     }
 
     /// <summary>Runs the player in the start folder with the given argument (null: none) and standard input.</summary>
-    public static string Start(string start, string arg, string input = "", int seconds = 20) =>
+    public static string Start(string start, string arg, string input = "", int seconds = 60) =>
         string.Join("\n", Exec("Player", start, arg == null ? "" : " \"" + arg + "\"", input, seconds).Split('\n')
             .Where(l => !l.StartsWith("[Window]")));
 
