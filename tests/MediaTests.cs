@@ -70,7 +70,7 @@ public class MediaTests
     [Fact]
     public void UnpackWritesEachResIntoItsFolderAndSkipsAMissingOne()
     {
-        var dir = Path.Combine(Path.GetTempPath(), "res-" + Guid.NewGuid().ToString("N"));
+        var dir = PlayerRun.NewStart();
         Directory.CreateDirectory(dir);
         File.WriteAllBytes(Path.Combine(dir, "s.res"), Res(("x.txt", new byte[] { 1, 2 }), ("y.png", new byte[] { 3 })));
         string done = null;
@@ -267,9 +267,13 @@ public class MediaTests
                 peer.Client.ReceiveTimeout = 300;
                 for (var until = DateTime.Now.AddSeconds(60); echo == null && !done && DateTime.Now < until;)
                 {
-                    peer.Send(new byte[] { 1, 2, 3 }, 3, new IPEndPoint(IPAddress.Loopback, port));
                     var from = new IPEndPoint(IPAddress.Any, 0);
-                    try { echo = peer.Receive(ref from); } catch (SocketException) { }
+                    try
+                    {
+                        peer.Send(new byte[] { 1, 2, 3 }, 3, new IPEndPoint(IPAddress.Loopback, port));
+                        echo = peer.Receive(ref from);
+                    }
+                    catch (SocketException) { }
                 }
             });
             talk.Start();
@@ -289,7 +293,7 @@ public class MediaTests
             done = true;
             talk.Join();
             Assert.StartsWith("easy 3,1234\neasy 4,67305985\n", output);
-            Assert.Contains("raw 1,2,3\n", output);
+            Assert.True(output.Contains("raw 1,2,3\n"), output + PlayerRun.Errors);
             Assert.Equal(new byte[] { 1, 2, 3 }, echo);
         }
     }

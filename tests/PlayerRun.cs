@@ -12,12 +12,19 @@ static class PlayerRun
 {
     static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
     static readonly string Config = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name;
+    /// <summary>The test runs' start folders; those of an earlier test run are removed when this one begins.</summary>
+    static readonly string Runs = Path.Combine(Path.GetTempPath(), "program-test-runs");
+
+    static PlayerRun()
+    {
+        if (Directory.Exists(Runs)) Directory.Delete(Runs, true);
+    }
 
     /// <summary>A fresh copy of a start's build folder (Player or Editor), for one test; keep picks the files copied.</summary>
     public static string NewStart(string app = "Player", Func<string, bool> keep = null)
     {
         var src = Path.Combine(Root, "examples", app, "bin", Config, "net48");
-        var dst = Path.Combine(Path.GetTempPath(), app.ToLower() + "-" + Guid.NewGuid().ToString("N"));
+        var dst = Path.Combine(Runs, app.ToLower() + "-" + Guid.NewGuid().ToString("N"));
         foreach (var d in Directory.GetDirectories(src, "*", SearchOption.AllDirectories))
             Directory.CreateDirectory(d.Replace(src, dst));
         Directory.CreateDirectory(dst);
