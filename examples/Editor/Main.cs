@@ -6,8 +6,7 @@ using UnityEngine.UI;
 
 static class Editor
 {
-    static Text print;
-    static string shown = "";
+    static PrintEcho echo;
 
     /// <summary>
     /// mono Editor.exe — actions come from standard input (see Actions.cs), and `tree` prints the program area
@@ -19,7 +18,7 @@ static class Editor
         Console.OutputEncoding = new UTF8Encoding(false);
         EditorScene.BuildEditor();
         EditorScene.AddEditor();
-        print = GameObject.Find("PrintText").GetComponent<Text>();
+        echo = new PrintEcho(GameObject.Find("PrintText").GetComponent<Text>());
         var actions = new Actions(Console.Out, Frame);
         var inputOpen = true;
         var idle = 0;
@@ -49,11 +48,6 @@ static class Editor
     static void Frame()
     {
         EngineLoop.Frame(1 / 60f);
-        var text = print.text ?? "";
-        if (text == shown) return;
-        var k = 0;
-        while (!text.StartsWith(shown.Substring(k), StringComparison.Ordinal)) k++;
-        Console.Write(text.Substring(shown.Length - k));
-        shown = text;
+        Console.Write(echo.Added());
     }
 }

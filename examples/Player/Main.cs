@@ -7,8 +7,7 @@ using UnityEngine.UI;
 
 static class Player
 {
-    static Text print;
-    static string shown = "";
+    static PrintEcho echo;
     static bool lineOpen;
 
     /// <summary>
@@ -22,7 +21,7 @@ static class Player
         Console.OutputEncoding = new UTF8Encoding(false);
         SceneBuilder.BuildPlayer();
         SceneBuilder.AddApril2();
-        print = GameObject.Find("PrintText").GetComponent<Text>();
+        echo = new PrintEcho(GameObject.Find("PrintText").GetComponent<Text>());
         var actions = new Actions(Console.Out, Frame);
         var inputOpen = true;
         var idle = 0;
@@ -54,19 +53,12 @@ static class Player
     static void Frame()
     {
         EngineLoop.Frame(1 / 60f);
-        var text = print.text ?? "";
-        if (text == shown) return;
-        // The print area drops its first lines when it is full and empties on Cls: the new part is what follows the
-        // longest end of the old text that the new one starts with.
-        var k = 0;
-        while (!text.StartsWith(shown.Substring(k), StringComparison.Ordinal)) k++;
-        var added = text.Substring(shown.Length - k);
+        var added = echo.Added();
         if (added.Length > 0)
         {
             Console.Write(added);
             lineOpen = !added.EndsWith("\n");
         }
-        shown = text;
     }
 
     /// <summary>
