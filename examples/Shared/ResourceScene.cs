@@ -65,15 +65,7 @@ public static class ResourceScene
         var pivot = new GameObject("ModelPivot");
         var builder = pivot.AddComponent<NovBuilder>();
         builder.Scenario = pivot.transform;
-        var prefabs = new GameObject("ModelPrefabs");
-        prefabs.SetActive(false);
-        builder.SrcLeaf = new GameObject("SrcLeaf");
-        builder.SrcLeaf.transform.SetParent(prefabs.transform, false);
-        builder.SrcModel = new GameObject("SrcModel");
-        builder.SrcModel.transform.SetParent(prefabs.transform, false);
-        builder.SrcModel.AddComponent<MeshFilter>();
-        builder.SrcModel.AddComponent<MeshRenderer>();
-        builder.SrcSolidMaterial = new Material(Shader.Find("Standard"));
+        SceneBuilder.Prefabs(builder, "ModelPrefabs");
         res.ModelPlayer = builder;
         var turner = view.AddComponent<ModelCamera>();
         turner.thisTrans = pivot.transform;

@@ -214,7 +214,14 @@ public static class SceneBuilder
         var scenario = new GameObject("Scenario");
         scenario.transform.SetParent(worldBase.transform, false);
         builder.Scenario = scenario.transform;
-        var prefabs = new GameObject("Prefabs");
+        Prefabs(builder, "Prefabs");
+        return run;
+    }
+
+    /// <summary>A model builder's prefabs SrcLeaf and SrcModel (mesh filter and renderer), kept under an inactive holder, and its material.</summary>
+    public static void Prefabs(NovBuilder builder, string holder)
+    {
+        var prefabs = new GameObject(holder);
         prefabs.SetActive(false);
         builder.SrcLeaf = new GameObject("SrcLeaf");
         builder.SrcLeaf.transform.SetParent(prefabs.transform, false);
@@ -223,7 +230,6 @@ public static class SceneBuilder
         builder.SrcModel.AddComponent<MeshFilter>();
         builder.SrcModel.AddComponent<MeshRenderer>();
         builder.SrcSolidMaterial = new Material(Shader.Find("Standard"));
-        return run;
     }
 
     /// <summary>
