@@ -41,47 +41,39 @@ namespace December
         public override string ToString() => "[" + string.Join(",", MTL) + "]";
     }
 
+    /// <summary>A reference resolves nothing by itself: its As… answers are neutral.</summary>
+    public abstract class MReferenceBase : IMemory
+    {
+        public Number64 AsNumber => Number64.Zero;
+        public string AsString => "";
+        public MGroup AsGroup => new MGroup();
+        public bool AsBoolean => false;
+        public IMemory Clone() => this;
+        public string Serialize() => "(e)";
+    }
+
     /// <summary>Item Index of the group Parent (a value or a reference), read and written through DecemberAccess.</summary>
-    public class MGroupItem : IMemory
+    public class MGroupItem : MReferenceBase
     {
         public IMemory Parent { get; }
         public int Index { get; }
         public MGroupItem(IMemory parent, int index) { Parent = parent; Index = index; }
-        // A reference resolves nothing by itself: its As… answers are neutral.
-        public Number64 AsNumber => Number64.Zero;
-        public string AsString => "";
-        public MGroup AsGroup => new MGroup();
-        public bool AsBoolean => false;
-        public IMemory Clone() => this;
-        public string Serialize() => "(e)";
         public override string ToString() => Parent + "[" + Index + "]";
     }
 
     /// <summary>Slot Address of the global memory.</summary>
-    public class MReference : IMemory
+    public class MReference : MReferenceBase
     {
         public int Address { get; }
         public MReference(int address) { Address = address; }
-        public Number64 AsNumber => Number64.Zero;
-        public string AsString => "";
-        public MGroup AsGroup => new MGroup();
-        public bool AsBoolean => false;
-        public IMemory Clone() => this;
-        public string Serialize() => "(e)";
         public override string ToString() => "&" + Address;
     }
 
     /// <summary>Slot Address of the current frame's locals.</summary>
-    public class MLocalReference : IMemory
+    public class MLocalReference : MReferenceBase
     {
         public int Address { get; }
         public MLocalReference(int address) { Address = address; }
-        public Number64 AsNumber => Number64.Zero;
-        public string AsString => "";
-        public MGroup AsGroup => new MGroup();
-        public bool AsBoolean => false;
-        public IMemory Clone() => this;
-        public string Serialize() => "(e)";
         public override string ToString() => "&L" + Address;
     }
 }
