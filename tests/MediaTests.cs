@@ -250,8 +250,8 @@ public class MediaTests
     }
 
     /// <summary>
-    /// EasyNet on UDP 11028 of 127.0.0.1 (the program sends to itself), and a raw port that a test peer sends to and that
-    /// echoes back to the peer. The player runs 400 frames, then quits; the peer sends until then.
+    /// EasyNet on UDP 11028 of 127.0.0.1 and a raw port (the program sends to itself on both); the raw handler echoes what
+    /// it got to a test peer. The player runs 400 frames, then quits; the peer listens until then.
     /// </summary>
     [Fact]
     public void Network()
@@ -268,12 +268,7 @@ public class MediaTests
                 for (var until = DateTime.Now.AddSeconds(60); echo == null && !done && DateTime.Now < until;)
                 {
                     var from = new IPEndPoint(IPAddress.Any, 0);
-                    try
-                    {
-                        peer.Send(new byte[] { 1, 2, 3 }, 3, new IPEndPoint(IPAddress.Loopback, port));
-                        echo = peer.Receive(ref from);
-                    }
-                    catch (SocketException) { }
+                    try { echo = peer.Receive(ref from); } catch (SocketException) { }
                 }
             });
             talk.Start();
@@ -281,6 +276,7 @@ public class MediaTests
                 StringValue ""127.0.0.1"" ConnectEasyNet
                 StringValue ""OnEasy"" HandleReceiveEasyNet
                 Value #$PORT StringValue ""OnRaw"" HandleReceiveNet
+                StringValue ""127.0.0.1"" Value #$PORT Value #1 Value #2 Value #3 Group 3 SendNet
                 StringValue ""127.0.0.1"" Value #3 Value #1234 SendEasyNet
                 StringValue ""127.0.0.1"" Value #4 Value #1 Value #2 Value #3 Value #4 Group 4 SendEasyNet4
                 End
@@ -292,8 +288,8 @@ public class MediaTests
                 .Replace("$PORT", port.ToString()).Replace("$PEER", peerPort.ToString()), "wait 400\nquit\n");
             done = true;
             talk.Join();
-            Assert.StartsWith("easy 3,1234\neasy 4,67305985\n", output);
-            Assert.True(output.Contains("raw 1,2,3\n"), output + PlayerRun.Errors);
+            Assert.Equal("easy 3,1234\neasy 4,67305985\n", output.Replace("raw 1,2,3\n", ""));
+            Assert.Contains("raw 1,2,3\n", output);
             Assert.Equal(new byte[] { 1, 2, 3 }, echo);
         }
     }
