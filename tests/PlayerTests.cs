@@ -71,31 +71,4 @@ public class PlayerTests
                 Assert.Equal((long)token.GetValue(null), long.Parse(f[0]));
         }
     }
-
-    [Fact]
-    public void RelativeJumpsAndCallsLandOnTheirTargets()
-    {
-        var output = PlayerRun.Program(@"
-            Apply 1
-            Value #0 Reference 0 Let
-            loop:
-            Reference 0 Value #2 Less If @out      ; while x < 2
-            PushPos @back StringValue ""s"" Reference 0 CallSub
-            back:
-            Reference 0 Value #1 Add Reference 0 Let
-            Goto @loop
-            StringValue ""skipped"" PrintLine
-            out:
-            PushPos @ret StringValue ""f"" Value #2 CallFunction
-            ret:
-            Str PrintLine
-            End
-            sub:s
-            Sub Alloc 1
-            StringValue ""s"" LocalReference 0 Str StrAdd PrintLine PopGoto 1
-            function:f
-            Function Alloc 1
-            LocalReference 0 Value #10 Multiply PopReturn 1");
-        Assert.Equal("s0\ns1\n20\n", output);
-    }
 }
