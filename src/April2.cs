@@ -367,7 +367,8 @@ public class April2 : MonoBehaviour
 
         // Built-in instructions load before plugins so plugin sets are added on top of them.
         LoadInstructsFromRes();
-        LoadPlugins();
+        string pluginErrors = LoadPlugins();
+        if (pluginErrors.Length > 0) MsgBox(pluginErrors, "汉语言图形化编程工具", 0);
 
         myInterpreter.Grid.Hide();
 
@@ -461,7 +462,11 @@ public class April2 : MonoBehaviour
                     if (lastib != null)
                     {
                         // 加载类库指令
-                        myInterpreter.LoadExternalInterpreterSet(line, lastib);
+                        string ret = myInterpreter.LoadExternalInterpreterSet(line, lastib);
+                        if (string.IsNullOrEmpty(ret) == false)
+                        {
+                            sbe.AppendLine($"第{linei + 1}行：{ret}");
+                        }
                     }
                 }
             }

@@ -3982,12 +3982,9 @@ public class Interpreter:DecemberAccess
 	}
 	public void SendMouseMoveTo()
 	{
-		var k1=Pop();
-		var k=(KeyCode)(int)ReadValue(k1).AsNumber;
-		if(KeyCode_VK.ContainsKey(k))
-		{
-			keybd_event(KeyCode_VK[k],0,2,0);
-		}
+		var p1=Pop();
+		var p=(Vector2)ReadValue(p1).AsGroup.AsV2;
+		mouse_event(MOUSEEVENTF_MOVE|MOUSEEVENTF_ABSOLUTE,(int)(p.x*65535/Screen.width),(int)(p.y*65535/Screen.height),0,0);
 	}
 
 

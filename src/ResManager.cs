@@ -183,7 +183,7 @@ public class ResManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Unpacks each .res into its folder (a missing .res is skipped), reports progress 0..1 and ends
+    /// Empties each folder and unpacks its .res into it (a missing .res is skipped), reports progress 0..1 and ends
     /// with UnpackComplete: an empty text, or the error.
     /// </summary>
     public static IEnumerator UnpackAsync(string resFile, string sharedResFile, string privatePath, string sharedPath)
@@ -193,6 +193,8 @@ public class ResManager : MonoBehaviour
         string error = "";
         for (int f = 0; f < files.Length && error.Length == 0; f++)
         {
+            try { if (Directory.Exists(dirs[f])) Directory.Delete(dirs[f], true); Directory.CreateDirectory(dirs[f]); }
+            catch (Exception e) { error = dirs[f] + "：" + e.Message; continue; }
             if (!File.Exists(files[f])) continue;
             BinaryReader reader = null;
             var entries = new List<(string, long)>();
@@ -206,7 +208,6 @@ public class ResManager : MonoBehaviour
                     reader.ReadBytes(16);
                     entries.Add((name, reader.ReadInt64()));
                 }
-                Directory.CreateDirectory(dirs[f]);
             }
             catch (Exception e) { error = files[f] + "：" + e.Message; }
             for (int i = 0; i < entries.Count && error.Length == 0; i++)

@@ -4,8 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
-using System.Runtime.Serialization;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -26,7 +24,7 @@ public class MediaTests
     }
 
     /// <summary>A .res: Int32 count; per entry name, 16-byte MD5, Int64 length; then the data.</summary>
-    static byte[] Res(params (string name, byte[] data)[] files)
+    internal static byte[] Res(params (string name, byte[] data)[] files)
     {
         var ms = new MemoryStream();
         var w = new BinaryWriter(ms);
@@ -68,10 +66,15 @@ public class MediaTests
     }
 
     [Fact]
-    public void UnpackWritesEachResIntoItsFolderAndSkipsAMissingOne()
+    public void UnpackEmptiesEachFolderAndWritesItsResIntoIt()
     {
+        // Files of a program opened before are removed from both folders, also when there is no .res for one.
         var dir = PlayerRun.NewStart();
-        Directory.CreateDirectory(dir);
+        foreach (var old in new[] { "p", "s" })
+        {
+            Directory.CreateDirectory(Path.Combine(dir, old, "sub"));
+            File.WriteAllBytes(Path.Combine(dir, old, "a.wav"), new byte[] { 9 });
+        }
         File.WriteAllBytes(Path.Combine(dir, "s.res"), Res(("x.txt", new byte[] { 1, 2 }), ("y.png", new byte[] { 3 })));
         string done = null;
         float last = 0;
@@ -82,7 +85,8 @@ public class MediaTests
         for (var e = ResManager.UnpackAsync(dir + "\\none.res", dir + "\\s.res", dir + "\\p", dir + "\\s"); e.MoveNext();) { }
         Assert.Equal("", done);
         Assert.Equal(1f, last);
-        Assert.False(Directory.Exists(Path.Combine(dir, "p")));
+        Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(dir, "p")));
+        Assert.Equal(new[] { "x.txt", "y.png" }, Directory.GetFileSystemEntries(Path.Combine(dir, "s")).Select(Path.GetFileName).OrderBy(n => n));
         Assert.Equal(new byte[] { 1, 2 }, File.ReadAllBytes(Path.Combine(dir, "s", "x.txt")));
         Assert.Equal(new byte[] { 3 }, File.ReadAllBytes(Path.Combine(dir, "s", "y.png")));
     }
@@ -296,7 +300,8 @@ public class MediaTests
 
     /// <summary>
     /// Shell runs a command; CopyText/PasteText go through the user32 stand-in's clipboard; a key literal (a KeyCode
-    /// value, A = 97) is pressed by SendKeyDown and released by SendMouseMoveTo; SendKeys needs a display for WinForms,
+    /// value, A = 97) is pressed by SendKeyDown; SendMouseMoveTo moves the mouse to (100,200) of the 1280x720 screen in
+    /// mouse_event's absolute 0..65535 units; SendKeys needs a display for WinForms,
     /// so here it fails, is logged, and the program goes on.
     /// </summary>
     [Fact]
@@ -304,7 +309,7 @@ public class MediaTests
     {
         var output = Run(@"
             Value #97 SendKeyDown
-            Value #97 SendMouseMoveTo
+            Value #100 Value #200 Tuple2 SendMouseMoveTo
             StringValue ""/bin/sh"" StringValue ""$PROG/mk.sh hello"" Shell
             Value #1 Delay
             StringValue ""out.txt"" ReadFile PrintLine
@@ -313,7 +318,7 @@ public class MediaTests
             StringValue ""abc"" SendKeys
             StringValue ""end"" PrintLine
             End", "", ("mk.sh", Encoding.ASCII.GetBytes("echo $1 > $(dirname $0)/out.txt\n")));
-        Assert.Equal("[keybd_event] vk=65 scan=0 down\n[keybd_event] vk=65 scan=0 up\nhello\n你好 clip\nend\n", output);
+        Assert.Equal("[keybd_event] vk=65 scan=0 down\n[mouse_event] flags=0x8001 dx=5119 dy=18204 data=0\nhello\n你好 clip\nend\n", output);
         Assert.Contains("System.Windows.Forms.XplatUI", PlayerRun.Errors);
     }
 
@@ -343,28 +348,23 @@ public class MediaTests
     }
 
     /// <summary>
-    /// LoadPlugins's text (April2 drops it, so it is read here) for a missing DLL, a type the DLL does not hold, a line
-    /// that is no declaration and a DLL that is no assembly.
+    /// LoadPlugins's text, shown once in a message box when the player starts, for a missing DLL, a type the DLL does not
+    /// hold, a line that is no declaration, a DLL that is no assembly and a binding to a method the type lacks; the
+    /// example plugin's own binding still runs.
     /// </summary>
     [Fact]
     public void PluginErrors()
     {
         var start = PluginStart(("m.txt", "*执行\nNone.dll|X.Y\n"), ("w.txt", "*执行\nPlugin.dll|ExamplePlugin.Nope\nPlugin.dll\n"),
-            ("j.txt", "*执行\nJunk.dll|X.Y\n"), ("Junk.dll", "junk"));
-        File.Delete(Path.Combine(start, "Plugins", "Plugin.txt"));
-        var startPath = typeof(April2).GetField("StartPath", BindingFlags.NonPublic | BindingFlags.Static);
-        var (oldStart, oldInterpreter) = (startPath.GetValue(null), April2.myInterpreter);
-        string text;
-        try
-        {
-            startPath.SetValue(null, start);
-            April2.myInterpreter = (Interpreter)FormatterServices.GetUninitializedObject(typeof(Interpreter));
-            text = ((April2)FormatterServices.GetUninitializedObject(typeof(April2))).LoadPlugins().Replace("\r", "");
-        }
-        finally { startPath.SetValue(null, oldStart); April2.myInterpreter = oldInterpreter; }
+            ("j.txt", "*执行\nJunk.dll|X.Y\n"), ("Junk.dll", "junk"), ("n.txt", "*执行\nPlugin.dll|ExamplePlugin.Doubler\n*外观\n1002|Nope\n"));
+        var output = PlayerRun.Start(start, Asm.Write(Path.Combine(start, "prog", "t.hpp"), "Value #21 1000 PrintLine End"));
+        Assert.Equal(1, output.Split('\n').Count(l => l.StartsWith("[MessageBox] 汉语言图形化编程工具: ")));
+        Assert.EndsWith("\n42\n", output);
+        var text = output.Replace("\r", "");
         Assert.Contains("\\Plugins/m.txt\n第2行：无法加载None.dll文件。找不到该函数库文件。None.dll|X.Y\n", text);
         Assert.Contains("\\Plugins/w.txt\n第2行：无法加载Plugin.dll中的ExamplePlugin.Nope类型。该类型的格式不正确。Plugin.dll|ExamplePlugin.Nope\n" +
             "第3行：外部函数库的声明格式不正确。Plugin.dll\n", text);
         Assert.Contains("\\Plugins/j.txt\n第2行：无法加载Junk.dll中的X.Y类型。找不到该类型。Junk.dll|X.Y\n", text);
+        Assert.Contains("\\Plugins/n.txt\n第4行：无法找到类型中指定名称的解释程序。\n", text);
     }
 }

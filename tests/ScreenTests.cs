@@ -27,14 +27,15 @@ public class ScreenTests
     [Fact]
     public void ControlsAreCreatedSetAndRead()
     {
-        // a.png is in the program's runtime folder (3x2) and, as other bytes, in the shared one (5x4): the own one wins;
-        // b.jpg is only in the shared folder; c.jpg (5x4) and d.png (3x2) are found by the path as given.
+        // a.png is in the program's .res (3x2) and, as other bytes, in the shared one (5x4): the own one wins;
+        // b.jpg is only in the shared .res; c.jpg (5x4) and d.png (3x2) are found by the path as given.
         var start = PlayerRun.NewStart();
-        foreach (var (dir, file, data) in new[] { ("运行时资源", "a.png", Png), ("运行时共享资源", "a.png", Jpeg),
-            ("运行时共享资源", "b.jpg", Jpeg), ("pics", "c.jpg", Jpeg), ("pics", "d.png", Png) })
+        byte[] png = Convert.FromBase64String(Png), jpeg = Convert.FromBase64String(Jpeg);
+        foreach (var (file, data) in new[] { ("prog/t.res", MediaTests.Res(("a.png", png))),
+            ("prog/共享资源.res", MediaTests.Res(("a.png", jpeg), ("b.jpg", jpeg))), ("pics/c.jpg", jpeg), ("pics/d.png", png) })
         {
-            Directory.CreateDirectory(Path.Combine(start, dir));
-            File.WriteAllBytes(Path.Combine(start, dir, file), Convert.FromBase64String(data));
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(start, file)));
+            File.WriteAllBytes(Path.Combine(start, file), data);
         }
         string c = Path.Combine(start, "pics", "c.jpg"), d = Path.Combine(start, "pics", "d.png");
         var output = PlayerRun.Start(start, Asm.Write(Path.Combine(start, "prog", "t.hpp"), $@"
@@ -82,6 +83,7 @@ Handle: [picture 3x2 RGBA(1.000, 1.000, 1.000, 1.000)]
     public void ControlEventsRunTheirSubsWithTheControlName()
     {
         // B2 lies over part of B1; bringing B1 to the front makes it take the press, taking it to the back gives it back.
+        // V's handle, dragged 60 px up from 0.5, moves it up (the vertical scrollbar runs bottom to top).
         var output = PlayerRun.Program($@"
             {Button("B1", 100, 100)}{Button("B2", 160, 110)}
             StringValue ""B1"" StringValue ""OnDown"" HandleMouseDown StringValue ""B2"" StringValue ""OnDown"" HandleMouseDown
@@ -89,13 +91,15 @@ Handle: [picture 3x2 RGBA(1.000, 1.000, 1.000, 1.000)]
             StringValue ""B2"" StringValue ""onexit"" HandleMouseExit
             StringValue ""H"" {V(100, 300)} {V(200, 30)} {V(20, 30)} StringValue """" CreateHScroll
             StringValue ""H"" StringValue ""onscroll"" HandleScroll
+            StringValue ""V"" {V(400, 300)} {V(30, 200)} {V(30, 20)} StringValue """" CreateVScroll
+            StringValue ""V"" Value #0.5 SetControlValue StringValue ""V"" StringValue ""onscroll"" HandleScroll
             Value #1 Delay StringValue ""B1"" ControlBringToFront
             Value #1 Delay StringValue ""B1"" ControlTakeToBack StringValue ""B2"" StringValue ""ondown"" CancelMouseDown
             End
             {Say("ondown", "down")}{Say("onup", "up")}{Say("onenter", "enter")}{Say("onexit", "exit")}
             sub:onscroll Sub Alloc 1 StringValue ""scroll "" LocalReference 0 StrAdd StringValue "" "" StrAdd
             LocalReference 0 GetControlValue Str StrAdd PrintLine PopGoto 1",
-            "wait 30\nmouse 190,595\nclick\nwait 60\nmouse 191,595\nclick\nwait 60\nmouse 190,595\nclick\nclick H\nwait 5\n");
+            "wait 30\nmouse 190,595\nclick\nwait 60\nmouse 191,595\nclick\nwait 60\nmouse 190,595\nclick\nclick H\nwait 5\ndrag V/SlidingArea/Handle 415,380\nwait 5\n");
         Check(@"enter B2
 down B2
 up B2
@@ -105,6 +109,11 @@ enter B2
 up B2
 exit B2
 scroll H 0.2
+scroll V 0.5694445
+scroll V 0.62500006
+scroll V 0.6805556
+scroll V 0.736111164
+scroll V 0.7916667
 ", output);
     }
 

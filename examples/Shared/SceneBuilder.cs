@@ -175,6 +175,7 @@ public static class SceneBuilder
         vscroll.thisRect = (RectTransform)vscroll.transform;
         vscroll.thisScrollEvents = new List<string>();
         vscroll.thisScroll = Scroll(vscroll.gameObject, out vscroll.SlidingRect, out vscroll.Handle);
+        vscroll.thisScroll.direction = Scrollbar.Direction.BottomToTop;
         vscroll.thisScroll.onValueChanged.AddListener(vscroll.OnScroll);
         var sound = Box("SrcSound", templates.transform, 0, 0, 0, 0).AddComponent<SoundControl>();
         sound.Player = sound.gameObject.AddComponent<AudioSource>();
