@@ -887,11 +887,11 @@ public partial class DragManager : MonoBehaviour
     public static void OpenProgram(string file)
     {
         ClearProgram();
+        myFilename = file;
         DragExpression[] roots = FromTexts(File.ReadAllText(file));
         myWorld = roots.First(r => r.TokenIndex == 32);
         myWorld.canDrag = false;
         mySetup = myWorld.InsertSlots.Slots.First(s => s.TokenIndex == 33);
-        myFilename = file;
         UpdateLineNumbers();
         Operate.Clear();
         ListProject();

@@ -366,6 +366,7 @@ public class Inscription
                 {
                     s = nodes.Keys[index + 1];
                     c = nodes.Keys[index + 1];
+                    groupComma.Clear();
                     groupComma.Add(c);
                 }
             }

@@ -44,6 +44,7 @@ public class CompilerTests
     [InlineData("1   +   \"a b\" + 2", "1 \"a b\" Add 2 Add")]
     [InlineData("1  +  'a' + 22", "1 a Add 22 Add")]
     [InlineData("{1, -2, a}", "1 2 Negate a g3")]
+    [InlineData("{1,2}+{3,4}", "1 2 g2 3 4 g2 Add")]
     [InlineData("a[-1] * 2", "a 1 Negate GroupItem 2 Multiply")]
     [InlineData("a[i+1]", "a i 1 Add GroupItem")]
     [InlineData("p <+> q <*> 2", "p q 2 MultiplyNV2 AddV2")]
@@ -277,6 +278,8 @@ public class CompilerTests
         3 s0 KeyIndex (n)3
         2 i PrintLine
         3 s0 V3Axis (n)2
+        2 i PrintLine
+        3 s0 CalcExpress (s){1,2}<+>{3,4}
         1 i Sub (s)show
         2 s0 Group
         3 i LocalReference (s)a
@@ -290,7 +293,7 @@ public class CompilerTests
         2 i Return
         3 s0 CalcExpress (s)x*x";
 
-    const string ConstructsOutput = "mid5\nx=10\n49\n255,128,0,255\n2\n9\n0,0,1\n";
+    const string ConstructsOutput = "mid5\nx=10\n49\n255,128,0,255\n2\n9\n0,0,1\n4,6\n";
 
     [Fact]
     public void EditorRunsExportsAndShowsErrors()
@@ -463,6 +466,9 @@ public class CompilerTests
             "[MessageBox] 编译导出: 已导出r.hpp\nResFolderText: 共享资源：" + folder + "\\共享资源\nResContent: (no text)\n", output);
         Assert.False(File.Exists(Path.Combine(folder, "r_资源", "red.png")));
         Assert.DoesNotContain("Error", EditorRun.Errors);
+        // Reopened by a new editor, the blocks find their picks in the program's own and shared folders.
+        Assert.Equal("Thumb: [picture 2x2" + W + "NameText: 声音资源\\nbeep.wav\nThumb: [picture 2x2" + W + "NameText: 模型资源\\nbox.nvm\n",
+            EditorRun.Run("click ProjectCom\nclick r\nshow Drag14_Sound\nshow Drag23_Model", start));
         var player = PlayerRun.NewStart();
         Assert.Equal("0.002\nclip.mp4\nbox.nvm\nI: [picture 3x2" + W, PlayerRun.Start(player, Path.Combine(folder, "r.hpp"), "wait 30\nshow I\n"));
         Assert.True(new[] { "运行时资源/red.png", "运行时资源/beep.wav", "运行时共享资源/clip.mp4", "运行时共享资源/box.nvm" }
