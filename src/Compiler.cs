@@ -1247,7 +1247,6 @@ public static class Compiler
     public static List<long> DoWhile(DragExpression de)
     {
         List<long> ret = new List<long>();
-        int judgeIdx = ret.Count;
         // 记录体 += N
         if (de.InsertSlots != null && de.InsertSlots.SlotCount > 0)
         {
@@ -1255,6 +1254,7 @@ public static class Compiler
                 ret.AddRange(de.InsertSlots[i].Compile());
         }
         // 判断条件
+        int judgeIdx = ret.Count;
         ret.AddRange(de.Slots[0].Compile());
         ret.Add(TokenEnum.JumpUnless);
         // On false, the operand 2 skips the Jump that follows, opcode and operand.

@@ -156,13 +156,15 @@ public class CompilerTests
             Print(G("s")),
             Reset(), Let(G("i"), N(5)), S(TokenEnum.DoWhile, Of(E(TokenEnum.Less, G("i"), N(3))), Acc(G("i")), Let(G("i"), E(TokenEnum.Add, G("i"), N(1)))),
             Print(G("s")),
+            Reset(), Let(G("i"), N(0)), S(TokenEnum.DoWhile, Of(E(TokenEnum.Less, G("i"), N(4))), Let(G("i"), E(TokenEnum.Add, G("i"), N(1))),
+                S(TokenEnum.If, Of(E(TokenEnum.Equal, E(TokenEnum.Modulus, G("i"), N(2)), N(0))), S(TokenEnum.Continue)), Acc(G("i"))), Print(G("s")),
             Reset(), S(TokenEnum.For, Of(G("i"), N(1), E(TokenEnum.LessEqual, G("i"), N(9)), N(1)),
                 S(TokenEnum.If, Of(E(TokenEnum.Equal, G("i"), N(2))), S(TokenEnum.Continue)),
                 S(TokenEnum.If, Of(E(TokenEnum.Equal, G("i"), N(4))), S(TokenEnum.Break)), Acc(G("i"))), Print(G("s")),
             Reset(), Let(G("i"), N(0)), S(TokenEnum.WhileDelay, Of(N(0)), Let(G("i"), E(TokenEnum.Add, G("i"), N(1))),
                 S(TokenEnum.If, Of(E(TokenEnum.Greater, G("i"), N(2))), S(TokenEnum.Break)), Acc(G("i"))), Print(G("s")),
             Print(T("end"))));
-        Assert.Equal("123\n123\n012\nxxx\n123\nempty\n012\n5\n13\n12\nend\n", output);
+        Assert.Equal("123\n123\n012\nxxx\n123\nempty\n012\n5\n13\n13\n12\nend\n", output);
         Assert.DoesNotContain("Err", PlayerRun.Errors);
     }
 
