@@ -70,8 +70,11 @@ public class EditorTests
     [Fact]
     public void NestAndClickEmptySlotForDefault()
     {
-        var output = EditorRun.Run(Program + "\nclick Drag3_If/Empty0\nclick 计算\ndrag Add Drag5_Let/Empty1\nclick Drag8_Add/Empty0\ntree");
+        var output = EditorRun.Run(Program + "\nclick Drag3_If/Empty0\nclick 计算\ndrag Add Drag5_Let/Empty1\nclick Drag8_Add/Empty0\n" +
+            "click 界面\ndrag CreateButton Drag2_Setup/Inserts/Insert5\nclick Drag10_CreateButton/Empty3\ntree");
         var tree = Trees(output)[0];
+        // CreateButton's fourth slot is its caption: a text.
+        Assert.Contains("Drag10_CreateButton #5 创建按钮\n      Empty0\n      Empty1\n      Empty2\n      Drag11_StringValue \n      Empty4\n", tree);
         Assert.Contains("Drag3_If #2 如果 那么\n      Drag7_Equal 等于\n        Empty0\n        Empty1\n", tree);
         Assert.Contains("Drag5_Let #4 让 等于\n        Empty0\n        Drag8_Add 加\n          Drag9_Value 0\n          Empty1\n", tree);
         NoErrors();
