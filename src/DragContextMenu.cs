@@ -64,6 +64,7 @@ public class DragContextMenu:MonoBehaviour
         // covers it.
         BackRect.anchoredPosition += new Vector2(Dis,DisY);
         BackRect.sizeDelta = DragManager.MainRect.sizeDelta;
+        BackRect.gameObject.SetActive(true);
         var MaxY = -5f;
         // Flags combine bitwise, so Break | Delete shows two items; each shown item sits 40 units
         // below the previous one, starting 5 below the top edge.

@@ -234,14 +234,16 @@ public class EditorTests
     public void FoldLineNumbersBreakpointAndTips()
     {
         var output = EditorRun.Run(Program + "\npoint CopyCom\nshow TipText\npoint Drag3_If\npoint Drag5_Let\nshow TipText\npoint 流程\nshow TipText\n" +
-            "click Drag3_If/Fold(Clone)\ntree\nclick Drag3_If/Fold(Clone)\nclick Drag4_Print right\ntree\n" + Band + "show BreakItem\nmouse 900,200\nclick right\nshow BreakItem\nclick DeleteItem\ntree");
+            "click Drag3_If/Fold(Clone)\ntree\nclick Drag3_If/Fold(Clone)\nclick Drag4_Print right\ntree\n" + Band + "show BreakItem\nmouse 900,200\nclick right\nshow BreakItem\nmouse 1100,400\nclick\nshow BreakItem\n" +
+            "mouse 900,200\nclick right\nclick DeleteItem\ntree");
         var trees = Trees(output).Select(Blocks).ToArray();
         Assert.Contains("Drag3_If #2 如果 那么 [folded]\n      Empty0\n", trees[0]);
         Assert.Contains("Drag4_Print #3 打印 [break]\n", trees[1]);
         Assert.Contains("TipText: <size=24>复制</size>", output);
         Assert.Contains("TipText: 给变量赋值", output);
         Assert.Contains("条件、循环、标签和跳转。", output);
-        Assert.Contains("BreakItem: (hidden)\nText: 断点\nText: 断点\n", output);
+        // Hidden, shown by the right click, hidden again by a click on the program area outside the menu.
+        Assert.Contains("BreakItem: (hidden)\nText: 断点\nText: 断点\nBreakItem: (hidden)\n", output);
         Assert.Contains("Drag2_Setup #1 程序开始\n", trees[2]);
         Assert.DoesNotContain("Drag4_Print", trees[2]);
         NoErrors();
