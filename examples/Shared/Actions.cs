@@ -137,8 +137,9 @@ public class Actions
                     return true;
                 }
                 var text = line.Substring(line.IndexOf(arg, parts[0].Length, StringComparison.Ordinal) + arg.Length).Trim();
-                field.text = text;
-                field.onEndEdit.Invoke(text);
+                // As Unity's event system does, an exception in a handler is logged and the actions go on.
+                try { field.text = text; field.onEndEdit.Invoke(text); }
+                catch (Exception e) { Debug.LogError(e); }
                 frame();
                 break;
             }
