@@ -360,11 +360,10 @@ public class MediaTests
         var output = PlayerRun.Start(start, Asm.Write(Path.Combine(start, "prog", "t.hpp"), "Value #21 1000 PrintLine End"));
         Assert.Equal(1, output.Split('\n').Count(l => l.StartsWith("[MessageBox] 汉语言图形化编程工具: ")));
         Assert.EndsWith("\n42\n", output);
-        var text = output.Replace("\r", "");
-        Assert.Contains("\\Plugins/m.txt\n第2行：无法加载None.dll文件。找不到该函数库文件。None.dll|X.Y\n", text);
+        Assert.Contains("\\Plugins/m.txt\n第2行：无法加载None.dll文件。找不到该函数库文件。None.dll|X.Y\n", output);
         Assert.Contains("\\Plugins/w.txt\n第2行：无法加载Plugin.dll中的ExamplePlugin.Nope类型。该类型的格式不正确。Plugin.dll|ExamplePlugin.Nope\n" +
-            "第3行：外部函数库的声明格式不正确。Plugin.dll\n", text);
-        Assert.Contains("\\Plugins/j.txt\n第2行：无法加载Junk.dll中的X.Y类型。找不到该类型。Junk.dll|X.Y\n", text);
-        Assert.Contains("\\Plugins/n.txt\n第4行：无法找到类型中指定名称的解释程序。\n", text);
+            "第3行：外部函数库的声明格式不正确。Plugin.dll\n", output);
+        Assert.Contains("\\Plugins/j.txt\n第2行：无法加载Junk.dll中的X.Y类型。找不到该类型。Junk.dll|X.Y\n", output);
+        Assert.Contains("\\Plugins/n.txt\n第4行：无法找到类型中指定名称的解释程序。\n", output);
     }
 }
