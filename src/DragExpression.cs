@@ -46,7 +46,7 @@ public class DragExecution : DragExpression
         }
         // Line 0 is registered but shows no number.
         LineNumber.text = l > 0 ? l.ToString() : "";
-        int ll = l > 0 ? l + 1 : -1;
+        int ll = l >= 0 ? l + 1 : -1;
         if (InsertSlots != null) foreach (DragExpression d in InsertSlots.Slots)
             {
                 ll = d.RefreshLine(ll);

@@ -29,8 +29,8 @@ public class DragSub: DragSolver
     // Line 0 and negative lines show no number.
     LineNumber.text = l > 0 ? l.ToString() : "";
     // Nested lines start one after the sub, e.g. sub at 5 numbers its first child 6; a
-    // non-positive line passes -1 down.
-    int subsl = l > 0 ? l + 1 : -1;
+    // negative line passes -1 down.
+    int subsl = l >= 0 ? l + 1 : -1;
     if (InsertSlots != null)
       foreach (var i in InsertSlots.Slots)
         subsl = i.RefreshLine(subsl);
