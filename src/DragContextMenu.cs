@@ -23,8 +23,7 @@ public class DragContextMenu:MonoBehaviour
 
         BackRect= (MenuEdge.Find("ContextBackRect") as RectTransform);
 
-        // Everything starts hidden; Show only ever activates items and never hides those left over
-        // from an earlier call.
+        // Everything starts hidden; Show shows the items its flags name and hides the others.
         BreakRect.gameObject.SetActive(false);
         CopyRect.gameObject.SetActive(false);
         DeleteRect.gameObject.SetActive(false);
@@ -74,18 +73,21 @@ public class DragContextMenu:MonoBehaviour
             BreakRect.gameObject.SetActive(true);
             MaxY -= 40;
         }
+        else BreakRect.gameObject.SetActive(false);
         if ((cf & ContextFlag.Copy) > 0)
         {
             CopyRect.anchoredPosition = new Vector2(5, MaxY);
             CopyRect.gameObject.SetActive(true);
             MaxY -= 40;
         }
+        else CopyRect.gameObject.SetActive(false);
         if ((cf & ContextFlag.Delete) > 0)
         {
             DeleteRect.anchoredPosition = new Vector2(5, MaxY);
             DeleteRect.gameObject.SetActive(true);
             MaxY -= 40;
         }
+        else DeleteRect.gameObject.SetActive(false);
         // Height is the stacked items plus a 5-unit margin: with all three flags MaxY ends at
         // -125, giving 160 by 130.
         MenuEdge.sizeDelta = new Vector2(160, -MaxY+5);
