@@ -187,35 +187,35 @@ public class Palette: DragSolver
 
   public void OnREdit()
   {
-    (Content as MColor).R = Mathf.Clamp(int.Parse(InputR.text), 0, 255);
+    // Empty or non-numeric text keeps the channel; UpdateColor writes its value back.
+    if (int.TryParse(InputR.text, out int r)) (Content as MColor).R = Mathf.Clamp(r, 0, 255);
     UpdateColor();
     UpdatePos();
   }
   public void OnGEdit()
   {
-    (Content as MColor).G = Mathf.Clamp(int.Parse(InputG.text), 0, 255);
+    if (int.TryParse(InputG.text, out int g)) (Content as MColor).G = Mathf.Clamp(g, 0, 255);
     UpdateColor();
     UpdatePos();
   }
   public void OnBEdit()
   {
-    (Content as MColor).B = Mathf.Clamp(int.Parse(InputB.text), 0, 255);
+    if (int.TryParse(InputB.text, out int b)) (Content as MColor).B = Mathf.Clamp(b, 0, 255);
     UpdateColor();
     UpdatePos();
   }
   public void OnAEdit()
   {
-    (Content as MColor).A = Mathf.Clamp(int.Parse(InputA.text), 0, 255);
+    if (int.TryParse(InputA.text, out int a)) (Content as MColor).A = Mathf.Clamp(a, 0, 255);
     UpdateColor();
     UpdatePos();
   }
   public void OnHSVEdit()
   {
     // HSV fields use the 0 to 240 range of the spectrum, not degrees or percent.
-    int h = Mathf.Clamp(int.Parse(InputH.text), 0, 240);
-    int s = Mathf.Clamp(int.Parse(InputS.text), 0, 240);
-    int v = Mathf.Clamp(int.Parse(InputV.text), 0, 240);
-    SetHSV(h, s, v);
+    // Empty or non-numeric text keeps the colour; UpdateColor writes the fields back.
+    if (int.TryParse(InputH.text, out int h) && int.TryParse(InputS.text, out int s) && int.TryParse(InputV.text, out int v))
+      SetHSV(Mathf.Clamp(h, 0, 240), Mathf.Clamp(s, 0, 240), Mathf.Clamp(v, 0, 240));
     UpdateColor();
     UpdatePos();
   }

@@ -209,13 +209,13 @@ public class EditorTests
     public void UndoRedoColourSteps()
     {
         // Each closing of the colour editor is one step; a later edit does not change an earlier one. A mistyped value
-        // is logged as Unity logs a handler's exception, and leaves its part of the colour unchanged.
+        // leaves its part of the colour unchanged.
         var output = EditorRun.Run("click 界面\ndrag Palette 900,300\nclick Drag3_Palette/ColorSample\ntype Drag3_Palette/PanelRect/InputG 7\nclick Drag3_Palette/BackRect\n" +
             "click Drag3_Palette/ColorSample\ntype Drag3_Palette/PanelRect/InputB 9\ntype Drag3_Palette/PanelRect/InputR abc\nclick Drag3_Palette/BackRect\n" +
             "tree\nclick UndoCom\nclick UndoCom\nclick RedoCom\ntree");
         Assert.EndsWith("\nDrag3_Palette 255,7,9,255\n", Trees(output)[0]);
         Assert.EndsWith("\nDrag3_Palette 255,7,255,255\n", Trees(output)[1]);
-        Assert.Contains("FormatException", EditorRun.Errors);
+        NoErrors();
     }
 
     [Fact]
