@@ -13,8 +13,8 @@ public class PictureRes : MonoBehaviour {
 	public Toggle Selector;
 
 	public void SetPicture(string filename) {
-		// Starts at 2x2 and is resized by LoadImage. When the file is missing or fails to load,
-		// the texture is never assigned and is not destroyed.
+		// Starts at 2x2 and is resized by LoadImage. When the file is missing or cannot be read,
+		// the texture is destroyed.
 		Texture2D t = new Texture2D(2, 2, TextureFormat.RGBA32, false);
 		try {
 			if (System.IO.File.Exists(filename)) {
@@ -23,10 +23,10 @@ public class PictureRes : MonoBehaviour {
 				byte[] bs = System.IO.File.ReadAllBytes(filename);
 				t.LoadImage(bs);
 				// Fits the image into a 100x90 box. For example, 200x100 gives a ratio of 2 and a
-				// size of 100x45. The threshold 1.1111 is 100/90.
+				// size of 100x50. The threshold 1.1111 is 100/90.
 				float tratio = (float)t.width / (float)t.height;
 				if (tratio > 1.1111f) {
-					rt.sizeDelta = new Vector2(100, 90/tratio);
+					rt.sizeDelta = new Vector2(100, 100/tratio);
 				} else {
 					rt.sizeDelta = new Vector2(100*tratio, 90);
 				}
@@ -34,8 +34,9 @@ public class PictureRes : MonoBehaviour {
 				this.Picture = t;
 				this.Thumb.texture = t;
 			}
+			else Destroy(t);
 		} catch (System.Exception) {
-			
+			Destroy(t);
 		}
 	}
 
