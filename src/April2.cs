@@ -690,6 +690,11 @@ public class April2 : MonoBehaviour
             {
                 openFile(StartPath + $"\\我的程序\\" + pathname);
             }
+            else
+            {
+                BasePath = StartPath + $"\\我的程序";
+                ProjectPath = BasePath;
+            }
         }
         else
         {

@@ -24,6 +24,8 @@ public class PlayerTests
         var start = PlayerRun.NewStart();
         Assert.Equal("", PlayerRun.Start(start, null));
         Assert.True(Directory.Exists(Path.Combine(start, "我的程序")));
+        File.WriteAllText(Path.Combine(start, "我的程序", "启动.txt"), "none.hpp");   // names no program: the panel shows 我的程序
+        Assert.EndsWith("\\我的程序\n", PlayerRun.Start(start, null, "click ProjectCom\nshow ProjectFolderText\n"));
         File.Copy(Hello, Path.Combine(start, "我的程序", "hello.hpp"));
         File.WriteAllText(Path.Combine(start, "我的程序", "启动.txt"), "hello.hpp");
         Assert.Equal(HelloOutput, PlayerRun.Start(start, null));
