@@ -2420,10 +2420,10 @@ public class Interpreter:DecemberAccess
 		var prm3=Pop();
 		var prm2=Pop();
 		var prm1=Pop();
-		var r=prm1.AsNumber;
-		var g=prm2.AsNumber;
-		var b=prm3.AsNumber;
-		var a=prm4.AsNumber;
+		var r=ReadValue(prm1).AsNumber;
+		var g=ReadValue(prm2).AsNumber;
+		var b=ReadValue(prm3).AsNumber;
+		var a=ReadValue(prm4).AsNumber;
 		Push(new MColor(r,g,b,a));
 	}
 	public void StringColor()

@@ -179,14 +179,15 @@ public class LanguageTests
             StringValue ""gone"" PrintLine  Value #0.05 Delay  Cls
             StringValue ""a"" Print  StringValue ""b"" PrintLine
             Value #255 Value #0 Value #0 Value #255 Group 4 StringValue ""red"" StringColor PrintLine
+            Value #255 Reference 0 Let  Value #0 Reference 0 Value #0 Reference 0 Palette StringValue ""g"" StringColor PrintLine
             Value #30 StringValue ""big"" StringSize PrintLine
             StringValue ""名字?"" Reference 0 Input
             StringValue ""["" Reference 0 StrAdd StringValue ""]"" StrAdd PrintLine
             StringValue ""again?"" Reference 1 Input
             StringValue ""["" Reference 1 StrAdd StringValue ""]"" StrAdd PrintLine
             End", "wait 20\nshow InputTip\ntype InputText 小明 Bob\nclick InputOK\nwait 10\nclick InputOK\nwait 10\nshow PrintText\n");
-        Assert.Equal("gone\nab\n<color=#FF0000FF>red</color>\n<size=30>big</size>\nInputTip: 名字?\n[小明 Bob]\n[]\n" +
-            "PrintText: ab\\n<color=#FF0000FF>red</color>\\n<size=30>big</size>\\n[小明 Bob]\\n[]\\n\n", output);
+        Assert.Equal("gone\nab\n<color=#FF0000FF>red</color>\n<color=#00FF00FF>g</color>\n<size=30>big</size>\nInputTip: 名字?\n[小明 Bob]\n[]\n" +
+            "PrintText: ab\\n<color=#FF0000FF>red</color>\\n<color=#00FF00FF>g</color>\\n<size=30>big</size>\\n[小明 Bob]\\n[]\\n\n", output);
     }
 
     [Fact]
