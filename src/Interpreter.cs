@@ -827,12 +827,12 @@ public class Interpreter:DecemberAccess
 		PrintText.text=PrintString;
 		PrintFitter.SetLayoutHorizontal();
 		PrintFitter.SetLayoutVertical();
-		while(PrintText.rectTransform.sizeDelta.y>ControlsRect.rect.height-20)
+		while(PrintString.Length>0&&PrintText.rectTransform.sizeDelta.y>ControlsRect.rect.height-20)
 		{
 			var i=PrintString.IndexOf('\n');
 			if(i==-1)
 			{
-				var j=PrintString.Length / 10;
+				var j=Math.Max(1,PrintString.Length / 10);
 				PrintString=PrintString.Substring(j);
 			}
 			else
@@ -867,12 +867,12 @@ public class Interpreter:DecemberAccess
 		PrintText.text=PrintString;
 		PrintFitter.SetLayoutHorizontal();
 		PrintFitter.SetLayoutVertical();
-		while(PrintText.rectTransform.sizeDelta.y>ControlsRect.rect.height-20)
+		while(PrintString.Length>0&&PrintText.rectTransform.sizeDelta.y>ControlsRect.rect.height-20)
 		{
 			var i=PrintString.IndexOf('\n');
 			if(i==-1)
 			{
-				var j=PrintString.Length / 10;
+				var j=Math.Max(1,PrintString.Length / 10);
 				PrintString=PrintString.Substring(j);
 			}
 			else
