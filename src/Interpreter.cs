@@ -3988,11 +3988,15 @@ public class Interpreter:DecemberAccess
 	}
 
 
-	internal static void SetText(string text)
+	internal static void SetText(string text, int tries = 10)
 	{
 		if (!OpenClipboard(default(IntPtr)))
 		{
-			SetText(text);
+			if (tries > 0)
+			{
+				System.Threading.Thread.Sleep(10);
+				SetText(text, tries - 1);
+			}
 			return;
 		}
 		EmptyClipboard();
