@@ -323,7 +323,10 @@ public class Interpreter:DecemberAccess
 			}
 			foreach(var v in AllResources)
 			{
-				UnityEngine.Object.Destroy(v.Value as GameObject);
+				if(!ReferenceEquals(v.Value,MP3Loader.Empty))
+				{
+					UnityEngine.Object.Destroy(v.Value as UnityEngine.Object);
+				}
 			}
 			AllResources.Clear();
 			Program.Clear();
@@ -1733,7 +1736,9 @@ public class Interpreter:DecemberAccess
 			}
 		}
 		catch(Exception)
-		{}
+		{
+			DragManager.MsgBox("无法写入"+n+"文件。","汉语言图形化编程工具",MsgBoxIcon.OK);
+		}
 	}
 
 	public void Tuple2()
