@@ -89,8 +89,9 @@ public class NovBuilder : MonoBehaviour
         AmBuilding = true;
         var s = Path.GetFileName(fn);
 
-        // A failed load gives null here, and reading model.Data below then throws.
+        // A failed load is replaced by an empty model, as in BuildModelAsync.
         var model = LoadModel(fn);
+        if (model == null) model = new NovModel();
 
         var basego = Instantiate(SrcLeaf, Scenario);
         basego.name = Path.GetFileNameWithoutExtension(fn);
@@ -133,6 +134,7 @@ public class NovBuilder : MonoBehaviour
         {
             var go = Instantiate(SrcModel, basego.transform);
             go.GetComponent<MeshFilter>().mesh = Mes;
+            AllMeshes.Add(Mes);
             /// 试验下世界位置。
             var min = Mes.bounds.min;
             var max = Mes.bounds.max;
@@ -155,9 +157,11 @@ public class NovBuilder : MonoBehaviour
         if (model.Data.Count > 0)
         {
             /// 到轴的最大距离是自身长宽高的一半
-            float mx = Mathf.Max(Mathf.Abs(xi - model.Axis.x), Mathf.Abs(xa - model.Axis.x));
-            float my = Mathf.Max(Mathf.Abs(yi - model.Axis.y), Mathf.Abs(ya - model.Axis.y));
-            float mz = Mathf.Max(Mathf.Abs(zi - model.Axis.z), Mathf.Abs(za - model.Axis.z));
+            // The file holds the vertices relative to the axis already (NovModel.Write), so the
+            // bounds are measured from the origin.
+            float mx = Mathf.Max(Mathf.Abs(xi), Mathf.Abs(xa));
+            float my = Mathf.Max(Mathf.Abs(yi), Mathf.Abs(ya));
+            float mz = Mathf.Max(Mathf.Abs(zi), Mathf.Abs(za));
             // Reports the largest distance from the axis along each dimension; this throws if
             // there are no subscribers.
             OnBuildComplete(new Vector3(mx, my, mz), fn);

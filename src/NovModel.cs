@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -22,7 +23,8 @@ public class NovModel
             var sb = new StringBuilder();
 
             int c = 0;
-            sb.AppendLine($"a:{Axis.x},{Axis.y},{Axis.z}");
+            // Numbers are written and read in the invariant culture, since ',' separates the fields.
+            sb.AppendLine(System.FormattableString.Invariant($"a:{Axis.x},{Axis.y},{Axis.z}"));
             sb.AppendLine($"d:{Data.Count}");
             // Starts at 5 although only 2 header lines are written, so Read attempts three reads
             // past the end; they return null and are skipped.
@@ -39,7 +41,7 @@ public class NovModel
                 for (int i = 0; i < data.Item2.vertexCount; i++)
                 {
                     // Positions are written relative to Axis, and Read does not add Axis back.
-                    sb.AppendLine($"v:{System.Math.Round( verts[i].x-Axis.x,3)},{System.Math.Round(verts[i].y - Axis.y,3)},{System.Math.Round(verts[i].z - Axis.z,3)},{System.Math.Round(normals[i].x,3)},{System.Math.Round(normals[i].y,3)},{System.Math.Round(normals[i].z,3)},{ System.Math.Round(uvs[i].x,2)},{ System.Math.Round(uvs[i].y,2)}");
+                    sb.AppendLine(System.FormattableString.Invariant($"v:{System.Math.Round( verts[i].x-Axis.x,3)},{System.Math.Round(verts[i].y - Axis.y,3)},{System.Math.Round(verts[i].z - Axis.z,3)},{System.Math.Round(normals[i].x,3)},{System.Math.Round(normals[i].y,3)},{System.Math.Round(normals[i].z,3)},{ System.Math.Round(uvs[i].x,2)},{ System.Math.Round(uvs[i].y,2)}"));
                     c++;
                 }
                 // Only submesh 0 is written.
@@ -86,7 +88,7 @@ public class NovModel
                 {
                     case 'a':
                         var fables = line.Substring(2).Split(',');
-                        novModel.Axis = new Vector3(float.Parse(fables[0]), float.Parse(fables[1]), float.Parse(fables[2]));
+                        novModel.Axis = new Vector3(float.Parse(fables[0], CultureInfo.InvariantCulture), float.Parse(fables[1], CultureInfo.InvariantCulture), float.Parse(fables[2], CultureInfo.InvariantCulture));
                         break;
                     case 'd':
                         // The mesh count is parsed only for validation, and the value is
@@ -106,9 +108,9 @@ public class NovModel
                         break;
                     case 'v':
                         var fabless = line.Substring(2).Split(',');
-                        var v = new Vector3(float.Parse(fabless[0]), float.Parse(fabless[1]), float.Parse(fabless[2]));
-                        var n = new Vector3(float.Parse(fabless[3]), float.Parse(fabless[4]), float.Parse(fabless[5]));
-                        var uv = new Vector2(float.Parse(fabless[6]), float.Parse(fabless[7]));
+                        var v = new Vector3(float.Parse(fabless[0], CultureInfo.InvariantCulture), float.Parse(fabless[1], CultureInfo.InvariantCulture), float.Parse(fabless[2], CultureInfo.InvariantCulture));
+                        var n = new Vector3(float.Parse(fabless[3], CultureInfo.InvariantCulture), float.Parse(fabless[4], CultureInfo.InvariantCulture), float.Parse(fabless[5], CultureInfo.InvariantCulture));
+                        var uv = new Vector2(float.Parse(fabless[6], CultureInfo.InvariantCulture), float.Parse(fabless[7], CultureInfo.InvariantCulture));
                         verts.Add(v);
                         normals.Add(n);
                         uvs.Add(uv);
@@ -142,8 +144,9 @@ public class NovModel
             }
             return novModel;
         }
-        catch (System.Exception)
+        catch (System.Exception e)
         {
+            Debug.Log(e.Message+" "+e.StackTrace);
             return null;
         }
     }

@@ -192,7 +192,8 @@ public class MediaTests
 
     /// <summary>
     /// Bodies from a .nvm model: position, rotation, move, attach/detach, scale; a body named like the model file is not
-    /// taken for a loaded model; a deleted body's position and axis read as 0,0,0.
+    /// taken for a loaded model; a deleted body's position and axis read as 0,0,0; a file that does not parse gives an
+    /// empty body and nothing else. The file's numbers read back under a decimal comma.
     /// </summary>
     [Fact]
     public void Bodies()
@@ -224,8 +225,21 @@ public class MediaTests
             StringValue ""a"" DeleteBody
             PushPos @r8 StringValue ""pv"" StringValue ""a"" GetBodyPosition CallSub r8:
             PushPos @r9 StringValue ""pv"" StringValue ""a"" Value #0 Value #0 Value #1 Tuple3 GetBodyAxis CallSub r9:
-            End" + PrintVector, "", ("box.nvm", Nvm));
-        Assert.Equal("1,2,3\n1,0,0\n1,0,0\n0,-1,0\n-1,0,9\n-1,0,9\n0,0,0\n0,0,0\n0,0,0\n", output);
+            StringValue ""d"" StringValue ""$PROG/bad.nvm"" Value #0 Value #0 Value #0 Tuple3 CreateBody
+            End" + PrintVector, "wait 30\nshow bad\n", ("box.nvm", Nvm), ("bad.nvm", new byte[] { 120 }));
+        Assert.Equal("1,2,3\n1,0,0\n1,0,0\n0,-1,0\n-1,0,9\n-1,0,9\n0,0,0\n0,0,0\n0,0,0\n[action] no object bad\n", output);
+        var culture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            var ms = new MemoryStream();
+            var w = new StreamWriter(ms);
+            new NovModel { Axis = new UnityEngine.Vector3(0.5f, 0, 0) }.Write(w);
+            w.Flush();
+            ms.Position = 0;
+            Assert.Equal(0.5f, NovModel.Read(new StreamReader(ms)).Axis.x);
+        }
+        finally { Thread.CurrentThread.CurrentCulture = culture; }
     }
 
     /// <summary>
