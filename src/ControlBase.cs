@@ -182,6 +182,8 @@ public class ControlBase : MonoBehaviour
     }
     public void RemoveMouseDownEvent(string subname)
     {
+        // A control that never had a mouse event set has no event list or trigger to remove from.
+        if (thisEvents == null) return;
         if (thisEvents.Contains((EventTriggerType.PointerDown, subname)))
         {
             thisEvents.Remove((EventTriggerType.PointerDown, subname));
@@ -190,6 +192,7 @@ public class ControlBase : MonoBehaviour
     }
     public void RemoveMouseUpEvent(string subname)
     {
+        if (thisEvents == null) return;
         if (thisEvents.Contains((EventTriggerType.PointerUp, subname)))
         {
             thisEvents.Remove((EventTriggerType.PointerUp, subname));
@@ -198,6 +201,7 @@ public class ControlBase : MonoBehaviour
     }
     public void RemoveMouseEnterEvent(string subname)
     {
+        if (thisEvents == null) return;
         if (thisEvents.Contains((EventTriggerType.PointerEnter, subname)))
         {
             thisEvents.Remove((EventTriggerType.PointerEnter, subname));
@@ -206,6 +210,7 @@ public class ControlBase : MonoBehaviour
     }
     public void RemoveMouseExitEvent(string subname)
     {
+        if (thisEvents == null) return;
         if (thisEvents.Contains((EventTriggerType.PointerExit, subname)))
         {
             thisEvents.Remove((EventTriggerType.PointerExit, subname));

@@ -95,6 +95,7 @@ Handle: [picture 3x2 RGBA(1.000, 1.000, 1.000, 1.000)]
             StringValue ""V"" Value #0.5 SetControlValue StringValue ""V"" StringValue ""onscroll"" HandleScroll
             Value #1 Delay StringValue ""B1"" ControlBringToFront
             Value #1 Delay StringValue ""B1"" ControlTakeToBack StringValue ""B2"" StringValue ""ondown"" CancelMouseDown
+            StringValue ""H"" StringValue ""onup"" CancelMouseUp
             End
             {Say("ondown", "down")}{Say("onup", "up")}{Say("onenter", "enter")}{Say("onexit", "exit")}
             sub:onscroll Sub Alloc 1 StringValue ""scroll "" LocalReference 0 StrAdd StringValue "" "" StrAdd
@@ -115,6 +116,7 @@ scroll V 0.6805556
 scroll V 0.736111164
 scroll V 0.7916667
 ", output);
+        Assert.DoesNotContain("Err:", PlayerRun.Errors); // H, which never had a mouse event, cancels one
     }
 
     [Fact]
