@@ -103,11 +103,10 @@ public class WorldCamera : MonoBehaviour {
 	public void SetThirdPerson(Vector3 t, float th, float ph, float rh) {
 		th = th*Mathf.PI/180.0f;
 		ph = ph*Mathf.PI/180.0f;
-		this.Position = t + new Vector3(Mathf.Cos(th)*Mathf.Cos(ph), Mathf.Sin(ph), Mathf.Sin(th)*Mathf.Cos(ph))*rh;
 		this.Target = t;
 
-		// ph is clamped here after Position is already built, so the clamp changes only the choice
-		// of UpDirect.
+		// ph is clamped before Position is built, as in the Phi setter, so the camera never passes
+		// over a pole.
 		if (ph <= -0.5f*Mathf.PI) {
 			ph = -0.5f*Mathf.PI;
 			this.UpDirect = new Vector3(Mathf.Cos(th), 0.0f, Mathf.Sin(th));
@@ -117,6 +116,7 @@ public class WorldCamera : MonoBehaviour {
 		} else {
 			this.UpDirect = Vector3.up;
 		}
+		this.Position = t + new Vector3(Mathf.Cos(th)*Mathf.Cos(ph), Mathf.Sin(ph), Mathf.Sin(th)*Mathf.Cos(ph))*rh;
 	}
 
 	public void Reset() {
@@ -158,8 +158,6 @@ public class WorldCamera : MonoBehaviour {
 		ptheta -= x;
 		pphi += y;
 
-		// pos uses the unclamped pphi, so the clamp below only picks the up vector.
-		Vector3 pos = new Vector3(Mathf.Cos(ptheta)*Mathf.Cos(pphi), Mathf.Sin(pphi), Mathf.Sin(ptheta)*Mathf.Cos(pphi)) * prho;
 		Vector3 up;
 		if (pphi <= -0.5f*Mathf.PI) {
 			pphi = -0.5f*Mathf.PI;
@@ -170,6 +168,8 @@ public class WorldCamera : MonoBehaviour {
 		} else {
 			up = Vector3.up;
 		}
+		// pos is built after the clamp, as in the Phi setter, so the view never turns over a pole.
+		Vector3 pos = new Vector3(Mathf.Cos(ptheta)*Mathf.Cos(pphi), Mathf.Sin(pphi), Mathf.Sin(ptheta)*Mathf.Cos(pphi)) * prho;
 		this.SetFirstPerson(Position, Position+pos, up);
 	}
 
@@ -216,9 +216,8 @@ public class WorldCamera : MonoBehaviour {
 	}
 	
 	void FixedUpdate () {
-		// This compares the screen size, not the panel size, yet the new texture takes the
-		// screen's dimensions.
-		Vector2Int size = new Vector2Int(Screen.width, Screen.height);
+		// The render texture follows the panel it is shown in, as in Start.
+		Vector2Int size = new Vector2Int((int)thisEdge.rect.width, (int)thisEdge.rect.height);
 		if (size != lastRes) {
 			lastRes = size;
 			this.OnResized(size);

@@ -244,7 +244,7 @@ public class MediaTests
 
     /// <summary>
     /// The camera: first person, its axis, world to screen and back, walking with W when allowed, third person around a
-    /// target that is not the origin.
+    /// target that is not the origin; turning the head up and third person both stop at the pole.
     /// </summary>
     [Fact]
     public void Camera()
@@ -259,12 +259,16 @@ public class MediaTests
             Value #2 AllowCameraWalk
             Value #1 Delay
             PushPos @r4 StringValue ""pv"" GetCameraPosition CallSub r4:
+            Value #2 AllowCameraHead Value #1 Delay
+            PushPos @r7 StringValue ""pv"" GetCameraTarget CallSub r7:
             Value #5 Value #0 Value #0 Tuple3 Value #90 Value #0 Value #10 SetCamera3P
             PushPos @r5 StringValue ""pv"" GetCameraPosition CallSub r5:
             PushPos @r6 StringValue ""pv"" GetCameraTarget CallSub r6:
             GetCameraView PrintLine
-            End" + PrintVector, "wait 20\nkey W\n");
-        Assert.Equal("0,20,-40\n0,0,1\n640,360\n0,0,1\n0,0,-8\n5,0,10\n5,0,0\n1.57079637,0,10\n", output);
+            Value #5 Value #0 Value #0 Tuple3 Value #90 Value #120 Value #10 SetCamera3P
+            PushPos @r8 StringValue ""pv"" GetCameraPosition CallSub r8:
+            End" + PrintVector, "wait 20\nkey W\nmouse 640,100\nwait 60\nmouse 640,700\n");
+        Assert.Equal("0,20,-40\n0,0,1\n640,360\n0,0,1\n0,0,-8\n0,10,-8\n5,0,10\n5,0,0\n1.57079637,0,10\n5,10,0\n", output);
     }
 
     /// <summary>
