@@ -41,6 +41,14 @@ public class NetControl : MonoBehaviour
         LocalAddress = null;
         EasyClient = null;
     }
+    /// <summary>
+    /// Unity sends this when the component is destroyed or play mode ends; the listener threads and their sockets go
+    /// with it, as on Reset.
+    /// </summary>
+    void OnDestroy()
+    {
+        Reset();
+    }
     public IPAddress LocalAddress;
     public UdpClient EasyClient;
     /// <summary>
