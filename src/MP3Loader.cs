@@ -154,9 +154,9 @@ public class MP3Loader
     public static AudioClip FromMp3Data(byte[] data)
     {
         // Load the data into a stream
-        var waveStream = new Mp3FileReader(new MemoryStream(data));
+        using var waveStream = new Mp3FileReader(new MemoryStream(data));
         // Convert the data in the stream to WAV format
-        var waveStreamPCM = WaveFormatConversionStream.CreatePcmStream(waveStream);
+        using var waveStreamPCM = WaveFormatConversionStream.CreatePcmStream(waveStream);
         // Rewrites the PCM data as an in-memory WAV so that the same header parser can be used for
         // both MP3 and WAV input.
         var chunk = AudioMemStream(waveStreamPCM).ToArray();
@@ -169,9 +169,9 @@ public class MP3Loader
     public static AudioClip FromMp3Stream(Stream s)
     {
         // Load the data into a stream
-        var waveStream = new Mp3FileReader(s);
+        using var waveStream = new Mp3FileReader(s);
         // Convert the data in the stream to WAV format
-        var waveStreamPCM = WaveFormatConversionStream.CreatePcmStream(waveStream);
+        using var waveStreamPCM = WaveFormatConversionStream.CreatePcmStream(waveStream);
         var chunk = AudioMemStream(waveStreamPCM).ToArray();
         var wav = new MP3Loader(chunk);
         var clip = AudioClip.Create("testSound", wav.SampleCount, 1, wav.Frequency, false);

@@ -29,6 +29,12 @@ public class ModelCamera : MonoBehaviour
         thisCanvas.texture = thisTarget;
     }
 
+    void OnDestroy()
+    {
+        // The render texture made in Start goes with the camera.
+        Destroy(thisTarget);
+    }
+
     void Update()
     {
         // Turns the model 10 degrees per second around Y.

@@ -37,16 +37,17 @@ public class NoteMaker
         for (var i = 0; i < samples.Length; i++)
         {
             float t = (float)i; // 振荡的时间段
-            // Each period carries only half a sine wave, so the wave stays non-negative; the
-            // factor of 20 goes far beyond the -1 to 1 sample range.
-            samples[i] = Mathf.Sin(t % ilen / ilen * 3.1416f) * 20;
+            // One whole sine wave per period, within the -1 to 1 sample range.
+            samples[i] = Mathf.Sin(t % ilen / ilen * 2 * 3.1416f);
         }
         audioClip.SetData(samples, 0);
         return audioClip;
     }
     public void PlayNote()
     {
-        UnityEngine.AudioSource.PlayClipAtPoint(MakeNote(),new Vector3(0,0,0));
+        // The fixed note is made once and kept in the library.
+        if (!NoteLibrary.ContainsKey(0)) NoteLibrary.Add(0, MakeNote());
+        UnityEngine.AudioSource.PlayClipAtPoint(NoteLibrary[0],new Vector3(0,0,0));
     }
     /// <summary>
     /// Octave, Pitch and Value all share their bytes with Result.

@@ -69,6 +69,7 @@ public class Picture: DragSolver
     {
       // On failure the content is emptied and a placeholder icon shown.
       Content = new MEmpty();
+      Destroy(tmpt2d);
       NameText.text = "图片资源\n未设置";
       ThumbImage.texture = DragManager.myResManager.PictureQuestion;
     }

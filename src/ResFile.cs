@@ -18,8 +18,8 @@ public static class ResFile
         {
             if (!Directory.Exists(target)) { Directory.CreateDirectory(target); }
             List<(string, byte[], long)> files = new List<(string, byte[], long)>();
-            FileStream fileStream = File.OpenRead(filename);
-            BinaryReader binaryReader = new BinaryReader(fileStream);
+            using FileStream fileStream = File.OpenRead(filename);
+            using BinaryReader binaryReader = new BinaryReader(fileStream);
 
             // Header layout per entry: length-prefixed name, a 16-byte MD5, then a 64-bit length.
             int FileCount = binaryReader.ReadInt32();
@@ -40,8 +40,8 @@ public static class ResFile
         }
         catch
         {
-            // Any failure, including a missing or truncated file, yields false, and the streams
-            // are left open in that case.
+            // Any failure, including a missing or truncated file, yields false; the using
+            // declarations close the streams in that case too.
             return false;
         }
     }
@@ -92,12 +92,12 @@ public static class ResFile
             Texture2D tex = new Texture2D(1, 1, UnityEngine.TextureFormat.ARGB32, false);
             try
             {
-                tex.LoadImage(bytes);
+                if (tex.LoadImage(bytes)) return tex;
             }
             catch { }
-            // Returned even if decoding threw, so a non-null texture does not prove the file was a
-            // valid image.
-            return tex;
+            // A file that does not decode as an image gives null, as a missing one does.
+            Object.Destroy(tex);
+            return null;
         }
         else
         {

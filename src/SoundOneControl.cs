@@ -52,9 +52,9 @@ public class SoundOneControl : ControlBase
     public System.Collections.IEnumerator PlayAsync()
     {
         Player.Play();
-        // The wait uses scaled game time for the clip length and does not stop while the program
-        // is paused, so destruction can come before a paused sound has finished.
-        yield return new WaitForSeconds(Content.length);
+        // Waits while the sound plays or is paused with the program: a paused source is not
+        // playing but keeps its time, which goes back to 0 when the clip ends.
+        while (Player.isPlaying || Player.time > 0) yield return null;
         CallToDestroy(Name);
     }
     public override void OnProgramPause()
