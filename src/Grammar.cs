@@ -330,8 +330,8 @@ public class Inscription
                 // 仅记录最外层
                 if (stackVar.Count == 1)
                 {
-                    // Reading index + 1 throws if the open bracket is the last node.
-                    s = nodes.Keys[index + 1];
+                    // Past the last node this reads 0; the bracket is then reported unclosed below.
+                    s = nodes.Keys.ElementAtOrDefault(index + 1);
                 }
             }
             else if (container.Operator == Symbol.LeftBrkt)
@@ -342,7 +342,7 @@ public class Inscription
                 if (stackVar.Count == 1)
                 {
                     // 集合分组和内容分组的起始点
-                    s = nodes.Keys[index + 1];
+                    s = nodes.Keys.ElementAtOrDefault(index + 1);
                     // 集合分组
                     if (index >= 1)
                     {
@@ -364,8 +364,8 @@ public class Inscription
                 // 仅记录最外层
                 if (stackVar.Count == 1)
                 {
-                    s = nodes.Keys[index + 1];
-                    c = nodes.Keys[index + 1];
+                    s = nodes.Keys.ElementAtOrDefault(index + 1);
+                    c = nodes.Keys.ElementAtOrDefault(index + 1);
                     groupComma.Clear();
                     groupComma.Add(c);
                 }
@@ -528,7 +528,7 @@ public class Inscription
                     groupComma.Remove(groupComma.Last());
                     groupComma.Add(prev);
                     index = lastKeyIndex;
-                    f = nodes.Keys[index + 1];
+                    f = nodes.Keys.ElementAtOrDefault(index + 1);
                     groupComma.Add(f);
                 }
             }

@@ -56,6 +56,10 @@ public class CompilerTests
     [InlineData("(1 + 2", "error")]
     [InlineData("1 2 +", "error")]
     [InlineData("", "error")]
+    [InlineData("1 + (", "error")]
+    [InlineData("a[", "error")]
+    [InlineData("{", "error")]
+    [InlineData("{1,", "error")]
     public void ExpressionPrecedenceAndErrors(string expr, string rpn)
     {
         Assert.Equal(rpn, Rpn(expr));
