@@ -724,8 +724,9 @@ public class Inscription
                 }
             }
         } while (again);
-        // prev is the key of the most recent reduction, or the range start if nothing reduced.
-        return prev;
+        // prev is the key of the most recent reduction, or the range start if nothing reduced; an
+        // operator left alone there, as in "-", is no value.
+        return nodes[prev].IsTerm ? prev : -1;
     }
     public void PrintNodes()
     {

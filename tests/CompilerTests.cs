@@ -60,6 +60,8 @@ public class CompilerTests
     [InlineData("a[", "error")]
     [InlineData("{", "error")]
     [InlineData("{1,", "error")]
+    [InlineData("-", "error")]
+    [InlineData("{-}", "error")]
     public void ExpressionPrecedenceAndErrors(string expr, string rpn)
     {
         Assert.Equal(rpn, Rpn(expr));
