@@ -478,7 +478,8 @@ public class Inscription
                         groupComma.Add(prev);
 
                         // 进行范围内处理并返回最终化简结果键
-                        int lastKeyIndex = nodes.Keys.IndexOf(s);
+                        // The group takes its first element's key; s is gone once that element reduced.
+                        int lastKeyIndex = nodes.Keys.IndexOf(groupComma[0]);
                         int lastKey = nodes.Keys[lastKeyIndex];
                         GTreeNode grNode = new GTreeNode(Symbol.Term, new MEmpty());
 

@@ -45,6 +45,7 @@ public class CompilerTests
     [InlineData("1  +  'a' + 22", "1 a Add 22 Add")]
     [InlineData("{1, -2, a}", "1 2 Negate a g3")]
     [InlineData("{1,2}+{3,4}", "1 2 g2 3 4 g2 Add")]
+    [InlineData("{1+2, 3}", "1 2 Add 3 g2")]
     [InlineData("a[-1] * 2", "a 1 Negate GroupItem 2 Multiply")]
     [InlineData("a[i+1]", "a i 1 Add GroupItem")]
     [InlineData("p <+> q <*> 2", "p q 2 MultiplyNV2 AddV2")]
