@@ -173,7 +173,7 @@ public class Inscription
             string value = m.Value.Substring(offset, m.Length - offlen);
             // Escaped quotes were swapped for placeholder characters before matching so they could
             // not end the match; they are restored here.
-            value = value.Replace(Quote, '"').Replace(SQuote, '\'');
+            value = value.Replace(Quote, '"').Replace(SQuote, '\'').Replace(CQuote, '`');
             IMemory variant;
             if (syb == Symbol.Value)
             {
