@@ -1347,15 +1347,16 @@ public static class Compiler
                         break;
                     case Symbol.LocalReference:
                         string lk = n.Value.AsString.ToLower();
-                        // This branch indexes AllLocalReferences[path] without checking that the
-                        // path exists. The Reference case below checks ContainsKey first.
-                        if (AllLocalReferences[path].ContainsKey(lk))
+                        if (AllLocalReferences.ContainsKey(path) && AllLocalReferences[path].ContainsKey(lk))
                         {
                             tmpfp.AddRange(LocalReference2(lk, path));
                             break;
                         }
                         else
+                        {
+                            bad = "没有变量【" + n.Value.AsString + "】。";
                             return false;
+                        }
                     case Symbol.GlobalReference:
                         string kk = n.Value.AsString.ToLower();
                         if (AllReferences.ContainsKey(kk))
@@ -1364,7 +1365,10 @@ public static class Compiler
                             break;
                         }
                         else
+                        {
+                            bad = "没有变量【" + n.Value.AsString + "】。";
                             return false;
+                        }
                     case Symbol.Reference:
                         string k = n.Value.AsString.ToLower();
                         if ((AllLocalReferences.ContainsKey(path) && AllLocalReferences[path].ContainsKey(k)))
@@ -1389,7 +1393,10 @@ public static class Compiler
                     default:
                         // 如果不是操作数就是运算符
                         if (!Inscription.SymbolToToken.ContainsKey(n.Operator))
+                        {
+                            bad = "不能计算【" + n.Operator + "】。";
                             return false;
+                        }
                         tmpfp.Add(Inscription.SymbolToToken[n.Operator]);
                         break;
                 }
@@ -1400,7 +1407,7 @@ public static class Compiler
         iscrip.Compile(frxs);
         Debug.Log(iscrip.Info);
         Debug.Log(iscrip.Result);
-        // A syntax error, or a name that is no variable, is a compile error of this line.
+        // A syntax error, a name that is no variable or a symbol with no opcode is a compile error of this line.
         if (iscrip.Result.Length > 0) bad = iscrip.Result.Trim();
         foreach (var node in iscrip.NodesResult.Values)
         {
