@@ -33,7 +33,7 @@ public class April2 : MonoBehaviour
     static public Text ProjectFolderText;
     static public RectTransform CanvasEdge;
     static public List<string> AllLibraryNames;
-    static public SortedList<long, int> AllOfLibraies;
+    static public SortedList<long, int> AllOfLibraries;
 
     static public UnityEvent<float> OpenReportEvent = new UnityEvent<float>();
     static public UnityEvent<bool> OpenCompleteEvent = new UnityEvent<bool>();
@@ -223,7 +223,7 @@ public class April2 : MonoBehaviour
         OpenCompleteEvent.RemoveAllListeners();
 
         OpenReportEvent.AddListener(OnOpenReport);
-        OpenCompleteEvent.AddListener(OnOnenComplete);
+        OpenCompleteEvent.AddListener(OnOpenComplete);
 
         FileProgressDialog.Show("正在打开图形化程序文件" + Path.GetFileName(myFilename), false);
 
@@ -313,7 +313,7 @@ public class April2 : MonoBehaviour
         FileProgressDialog.ShowProgress(p);
     }
 
-    public void OnOnenComplete(bool fin)
+    public void OnOpenComplete(bool fin)
     {
         FileProgressDialog.Hide();
         if (fin == true)
@@ -346,7 +346,7 @@ public class April2 : MonoBehaviour
             StopCoroutine(FileSub);
         }
 
-        OnOnenComplete(false);
+        OnOpenComplete(false);
     }
 
     void InitializeTerms()
@@ -399,7 +399,7 @@ public class April2 : MonoBehaviour
 
         StringBuilder sb;
         AllLibraryNames = new List<string>();
-        AllOfLibraies = new SortedList<long, int>();
+        AllOfLibraries = new SortedList<long, int>();
 
         AllTxts = System.IO.Directory.GetFiles(StartPath + "\\Plugins", "*.txt");
 
@@ -580,7 +580,7 @@ public class April2 : MonoBehaviour
                     OpenCompleteEvent.RemoveAllListeners();
 
                     OpenReportEvent.AddListener(OnOpenReport);
-                    OpenCompleteEvent.AddListener(OnOnenComplete);
+                    OpenCompleteEvent.AddListener(OnOpenComplete);
 
                     FileProgressDialog.Show("正在打开图形化程序文件：" + Path.GetFileName(myFilename), false);
 
@@ -668,7 +668,7 @@ public class April2 : MonoBehaviour
             OpenCompleteEvent.RemoveAllListeners();
 
             OpenReportEvent.AddListener(OnOpenReport);
-            OpenCompleteEvent.AddListener(OnOnenComplete);
+            OpenCompleteEvent.AddListener(OnOpenComplete);
 
             FileSub = OpenAsync(myFilename);
             StartCoroutine(FileSub);
@@ -732,11 +732,11 @@ public class April2 : MonoBehaviour
         // anything.
         if (style == 0)
         {
-            return (int)MsgBox(GetActiveWindow(), Text, Caption, (long)(/* MB_ICONINFORMATION */ 0x00000040L | /* MB_TASKMODAL */ 0x00002000L));
+            return MsgBox(GetActiveWindow(), Text, Caption, /* MB_ICONINFORMATION */ 0x00000040L | /* MB_TASKMODAL */ 0x00002000L);
         }
         else if (style == 1)
         {
-            return (int)MsgBox(GetActiveWindow(), Text, Caption, (long)(/* MB_ICONQUESTION */ 0x00000020L | /* MB_TASKMODAL */ 0x00002000L | /* MB_YESNO */ 0x00000004L));
+            return MsgBox(GetActiveWindow(), Text, Caption, /* MB_ICONQUESTION */ 0x00000020L | /* MB_TASKMODAL */ 0x00002000L | /* MB_YESNO */ 0x00000004L);
         }
 
         return 0;
