@@ -39,28 +39,28 @@ public class Han2ControlEvent : MonoBehaviour
     /// <summary>
     /// 处理控件MouseDown事件
     /// </summary>
-    public void AddMouseDownEvnent()
+    public void AddMouseDownEvent()
     {
         AddTriggersListener(EventTriggerType.PointerDown, OnControlMouseDown);
     }
     /// <summary>
     /// 处理控件MouseUp事件
     /// </summary>
-    public void AddMouseUpEvnent()
+    public void AddMouseUpEvent()
     {
         AddTriggersListener(EventTriggerType.PointerUp, OnControlMouseUp);
     }
     /// <summary>
     /// 处理控件MouseEnter事件
     /// </summary>
-    public void AddMouseEnterEvnent()
+    public void AddMouseEnterEvent()
     {
         AddTriggersListener(EventTriggerType.PointerEnter, OnControlMouseEnter);
     }
     /// <summary>
     /// 处理控件MouseExit事件
     /// </summary>
-    public void AddMouseExitEvnent()
+    public void AddMouseExitEvent()
     {
         AddTriggersListener(EventTriggerType.PointerExit, OnControlMouseExit);
     }
