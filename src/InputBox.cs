@@ -22,12 +22,12 @@ public class InputBox : MonoBehaviour
     /// Sets the interpreter busy flag and replaces any callback that is still pending; calling this
     /// before Start runs would dereference a null ThisInputBox.
     /// </summary>
-    public static void ShowInput(string Content,OnInputHandler Mathod)
+    public static void ShowInput(string Content,OnInputHandler Method)
     {
         DragManager.myInterpreter.AmBusy=true;
         ThisInputBox.BackBox.SetActive(true);
         ThisInputBox.TipText.text = Content;
-        OnInputFin = Mathod;
+        OnInputFin = Method;
         ThisInputBox.TextBox.text = "";
         IsOpen = true;
     }
