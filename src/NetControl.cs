@@ -150,35 +150,35 @@ public class NetControl : MonoBehaviour
         // holds when the lock is taken.
         while (myReceiveBuffer.Count > 0)
         {
-            (ushort,byte[]) pairr;
+            (ushort,byte[]) received;
             lock (myReceiveBuffer)
             {
-                pairr = myReceiveBuffer.Dequeue();
+                received = myReceiveBuffer.Dequeue();
             }
-            ushort port = pairr.Item1;
-            byte[] content = pairr.Item2;
+            ushort port = received.Item1;
+            byte[] content = received.Item2;
             if (MClient.ContainsKey(port))
             {
-                string thiseventsub = $"Net_{port}_Received";
+                string thisKeyword = $"Net_{port}_Received";
                 // While this event name is already marked as triggered, the message is discarded
                 // rather than kept for later.
-                if (!DragManager.myInterpreter.TriggeredEvents.ContainsKey(thiseventsub))
+                if (!DragManager.myInterpreter.TriggeredEvents.ContainsKey(thisKeyword))
                 {
                     if(port == myEasyPort)
                     {
                         // Shorter packets on the easy port are ignored.
                         if (content.Length >= 5)
                         {
-                            Number64 entryn = content[0];
-                            Number64 valn = BitConverter.ToInt32(content, 1);
-                            MGroup newv = new MGroup(entryn,valn);
+                            Number64 channel = content[0];
+                            Number64 value = BitConverter.ToInt32(content, 1);
+                            MGroup message = new MGroup(channel,value);
                             foreach(string subname in MClient[port].Item3)
                             {
                                 DragManager.myInterpreter.TaskIndices.Add(new CallThreadInfo(
                                 DragManager.myInterpreter.RunTime,
                                 DragManager.myInterpreter.AllEntries[subname],
-                                new List<IMemory> { newv },
-                                null, thiseventsub));
+                                new List<IMemory> { message },
+                                null, thisKeyword));
                             }
                         }
                     }
@@ -186,15 +186,15 @@ public class NetControl : MonoBehaviour
                     {
                         // On other ports every byte becomes one number, so a three-byte packet
                         // yields a group of three values.
-                        MGroup newv =
+                        MGroup message =
                         new MGroup(content.Select<byte, IMemory>(b => (Number64)b));
                         foreach (string subname in MClient[port].Item3)
                         {
                             DragManager.myInterpreter.TaskIndices.Add(new CallThreadInfo(
                             DragManager.myInterpreter.RunTime,
                             DragManager.myInterpreter.AllEntries[subname],
-                            new List<IMemory> { newv },
-                            null, thiseventsub));
+                            new List<IMemory> { message },
+                            null, thisKeyword));
                         }
                     }
                 }
