@@ -58,8 +58,8 @@ public class VScrollButtonControl : ControlBase
         if (!amSilence)
         {
             // The event key joins the control name and Scroll with a separator character.
-            string thiseventsub = $"{Name}úScroll";
-            if (!thisInterpreter.TriggeredEvents.ContainsKey(thiseventsub))
+            string thisKeyword = $"{Name}úScroll";
+            if (!thisInterpreter.TriggeredEvents.ContainsKey(thisKeyword))
             {
                 foreach (string subname in thisScrollEvents)
                 {
@@ -67,11 +67,11 @@ public class VScrollButtonControl : ControlBase
                     thisInterpreter.RunTime,
                     thisInterpreter.AllEntries[subname],
                     new List<IMemory> { new MString(Name) },
-                    null, thiseventsub));
+                    null, thisKeyword));
                 }
                 // Marked as triggered after queueing, so further scrolls are ignored until this
                 // key is removed from TriggeredEvents.
-                thisInterpreter.TriggeredEvents.Add(thiseventsub, 0);
+                thisInterpreter.TriggeredEvents.Add(thisKeyword, 0);
             }
         }
     }
