@@ -61,8 +61,8 @@ public class GridManager : MonoBehaviour
             var g = Instantiate(SrcGridToken0.gameObject, FrontEdge);
             var t = g.transform as RectTransform;
             var token = g.GetComponent<Text>();
-            token.text = ((float)x).ToString();
-            t.anchoredPosition = new Vector2((float)x, -rect.height);
+            token.text = x.ToString();
+            t.anchoredPosition = new Vector2(x, -rect.height);
             AllTokens.Add(token);
 
         }
@@ -71,8 +71,8 @@ public class GridManager : MonoBehaviour
             var g = Instantiate(SrcGridToken1.gameObject, FrontEdge);
             var t = g.transform as RectTransform;
             var token = g.GetComponent<Text>();
-            token.text = ((float)y).ToString();
-            t.anchoredPosition = new Vector2(0, -rect.height + (float)y);
+            token.text = y.ToString();
+            t.anchoredPosition = new Vector2(0, -rect.height + y);
             AllTokens.Add(token);
 
         }
@@ -104,10 +104,10 @@ public class GridManager : MonoBehaviour
     {
         FrontEdge = FrontGrid.transform as RectTransform;
         OnResized();
-        lastmp = Input.mousePosition;
+        lastMousePosition = Input.mousePosition;
     }
     Vector2Int lastRes;
-    Vector3 lastmp;
+    Vector3 lastMousePosition;
     // Update is called once per frame
     void Update()
     {
@@ -122,10 +122,10 @@ public class GridManager : MonoBehaviour
                 lastRes = rs;
                 OnResized();
             }
-            var cmp = Input.mousePosition;
-            // Skips rebuilding the text when the pointer has not moved, so the text from the
-            // previous frame stays on screen.
-            if (cmp == lastmp)
+            var mousePosition = Input.mousePosition;
+            // Skips rebuilding the text while the pointer is where it was at Start (lastMousePosition
+            // is not updated), so the text from the previous frame stays on screen.
+            if (mousePosition == lastMousePosition)
             {
                 return;
             }
@@ -137,15 +137,15 @@ public class GridManager : MonoBehaviour
                 {
                     if (RectTransformUtility.RectangleContainsScreenPoint(control.thisRect, Input.mousePosition))
                     {
-                        MStr.AppendLine($"{control.Name} 参考点:{control.PivotAbs} 位置:{control.Position}({(float)control.Position.x / Screen.width * 100f:0.0}%,{(float)control.Position.y / Screen.height * 100f:0.0}%)  尺寸:{control.Size}({control.Size.x/Screen.width*100f:0.0}%,{control.Size.y/Screen.height*100f:0.0}%) 旋转:{Mathf.RoundToInt(control.Rotation)}°");
+                        MStr.AppendLine($"{control.Name} 参考点:{control.PivotAbs} 位置:{control.Position}({control.Position.x / Screen.width * 100f:0.0}%,{control.Position.y / Screen.height * 100f:0.0}%)  尺寸:{control.Size}({control.Size.x/Screen.width*100f:0.0}%,{control.Size.y/Screen.height*100f:0.0}%) 旋转:{Mathf.RoundToInt(control.Rotation)}°");
                     }
                 }
             }
 
             var rect = FrontEdge.rect;
-            var x = (int)cmp.x;
+            var x = (int)mousePosition.x;
             // Flips Y so that 0 is the top edge; Input.mousePosition counts from the bottom.
-            var y = (int)(rect.height - cmp.y);
+            var y = (int)(rect.height - mousePosition.y);
             // Rounds to one decimal percent, for example x = 960 on a 1920 width gives 50.0.
             float rx = Mathf.Round((float)x / rect.width * 1000) / 10;
             float ry = Mathf.Round((float)y / rect.height * 1000) / 10;
