@@ -134,7 +134,7 @@ public class MP3Loader
         int value = 0;
         for (int i = 0; i < 4; i++)
         {
-            value |= ((int)bytes[offset + i]) << (i * 8);
+            value |= bytes[offset + i] << (i * 8);
         }
         return value;
     }
