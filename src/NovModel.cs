@@ -22,18 +22,18 @@ public class NovModel
         {
             var sb = new StringBuilder();
 
-            int c = 0;
+            int lineCount = 0;
             // Numbers are written and read in the invariant culture, since ',' separates the fields.
             sb.AppendLine(System.FormattableString.Invariant($"a:{Axis.x},{Axis.y},{Axis.z}"));
             sb.AppendLine($"d:{Data.Count}");
             // Starts at 5 although only 2 header lines are written, so Read attempts three reads
             // past the end; they return null and are skipped.
-            c = 5;
+            lineCount = 5;
             foreach (var data in Data)
             {
                 sb.AppendLine($"c:{data.Item1.r},{data.Item1.g},{data.Item1.b},{data.Item1.a}");
                 sb.AppendLine($"u:{data.Item2.vertexCount}");
-             c += 2;
+             lineCount += 2;
                 var verts = data.Item2.vertices;
                 var normals = data.Item2.normals;
                 var uvs = data.Item2.uv;
@@ -42,15 +42,15 @@ public class NovModel
                 {
                     // Positions are written relative to Axis, and Read does not add Axis back.
                     sb.AppendLine(System.FormattableString.Invariant($"v:{System.Math.Round( verts[i].x-Axis.x,3)},{System.Math.Round(verts[i].y - Axis.y,3)},{System.Math.Round(verts[i].z - Axis.z,3)},{System.Math.Round(normals[i].x,3)},{System.Math.Round(normals[i].y,3)},{System.Math.Round(normals[i].z,3)},{ System.Math.Round(uvs[i].x,2)},{ System.Math.Round(uvs[i].y,2)}"));
-                    c++;
+                    lineCount++;
                 }
                 // Only submesh 0 is written.
                 var tris = data.Item2.GetIndices(0);
                 sb.AppendLine($"j:{string.Join(",", tris)}");
-                c++;
+                lineCount++;
 
             }
-            sw.WriteLine(c);
+            sw.WriteLine(lineCount);
             sw.Write(sb.ToString());
             return true;
         }
@@ -87,8 +87,8 @@ public class NovModel
                 switch (line[0])
                 {
                     case 'a':
-                        var fables = line.Substring(2).Split(',');
-                        novModel.Axis = new Vector3(float.Parse(fables[0], CultureInfo.InvariantCulture), float.Parse(fables[1], CultureInfo.InvariantCulture), float.Parse(fables[2], CultureInfo.InvariantCulture));
+                        var axisParts = line.Substring(2).Split(',');
+                        novModel.Axis = new Vector3(float.Parse(axisParts[0], CultureInfo.InvariantCulture), float.Parse(axisParts[1], CultureInfo.InvariantCulture), float.Parse(axisParts[2], CultureInfo.InvariantCulture));
                         break;
                     case 'd':
                         // The mesh count is parsed only for validation, and the value is
@@ -96,8 +96,8 @@ public class NovModel
                         int.Parse(line.Substring(2));
                         break;
                     case 'c':
-                        var fabes = line.Substring(2).Split(',');
-                        color = new Color32(byte.Parse(fabes[0]), byte.Parse(fabes[1]), byte.Parse(fabes[2]), byte.Parse(fabes[3]));
+                        var colorParts = line.Substring(2).Split(',');
+                        color = new Color32(byte.Parse(colorParts[0]), byte.Parse(colorParts[1]), byte.Parse(colorParts[2]), byte.Parse(colorParts[3]));
                         break;
                     case 'u':
                         vc = int.Parse(line.Substring(2));
@@ -107,10 +107,10 @@ public class NovModel
                         mesh = new Mesh();
                         break;
                     case 'v':
-                        var fabless = line.Substring(2).Split(',');
-                        var v = new Vector3(float.Parse(fabless[0], CultureInfo.InvariantCulture), float.Parse(fabless[1], CultureInfo.InvariantCulture), float.Parse(fabless[2], CultureInfo.InvariantCulture));
-                        var n = new Vector3(float.Parse(fabless[3], CultureInfo.InvariantCulture), float.Parse(fabless[4], CultureInfo.InvariantCulture), float.Parse(fabless[5], CultureInfo.InvariantCulture));
-                        var uv = new Vector2(float.Parse(fabless[6], CultureInfo.InvariantCulture), float.Parse(fabless[7], CultureInfo.InvariantCulture));
+                        var vertexParts = line.Substring(2).Split(',');
+                        var v = new Vector3(float.Parse(vertexParts[0], CultureInfo.InvariantCulture), float.Parse(vertexParts[1], CultureInfo.InvariantCulture), float.Parse(vertexParts[2], CultureInfo.InvariantCulture));
+                        var n = new Vector3(float.Parse(vertexParts[3], CultureInfo.InvariantCulture), float.Parse(vertexParts[4], CultureInfo.InvariantCulture), float.Parse(vertexParts[5], CultureInfo.InvariantCulture));
+                        var uv = new Vector2(float.Parse(vertexParts[6], CultureInfo.InvariantCulture), float.Parse(vertexParts[7], CultureInfo.InvariantCulture));
                         verts.Add(v);
                         normals.Add(n);
                         uvs.Add(uv);
@@ -132,8 +132,8 @@ public class NovModel
                     case 'j':
                         // A j line completes the mesh and pairs it with the most recent c colour;
                         // a j without a preceding u throws, and Read returns null.
-                        var faples = line.Substring(2).Split(',').Select(int.Parse).ToArray();
-                        mesh.SetIndices(faples, MeshTopology.Triangles, 0);
+                        var indices = line.Substring(2).Split(',').Select(int.Parse).ToArray();
+                        mesh.SetIndices(indices, MeshTopology.Triangles, 0);
                         novModel.Data.Add((color, mesh));
 
                         break;
