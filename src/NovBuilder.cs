@@ -123,12 +123,12 @@ public class NovBuilder : MonoBehaviour
         if (model == null) model = new NovModel();
         var basego = Instantiate(SrcLeaf, Scenario);
         /// x,y,z离轴坐标系中心的最大距离
-        var xi=float.MaxValue;
-        var yi = float.MaxValue;
-        var zi = float.MaxValue;
-        var xa = float.MinValue;
-        var ya = float.MinValue;
-        var za = float.MinValue;
+        var minX=float.MaxValue;
+        var minY = float.MaxValue;
+        var minZ = float.MaxValue;
+        var maxX = float.MinValue;
+        var maxY = float.MinValue;
+        var maxZ = float.MinValue;
         basego.name = Path.GetFileNameWithoutExtension(fn);
         foreach (var (Color, Mes) in model.Data)
         {
@@ -138,12 +138,12 @@ public class NovBuilder : MonoBehaviour
             /// 试验下世界位置。
             var min = Mes.bounds.min;
             var max = Mes.bounds.max;
-            xi = Mathf.Min(min.x, xi);
-            yi = Mathf.Min(min.y, yi);
-            zi = Mathf.Min(min.z, zi);
-            xa = Mathf.Max(max.x, xa);
-            ya = Mathf.Max(max.y, ya);
-            za = Mathf.Max(max.z, za);
+            minX = Mathf.Min(min.x, minX);
+            minY = Mathf.Min(min.y, minY);
+            minZ = Mathf.Min(min.z, minZ);
+            maxX = Mathf.Max(max.x, maxX);
+            maxY = Mathf.Max(max.y, maxY);
+            maxZ = Mathf.Max(max.z, maxZ);
 
             if (!AllMaterials.ContainsKey(Color))
                 CreateMaterial(Color);
@@ -159,9 +159,9 @@ public class NovBuilder : MonoBehaviour
             /// 到轴的最大距离是自身长宽高的一半
             // The file holds the vertices relative to the axis already (NovModel.Write), so the
             // bounds are measured from the origin.
-            float mx = Mathf.Max(Mathf.Abs(xi), Mathf.Abs(xa));
-            float my = Mathf.Max(Mathf.Abs(yi), Mathf.Abs(ya));
-            float mz = Mathf.Max(Mathf.Abs(zi), Mathf.Abs(za));
+            float mx = Mathf.Max(Mathf.Abs(minX), Mathf.Abs(maxX));
+            float my = Mathf.Max(Mathf.Abs(minY), Mathf.Abs(maxY));
+            float mz = Mathf.Max(Mathf.Abs(minZ), Mathf.Abs(maxZ));
             // Reports the largest distance from the axis along each dimension; this throws if
             // there are no subscribers.
             OnBuildComplete(new Vector3(mx, my, mz), fn);
