@@ -33,12 +33,12 @@ public class NoteMaker
         float[] samples = new float[sampleRate * 2];
         float f = 261.63f; // 振荡频率
         // Samples per period at middle C: 44000 / 261.63 is about 168.2.
-        var ilen = sampleRate / f;
+        var samplesPerPeriod = sampleRate / f;
         for (var i = 0; i < samples.Length; i++)
         {
             float t = (float)i; // 振荡的时间段
             // One whole sine wave per period, within the -1 to 1 sample range.
-            samples[i] = Mathf.Sin(t % ilen / ilen * 2 * 3.1416f);
+            samples[i] = Mathf.Sin(t % samplesPerPeriod / samplesPerPeriod * 2 * 3.1416f);
         }
         audioClip.SetData(samples, 0);
         return audioClip;
