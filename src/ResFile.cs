@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class ResFile
 {
-    public static string InterpretorPath;
+    public static string InterpreterPath;
     public static string FilePath;
     public static string FileName;
 
@@ -62,11 +62,11 @@ public static class ResFile
             }
             catch { }
         }
-        if (bytes == null && InterpretorPath != null && File.Exists(InterpretorPath + "\\" + FileName + "_资源\\" + resfile))
+        if (bytes == null && InterpreterPath != null && File.Exists(InterpreterPath + "\\" + FileName + "_资源\\" + resfile))
         {
             try
             {
-                bytes = File.ReadAllBytes(InterpretorPath + "\\" + FileName + "_资源\\" + resfile);
+                bytes = File.ReadAllBytes(InterpreterPath + "\\" + FileName + "_资源\\" + resfile);
             }
             catch { }
         }
@@ -78,11 +78,11 @@ public static class ResFile
             }
             catch { }
         }
-        if (bytes == null && InterpretorPath != null && File.Exists(InterpretorPath + "\\共享资源\\" + resfile))
+        if (bytes == null && InterpreterPath != null && File.Exists(InterpreterPath + "\\共享资源\\" + resfile))
         {
             try
             {
-                bytes = File.ReadAllBytes(InterpretorPath + "\\共享资源\\" + resfile);
+                bytes = File.ReadAllBytes(InterpreterPath + "\\共享资源\\" + resfile);
             }
             catch { }
         }
@@ -126,17 +126,17 @@ public static class ResFile
             }
             catch { }
         }
-        if(InterpretorPath != null && File.Exists(InterpretorPath + "\\" + FileName + "_资源\\" + resfile))
+        if(InterpreterPath != null && File.Exists(InterpreterPath + "\\" + FileName + "_资源\\" + resfile))
         {
             try
             {
                 if (Path.GetExtension(resfile) == ".wav")
                 {
-                    return MP3Loader.FromWavFile(InterpretorPath + "\\" + FileName + "_资源\\" + resfile);
+                    return MP3Loader.FromWavFile(InterpreterPath + "\\" + FileName + "_资源\\" + resfile);
                 }
                 else if (Path.GetExtension(resfile) == ".mp3")
                 {
-                    return MP3Loader.FromMp3File(InterpretorPath + "\\" + FileName + "_资源\\" + resfile);
+                    return MP3Loader.FromMp3File(InterpreterPath + "\\" + FileName + "_资源\\" + resfile);
                 }
             }
             catch { }
@@ -156,17 +156,17 @@ public static class ResFile
             }
             catch { }
         }
-        if (InterpretorPath != null && File.Exists(InterpretorPath + "\\共享资源\\" + resfile))
+        if (InterpreterPath != null && File.Exists(InterpreterPath + "\\共享资源\\" + resfile))
         {
             try
             {
                 if (Path.GetExtension(resfile) == ".wav")
                 {
-                    return MP3Loader.FromWavFile(InterpretorPath + "\\共享资源\\" + resfile);
+                    return MP3Loader.FromWavFile(InterpreterPath + "\\共享资源\\" + resfile);
                 }
                 else if (Path.GetExtension(resfile) == ".mp3")
                 {
-                    return MP3Loader.FromMp3File(InterpretorPath + "\\共享资源\\" + resfile);
+                    return MP3Loader.FromMp3File(InterpreterPath + "\\共享资源\\" + resfile);
                 }
             }
             catch { }
@@ -184,17 +184,17 @@ public static class ResFile
         {
             return FilePath + "\\" + FileName + "_资源\\" + resfile;
         }
-        else if (InterpretorPath != null && File.Exists(InterpretorPath + "\\" + ResFile.FileName + "_资源\\" + resfile))
+        else if (InterpreterPath != null && File.Exists(InterpreterPath + "\\" + ResFile.FileName + "_资源\\" + resfile))
         {
-            return InterpretorPath + "\\" + ResFile.FileName + "_资源\\" + resfile;
+            return InterpreterPath + "\\" + ResFile.FileName + "_资源\\" + resfile;
         }
         else if (FilePath != null && File.Exists(FilePath + "\\共享资源\\" + resfile))
         {
             return FilePath + "\\共享资源\\" + resfile;
         }
-        else if (InterpretorPath != null && File.Exists(InterpretorPath + "\\共享资源\\" + resfile))
+        else if (InterpreterPath != null && File.Exists(InterpreterPath + "\\共享资源\\" + resfile))
         {
-            return InterpretorPath + "\\共享资源\\" + resfile;
+            return InterpreterPath + "\\共享资源\\" + resfile;
         }
         return "";
     }
