@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Xunit;
 
-/// <summary>The player's screen jobs (issue 5), each run through the player with the user's actions on its input.</summary>
+/// <summary>The player's screen jobs, each run through the player with the user's actions on its input.</summary>
 public class ScreenTests
 {
     const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAMAAAACCAYAAACddGYaAAAABGdBTUEAALGPC/xhBQAAAAFzUkdCAK7OHOkAAAAgY0hSTQAAeiYAAICEAAD6AAAAgOgAAHUwAADqYAAAOpgAABdwnLpRPAAAABBJREFUCJlj+M/A8J8BGwAALusB/0tddvcAAAAASUVORK5CYII=";
@@ -122,7 +122,7 @@ scroll V 0.7916667
     [Fact]
     public void KeysAndMouseRaiseEventsAndAnswerPolls()
     {
-        // The B handler is cancelled after a second: the second B runs nothing (S3: it ran twice).
+        // The B handler is cancelled after a second: the second B runs nothing (it ran twice).
         var output = PlayerRun.Program($@"
             {Label("L", 100, 100, 200, 40)}
             Value #97 StringValue ""onA"" HandleKeyDown Value #97 StringValue ""onAup"" HandleKeyUp
@@ -310,7 +310,7 @@ TipText: <size=24>停止</size>\n停止并关闭当前的程序。
     [Fact]
     public void AMissingControlNameChangesNothingAndReadsAsZero()
     {
-        // Every getter pushes one zero of its kind (S18: the rotation was a vector); setters and bindings do nothing.
+        // Every getter pushes one zero of its kind (the rotation was a vector); setters and bindings do nothing.
         var output = PlayerRun.Program($@"
             StringValue ""x"" {V(1, 1)} SetControlPosition StringValue ""x"" StringValue ""s"" HandleMouseDown
             StringValue ""x"" ControlHide StringValue ""x"" DeleteControl StringValue ""x"" StringValue ""t"" SetLabelText
@@ -324,7 +324,7 @@ TipText: <size=24>停止</size>\n停止并关闭当前的程序。
     public void PivotsMoveTheReferencePointAndKeepTheRectangle()
     {
         // L and L2 (100..300 x 100..200) keep their rectangle while the pivot moves to (150,125): by SetControlPivot
-        // (the y was flipped) and by MoveControlPivot (S19: it jumped to the offset). L3's pivot goes to its
+        // (the y was flipped) and by MoveControlPivot (it jumped to the offset). L3's pivot goes to its
         // lower-right corner, so its rectangle now ends at its position. Each line: is the mouse over L, L2, L3.
         var output = PlayerRun.Program($@"
             {Label("L", 100, 100, 200, 100)}{Label("L2", 100, 100, 200, 100)}{Label("L3", 100, 100, 100, 100)}
