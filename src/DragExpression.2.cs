@@ -91,10 +91,10 @@ public abstract class DragExpression : MonoBehaviour,
         {
             if (DragManager.UseDebug)
             {
-                if (DragManager.AllDragData[TokenIndex].Src.BaseTokenIndex == 3
-                    || DragManager.AllDragData[TokenIndex].Src.BaseTokenIndex == 34)
+                if (DragManager.AllDragData[TokenIndex].Src.BaseTokenIndex == TokenEnum.DragExecution
+                    || DragManager.AllDragData[TokenIndex].Src.BaseTokenIndex == TokenEnum.Sub)
                 {
-                    var all = new List<long> { 3, myLine };
+                    var all = new List<long> { TokenEnum.DragExecution, myLine };
                     all.AddRange(_compile(this));
                     return all;
                 }
@@ -104,10 +104,10 @@ public abstract class DragExpression : MonoBehaviour,
         var list = new List<long>();
         if (DragManager.UseDebug)
         {
-            if (DragManager.AllDragData[TokenIndex].Src.BaseTokenIndex == 3
-                || DragManager.AllDragData[TokenIndex].Src.BaseTokenIndex == 34)
+            if (DragManager.AllDragData[TokenIndex].Src.BaseTokenIndex == TokenEnum.DragExecution
+                || DragManager.AllDragData[TokenIndex].Src.BaseTokenIndex == TokenEnum.Sub)
             {
-                list.Add(3);
+                list.Add(TokenEnum.DragExecution);
                 list.Add(myLine);
             }
         }
@@ -133,7 +133,7 @@ public abstract class DragExpression : MonoBehaviour,
             for (int i = 0; i < Parent.InsertSlots.SlotCount-1; i++)
                 if (Parent.InsertSlots[i] == this)
                     for (int j = i+1; j < Parent.InsertSlots.SlotCount; j++)
-                        if(Parent.InsertSlots[j].TokenIndex != 30)
+                        if(Parent.InsertSlots[j].TokenIndex != TokenEnum.Rem)
                             return Parent.InsertSlots[j];
             return null;
         }
@@ -146,7 +146,7 @@ public abstract class DragExpression : MonoBehaviour,
             for (int i = 1; i < Parent.InsertSlots.InsertCount; i++)
                 if (Parent.InsertSlots[i] == this)
                     for (int j = i-1; j >= 0; j--)
-                        if(Parent.InsertSlots[j].TokenIndex != 30)
+                        if(Parent.InsertSlots[j].TokenIndex != TokenEnum.Rem)
                             return Parent.InsertSlots[j];
             return null;
         }
@@ -194,7 +194,7 @@ public abstract class DragExpression : MonoBehaviour,
 
         DragManager.CurrentFrom = DragOperateEnum.Free;   //默认源头是自由
 
-        if(drag.TokenIndex == 0)
+        if(drag.TokenIndex == TokenEnum.Empty)
         {
             if (drag.Parent != null)
                 drag = drag.Parent;
@@ -246,7 +246,7 @@ public abstract class DragExpression : MonoBehaviour,
                         DragManager.DragFromIndex = i;
         }
 
-        if (drag.isDragSrc && (drag.TokenIndex == 240 || drag.TokenIndex == 241))        //剪贴语句
+        if (drag.isDragSrc && (drag.TokenIndex == TokenEnum.Multi || drag.TokenIndex == TokenEnum.MultiSub))        //剪贴语句
         {
             drag.isDragSrc = false;
             DragManager.AllDrags.Add(drag);
@@ -344,7 +344,7 @@ public abstract class DragExpression : MonoBehaviour,
         }
         else//没有选中任何语句
         {
-            if (drag.Parent != null && drag.TokenIndex != 0 && !DragManager.AmCopying)               //0是Empty - 表示空槽
+            if (drag.Parent != null && drag.TokenIndex != TokenEnum.Empty && !DragManager.AmCopying)               //0是Empty - 表示空槽
             {
                 if (drag.isInInsert)                         //Drag not IsSelectedSelf but IsSelected
                 {
@@ -357,7 +357,7 @@ public abstract class DragExpression : MonoBehaviour,
                     DragManager.CurrentFrom = DragOperateEnum.Slot;
                 }
             }
-            if (drag.TokenIndex == 240 || drag.TokenIndex == 241)
+            if (drag.TokenIndex == TokenEnum.Multi || drag.TokenIndex == TokenEnum.MultiSub)
                 DragManager.CurrentFrom = DragOperateEnum.FreeMulti;
         }
 
@@ -382,7 +382,7 @@ public abstract class DragExpression : MonoBehaviour,
             drag = DraggedMulti;
         else
         {
-            if (drag.TokenIndex == 0 && drag.Parent != null)
+            if (drag.TokenIndex == TokenEnum.Empty && drag.Parent != null)
                 drag = drag.Parent;
             var ct = drag;
             do
@@ -513,7 +513,7 @@ public abstract class DragExpression : MonoBehaviour,
         }
         else
         {
-            if (drag.TokenIndex == 0 && drag.Parent != null)
+            if (drag.TokenIndex == TokenEnum.Empty && drag.Parent != null)
                 drag = drag.Parent;
             var ct = drag;
             do
@@ -540,7 +540,7 @@ public abstract class DragExpression : MonoBehaviour,
         string[] srcCodes = null;
         string multName = null;
         int codeMax = 0;
-        if (drag.TokenIndex == 240 || drag.TokenIndex == 241)
+        if (drag.TokenIndex == TokenEnum.Multi || drag.TokenIndex == TokenEnum.MultiSub)
         {
             if (DragManager.CurrentFrom == DragOperateEnum.Multi)
             {
@@ -713,8 +713,8 @@ public abstract class DragExpression : MonoBehaviour,
             var rect = insert.GetComponent<RectTransform>();
             if (insert.AmFolded == false && insert.gameObject.activeInHierarchy && insert.InsertParent.InsertType == BaseTokenIndex && RectTransformUtility.RectangleContainsScreenPoint(rect, eventData.position))
             {
-                        if (TokenIndex == 240
-                            || TokenIndex == 241 && InsertSlots.InsertCount > 0)      //拿超级模块来拆
+                        if (TokenIndex == TokenEnum.Multi
+                            || TokenIndex == TokenEnum.MultiSub && InsertSlots.InsertCount > 0)      //拿超级模块来拆
                         {
                             DragManager.UnpackMultiDrag(this as IMulti, insert.Parent, insert);
                             return 3;
@@ -735,7 +735,7 @@ public abstract class DragExpression : MonoBehaviour,
         ID = DragManager.DragID;
         Content = src.Content;
 
-        if(TokenIndex == 33)
+        if(TokenIndex == TokenEnum.Setup)
             canDrag = false; //基础组件不允许被拖动
 
         DragManager.AllDrags.Add(this);
@@ -779,7 +779,7 @@ public abstract class DragExpression : MonoBehaviour,
 
                 row.BasePosition = baseOffset;
                 float totalHeight = ComposeRow.TotalHeight(rows);
-                float maxWidth = InsertSlots.InsertType == 2 ? 50 : 200;
+                float maxWidth = InsertSlots.InsertType == TokenEnum.DragSolver ? 50 : 200;
 
                 if (!InsertSlots.AmFolded)
                 {
@@ -967,9 +967,9 @@ public abstract class DragExpression : MonoBehaviour,
             return;
 
         var tips = DragManager.AllDragData[TokenIndex].Tip;
-        if (tips.Length > 0 && TokenIndex != 0 ) 
+        if (tips.Length > 0 && TokenIndex != TokenEnum.Empty ) 
         {
-            if(isDragSrc || (TokenIndex != 4 && TokenIndex !=5))
+            if(isDragSrc || (TokenIndex != TokenEnum.Value && TokenIndex != TokenEnum.StringValue))
             {
                 ToolTipManager.myTipText.text = tips;
                 ToolTipManager.myTipContentText.text = tips;
@@ -1051,9 +1051,9 @@ public abstract class DragExpression : MonoBehaviour,
         }
         else if (Content is MString)
         {
-            if (TokenIndex == 6 || TokenIndex == 7
-                || TokenIndex == 60
-                || TokenIndex == 34 || TokenIndex == 37)
+            if (TokenIndex == TokenEnum.Reference || TokenIndex == TokenEnum.LocalReference
+                || TokenIndex == TokenEnum.Stopboard
+                || TokenIndex == TokenEnum.Sub || TokenIndex == TokenEnum.Function)
             {
                 ContentInput.text = Regex.Replace(ContentInput.text, @"[ ,.!?;""'/\\|，。、！？；“”‘’]", "");//不支持的文件名操作
             }
@@ -1072,13 +1072,13 @@ public abstract class DragExpression : MonoBehaviour,
         string path = "";
         while (current != null)
         {
-            if (current.TokenIndex == 34
-                || current.TokenIndex == 37)                   //Sub OR Func
+            if (current.TokenIndex == TokenEnum.Sub
+                || current.TokenIndex == TokenEnum.Function)                   //Sub OR Func
             {
                 return current.Content.AsString.ToLower();
             }
-            else if (current.TokenIndex == 33)
-                return "þSetup";
+            else if (current.TokenIndex == TokenEnum.Setup)
+                return SetupName;
             current = current.Parent;
         }
         return path;
@@ -1090,9 +1090,9 @@ public abstract class DragExpression : MonoBehaviour,
         StringBuilder sb = new StringBuilder();
         List<long> layers = new List<long> ()
         {
-            55,52,51,53,54,62,56,63
-            ,33,32
-            ,34,37
+            TokenEnum.While,TokenEnum.ForCount,TokenEnum.For,TokenEnum.ForBasic,TokenEnum.ForRange,TokenEnum.ForEach,TokenEnum.DoWhile,TokenEnum.WhileDelay
+            ,TokenEnum.Setup,TokenEnum.Subs
+            ,TokenEnum.Sub,TokenEnum.Function
         };
 
         while (current.Parent != null)
@@ -1112,7 +1112,7 @@ public abstract class DragExpression : MonoBehaviour,
         while (current.Parent != null)
         {
             current = current.Parent;
-            if (current.TokenIndex == 34)
+            if (current.TokenIndex == TokenEnum.Sub)
                 return true;
         }
         return false;
@@ -1123,7 +1123,7 @@ public abstract class DragExpression : MonoBehaviour,
         while (current.Parent != null)
         {
             current = current.Parent;
-            if (current.TokenIndex == 37)
+            if (current.TokenIndex == TokenEnum.Function)
                 return true;
         }
         return false;
@@ -1134,9 +1134,9 @@ public abstract class DragExpression : MonoBehaviour,
         while (current.Parent != null)
         {
             current = current.Parent;
-            if (current.TokenIndex == 51 || current.TokenIndex == 53
-                || current.TokenIndex == 52 || current.TokenIndex == 54
-                || current.TokenIndex == 62 || current.TokenIndex == 55 || current.TokenIndex == 56|| current.TokenIndex == 63
+            if (current.TokenIndex == TokenEnum.For || current.TokenIndex == TokenEnum.ForBasic
+                || current.TokenIndex == TokenEnum.ForCount || current.TokenIndex == TokenEnum.ForRange
+                || current.TokenIndex == TokenEnum.ForEach || current.TokenIndex == TokenEnum.While || current.TokenIndex == TokenEnum.DoWhile|| current.TokenIndex == TokenEnum.WhileDelay
                 )
                 return true;
         }
@@ -1323,7 +1323,7 @@ public abstract class DragExpression : MonoBehaviour,
                 {
                     //Create and Attach New Empty component
                     var type = SlotType(i);
-                    if (type == 6)
+                    if (type == TokenEnum.Reference)
                         Empties[i] = Instantiate(DragManager.EmptyRefSample as Empty, transform);
                     else
                         Empties[i] = Instantiate(DragManager.EmptyValueSample as Empty, transform);
@@ -1364,7 +1364,7 @@ public abstract class DragExpression : MonoBehaviour,
             Empties = new Empty[SlotCount];
             for (int i = 0; i < SlotCount; i++)
             {
-                if (Slots[i].TokenIndex == 0)
+                if (Slots[i].TokenIndex == TokenEnum.Empty)
                 {
                     Empties[i] = Slots[i] as Empty;
                     DragManager.AllEmpties.Add(Empties[i]);

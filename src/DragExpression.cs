@@ -12,8 +12,8 @@ public class DragAbsorber : DragExpression
 {
     public DragAbsorber()
     {
-        TokenIndex = 6;
-        BaseTokenIndex = 2;
+        TokenIndex = TokenEnum.Reference;
+        BaseTokenIndex = TokenEnum.DragSolver;
         isDragSrc = true;
         canDrag = true;
     }
@@ -27,8 +27,8 @@ public class DragExecution : DragExpression
 {
     public DragExecution()
     {
-        TokenIndex = 3;
-        BaseTokenIndex = 3;
+        TokenIndex = TokenEnum.DragExecution;
+        BaseTokenIndex = TokenEnum.DragExecution;
         isDragSrc = true;
         canDrag = true;
     }
@@ -78,8 +78,8 @@ public class DragEnumeration : DragSolver
 
     public DragEnumeration()
     {
-        TokenIndex = 4;
-        BaseTokenIndex = 2;
+        TokenIndex = TokenEnum.Value;
+        BaseTokenIndex = TokenEnum.DragSolver;
         isDragSrc = true;
         canDrag = true;
     }

@@ -181,7 +181,7 @@ public partial class DragManager : MonoBehaviour
             Templates.Add(BuildTemplate(AllDragData[p.Key], p.Value, holder.transform));
         foreach (DragExpression t in Templates)
             AllDragData[t.TokenIndex].Src = t;
-        AllDragData[0].Src = EmptyValueSample;
+        AllDragData[TokenEnum.Empty].Src = EmptyValueSample;
         BuildPalette();
         NewWorld();
 
@@ -446,7 +446,7 @@ public partial class DragManager : MonoBehaviour
         {
             if (cell == "Value" || cell == "Reference")
             {
-                var e = UnityEngine.Object.Instantiate(data.Slots[slot] == 6 ? EmptyRefSample : EmptyValueSample, go.transform);
+                var e = UnityEngine.Object.Instantiate(data.Slots[slot] == TokenEnum.Reference ? EmptyRefSample : EmptyValueSample, go.transform);
                 e.name = "Empty" + slot;
                 e.Parent = de;
                 ((Empty)e).defaultType = data.Slots[slot];
@@ -642,7 +642,7 @@ public partial class DragManager : MonoBehaviour
     /// <summary>Packs the blocks, in order, into a new Multi (240) or MultiSub (241), closed as a unit.</summary>
     public static DragExpression MakeMulti(List<DragExpression> drags, string name, bool isSub)
     {
-        DragExpression src = AllDragData[isSub ? 241 : 240].Src;
+        DragExpression src = AllDragData[isSub ? TokenEnum.MultiSub : TokenEnum.Multi].Src;
         DragExpression multi = NewBlock(src, MainRect);
         foreach (DragExpression de in drags)
             multi.InsertSlots.OnInsert(multi.InsertSlots.Inserts[multi.InsertSlots.SlotCount], de, false);
@@ -852,7 +852,7 @@ public partial class DragManager : MonoBehaviour
     /// <summary>A new world root (Subs) under MainField with its Setup block.</summary>
     static void NewWorld()
     {
-        DragExpression src = AllDragData[32].Src;
+        DragExpression src = AllDragData[TokenEnum.Subs].Src;
         myWorld = NewBlock(src, MainField.transform);
         myWorld.canDrag = false;
         myWorld.Position = new Vector2(40, -10);
@@ -889,9 +889,9 @@ public partial class DragManager : MonoBehaviour
         ClearProgram();
         myFilename = file;
         DragExpression[] roots = FromTexts(File.ReadAllText(file));
-        myWorld = roots.First(r => r.TokenIndex == 32);
+        myWorld = roots.First(r => r.TokenIndex == TokenEnum.Subs);
         myWorld.canDrag = false;
-        mySetup = myWorld.InsertSlots.Slots.First(s => s.TokenIndex == 33);
+        mySetup = myWorld.InsertSlots.Slots.First(s => s.TokenIndex == TokenEnum.Setup);
         UpdateLineNumbers();
         Operate.Clear();
         ListProject();

@@ -25,7 +25,7 @@ public struct DragText
         Data = new MEmpty();
         Folded = false;
         MultiName = "";
-        Index = 4;
+        Index = TokenEnum.Value;
         foreach (string word in words)
         {
             // Each word is "key:value"; unknown keys are skipped, and a repeated key overwrites

@@ -44,7 +44,7 @@ public class Subs : DragExpression
     public void Startup()
     {
         // Entry 33 of the drag data is the template used for the setup block.
-        DragExpression by_sample = DragManager.AllDragData[33].Src;
+        DragExpression by_sample = DragManager.AllDragData[TokenEnum.Setup].Src;
         DragExpression m = GameObject.Instantiate(by_sample, by_sample.transform.parent);
         m.OnCreate(by_sample, true);
         DragManager.mySetup = m;
