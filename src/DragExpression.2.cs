@@ -1060,9 +1060,7 @@ public abstract class DragExpression : MonoBehaviour,
             Content = new MString(ContentInput.text);
         }
 
-        IMemory dst = Content;
-
-        Operate.Do(new ChangeValue(this, src, dst));
+        Operate.Do(new ChangeValue(this, src, Content));
 
         AmSilence = false;
     }

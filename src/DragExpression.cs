@@ -150,8 +150,7 @@ public class DragEnumeration : DragSolver
         else
         {
             Content = v;
-            int ix = (int)Content.AsNumber;
-            dropdownList.value = ix;
+            dropdownList.value = (int)Content.AsNumber;
         }
         WithOperate = true;
     }

@@ -642,8 +642,7 @@ public partial class DragManager : MonoBehaviour
     /// <summary>Packs the blocks, in order, into a new Multi (240) or MultiSub (241), closed as a unit.</summary>
     public static DragExpression MakeMulti(List<DragExpression> drags, string name, bool isSub)
     {
-        DragExpression src = AllDragData[isSub ? TokenEnum.MultiSub : TokenEnum.Multi].Src;
-        DragExpression multi = NewBlock(src, MainRect);
+        DragExpression multi = NewBlock(AllDragData[isSub ? TokenEnum.MultiSub : TokenEnum.Multi].Src, MainRect);
         foreach (DragExpression de in drags)
             multi.InsertSlots.OnInsert(multi.InsertSlots.Inserts[multi.InsertSlots.SlotCount], de, false);
         SetMultiName(multi as IMulti, name);
@@ -852,8 +851,7 @@ public partial class DragManager : MonoBehaviour
     /// <summary>A new world root (Subs) under MainField with its Setup block.</summary>
     static void NewWorld()
     {
-        DragExpression src = AllDragData[TokenEnum.Subs].Src;
-        myWorld = NewBlock(src, MainField.transform);
+        myWorld = NewBlock(AllDragData[TokenEnum.Subs].Src, MainField.transform);
         myWorld.canDrag = false;
         myWorld.Position = new Vector2(40, -10);
         myWorld.Compose();
