@@ -160,7 +160,7 @@ public abstract class DragExpression : MonoBehaviour,
                 return true;
         return false;
     }
-    public bool IsAncestryOf(DragExpression de)
+    public bool IsAncestorOf(DragExpression de)
     {
         for (var Ance = de; Ance.Parent != null; Ance = Ance.Parent)
             if (Ance.Parent == this)

@@ -154,7 +154,7 @@ public class InsertGroup : MonoBehaviour
         if(DragManager.SelectedDrags != null && DragManager.SelectedDrags.Count > 0)
         {
             // A selection hidden inside the fold is cleared, since it can no longer be seen.
-            if (Parent.IsAncestryOf(DragManager.SelectedDrags[0]))
+            if (Parent.IsAncestorOf(DragManager.SelectedDrags[0]))
             {
                 DragManager.SetSelectDrags(null);
                 DragManager.SetHilight(null);
