@@ -66,7 +66,7 @@ public partial class DragManager : MonoBehaviour
     public static List<Empty> AllEmpties = new List<Empty>();
     public static List<InsertEmpty> AllInserts = new List<InsertEmpty>();
     public static int DragID;
-    public static int InserID;
+    public static int InsertID;
     #endregion
 
     #region Selection and clipboard
@@ -146,7 +146,7 @@ public partial class DragManager : MonoBehaviour
     {
         AllCatalog.Clear(); AllDrags.Clear(); AllEmpties.Clear(); AllInserts.Clear(); Templates.Clear();
         SelectedDrags.Clear(); AllClipboards.Clear(); DeleteClipComs.Clear(); ModuleFields.Clear();
-        DragID = InserID = 0;
+        DragID = InsertID = 0;
         AmDragging = MultiSelecting = AmDebugging = AmCopying = false;
         myFilename = null;
         MainEdge = (RectTransform)GameObject.Find("Canvas").transform;

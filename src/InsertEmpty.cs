@@ -18,8 +18,8 @@ public class InsertEmpty : MonoBehaviour, IPointerEnterHandler, IPointerExitHand
     /// block.
     /// </summary>
     internal void OnCreate(InsertGroup ig) {
-        DragManager.InserID++;
-        gameObject.name = $"Insert{DragManager.InserID}";
+        DragManager.InsertID++;
+        gameObject.name = $"Insert{DragManager.InsertID}";
         DragManager.AllInserts.Add(this);
         InsertParent = ig;
         Parent = ig.Parent;
