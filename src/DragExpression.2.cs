@@ -77,8 +77,8 @@ public abstract class DragExpression : MonoBehaviour,
 
     public virtual string Serial()
     {
-        var name = Content != null ? " v:" + Content.Serialize() : "";
-        return $"t:{TokenName}{name} x:{Shape.position.x} y:{Shape.position.y} d:{transform.name}";
+        var value = Content != null ? " v:" + Content.Serialize() : "";
+        return $"t:{TokenName}{value} x:{Shape.position.x} y:{Shape.position.y} d:{transform.name}";
     }
     /// <summary>
     /// 编译关系 => 可执行单元
@@ -155,15 +155,15 @@ public abstract class DragExpression : MonoBehaviour,
 
     public bool IsDescendentOf(DragExpression de)
     {
-        for (var orgin = this; orgin != null; orgin = orgin.Parent)
-            if (orgin == de)
+        for (var node = this; node != null; node = node.Parent)
+            if (node == de)
                 return true;
         return false;
     }
     public bool IsAncestorOf(DragExpression de)
     {
-        for (var Ance = de; Ance.Parent != null; Ance = Ance.Parent)
-            if (Ance.Parent == this)
+        for (var node = de; node.Parent != null; node = node.Parent)
+            if (node.Parent == this)
                 return true;
         return false;
     }
@@ -277,15 +277,15 @@ public abstract class DragExpression : MonoBehaviour,
             drag.isDragSrc = false;
             var srcName = drag.gameObject.name;                     //记录创建索引
             var holder = Instantiate(drag.gameObject, DragManager.ModuleField.transform, true);
-            var rend = holder.GetComponent<DragExpression>();
+            var newSrc = holder.GetComponent<DragExpression>();
             holder.SetActive(true);
             holder.name = srcName;
             
-            rend.Content = drag.Content;
-            rend.isDragSrc = true;                                  //产生新的源头
+            newSrc.Content = drag.Content;
+            newSrc.isDragSrc = true;                                //产生新的源头
             
             drag.transform.SetParent(DragManager.MainRect);         //拖动新生成的语句
-            drag.OnCreate(rend);
+            drag.OnCreate(newSrc);
             DragManager.CurrentFrom = DragOperateEnum.Create;
             
         }
@@ -504,7 +504,7 @@ public abstract class DragExpression : MonoBehaviour,
         if (DragManager.AmDebugging)
             return;
 
-        bool CanNotAttach = false;                                  //框没有碰到任何语句插槽, 常规情况
+        bool attached = false;                                      //框没有碰到任何语句插槽, 常规情况
         DragExpression drag = this;
         if (DraggedMulti != null)
         {                               //使用多选的时的归位方式
@@ -555,7 +555,7 @@ public abstract class DragExpression : MonoBehaviour,
         byte attach = drag.AttachDrag(eventData);
         if (attach > 0)
         {
-            CanNotAttach = true;
+            attached = true;
             if (attach == 1)
                 DragManager.CurrentTo = DragOperateEnum.Slot;
             else if (attach == 2 || attach == 3)
@@ -572,7 +572,7 @@ public abstract class DragExpression : MonoBehaviour,
                 )
                 DragManager.CurrentTo = DragOperateEnum.Delete;       //往左边按是删除
         }
-        else if(!CanNotAttach)
+        else if(!attached)
         {
             drag.RefreshLine(-1);
         }
@@ -936,11 +936,11 @@ public abstract class DragExpression : MonoBehaviour,
 
         public static float MaxWidth(List<ComposeRow> Totals)
         {
-            float maxWith = 0;
+            float maxWidth = 0;
             foreach (var row in Totals)
-                maxWith = Mathf.Max(row.TotalWidth(),maxWith);
-            maxWith += 20;
-            return maxWith;
+                maxWidth = Mathf.Max(row.TotalWidth(),maxWidth);
+            maxWidth += 20;
+            return maxWidth;
         }
     }
     //如果是as RectTransform  => 变换到其他画布失效   只使用Canvas空间
@@ -1012,20 +1012,20 @@ public abstract class DragExpression : MonoBehaviour,
 #if InputEndEdit
     int LengthPlus(string text)
     {
-        int num = 0;
+        int length = 0;
         foreach (var c in text)
         {
             if (Encoding.GetEncoding("GBK").GetBytes(new char[] { c }).Length == 1)
             {
-                num += 1;
+                length += 1;
             }
             else
             {
-                num += 2;
+                length += 2;
             }
         }
 
-        return num;
+        return length;
     }
 #endif
 
@@ -1243,19 +1243,19 @@ public abstract class DragExpression : MonoBehaviour,
                 if (de.Slots[i] != null)
                 {
                     var name = de.Slots[i].name;
-                    var copyShitde = copyde.transform.Find(name).GetComponent<DragExpression>();
-                    DeepGo(de.Slots[i], copyShitde);
-                    copyde.Slots[i] = copyShitde;
-                    copyShitde.Parent = copyde;
+                    var copyChild = copyde.transform.Find(name).GetComponent<DragExpression>();
+                    DeepGo(de.Slots[i], copyChild);
+                    copyde.Slots[i] = copyChild;
+                    copyChild.Parent = copyde;
                 }
                 else
                 {
                     string name = string.Format("Empty{0}", i);
-                    Empty copyShitde = copyde.transform.Find(name).GetComponent<Empty>();
-                    copyde.Empties[i] = copyShitde;
+                    Empty copyChild = copyde.transform.Find(name).GetComponent<Empty>();
+                    copyde.Empties[i] = copyChild;
                     copyde.Empties[i].defaultType = copyde.SlotType(i);
                     DragManager.AllEmpties.Add(copyde.Empties[i]);
-                    copyShitde.Parent = copyde;
+                    copyChild.Parent = copyde;
                 }
             }
 
@@ -1267,25 +1267,25 @@ public abstract class DragExpression : MonoBehaviour,
                 if (de.InsertSlots[i] != null)
                 {
                     var name = de.InsertSlots[i].name;
-                    var copyShitde = copyde.InsertSlots.transform.Find(name).GetComponent<DragExpression>();
-                    DeepGo(de.InsertSlots[i], copyShitde);
+                    var copyChild = copyde.InsertSlots.transform.Find(name).GetComponent<DragExpression>();
+                    DeepGo(de.InsertSlots[i], copyChild);
                     if (i < copyde.InsertSlots.SlotCount)
-                        copyde.InsertSlots.Slots[i] = copyShitde;
+                        copyde.InsertSlots.Slots[i] = copyChild;
                     else
-                        copyde.InsertSlots.Slots.Add(copyShitde);
-                    copyShitde.Parent = copyde;
+                        copyde.InsertSlots.Slots.Add(copyChild);
+                    copyChild.Parent = copyde;
                 }
             }
 
             for (int i = 0; i < de.InsertSlots.InsertCount; i++)
             {
                 var name = de.InsertSlots.Inserts[i].name;
-                var copyShitde = copyde.InsertSlots.transform.Find(name).GetComponent<InsertEmpty>();
+                var copyChild = copyde.InsertSlots.transform.Find(name).GetComponent<InsertEmpty>();
                 if (i < copyde.InsertSlots.InsertCount)
-                    copyde.InsertSlots.Inserts[i] = copyShitde;
+                    copyde.InsertSlots.Inserts[i] = copyChild;
                 else
-                    copyde.InsertSlots.Inserts.Add(copyShitde);
-                copyShitde.OnCreate(copyde.InsertSlots);
+                    copyde.InsertSlots.Inserts.Add(copyChild);
+                copyChild.OnCreate(copyde.InsertSlots);
             }
         }
 

@@ -46,12 +46,12 @@ public class DragExecution : DragExpression
         }
         // Line 0 is registered but shows no number.
         LineNumber.text = l > 0 ? l.ToString() : "";
-        int ll = l >= 0 ? l + 1 : -1;
+        int nextLine = l >= 0 ? l + 1 : -1;
         if (InsertSlots != null) foreach (DragExpression d in InsertSlots.Slots)
             {
-                ll = d.RefreshLine(ll);
+                nextLine = d.RefreshLine(nextLine);
             }
-        return ll;
+        return nextLine;
     }
 
 }
@@ -181,7 +181,7 @@ public class DragEnumeration : DragSolver
     public override void OnValueChanged()
     {
         // The old value is captured before Content changes, so the undo entry can restore it.
-        IMemory variant = Content;
+        IMemory oldValue = Content;
         Dropdown dropdownList = gameObject.GetComponentInChildren<Dropdown>();
         if (ValueList != null && ValueList.Count > 0)
         {
@@ -193,7 +193,7 @@ public class DragEnumeration : DragSolver
         }
         if (WithOperate)
         {
-            Operate.Do(new ChangeValue(this, variant, Content));
+            Operate.Do(new ChangeValue(this, oldValue, Content));
         }
     }
 }

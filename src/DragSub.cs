@@ -30,11 +30,11 @@ public class DragSub: DragSolver
     LineNumber.text = l > 0 ? l.ToString() : "";
     // Nested lines start one after the sub, e.g. sub at 5 numbers its first child 6; a
     // negative line passes -1 down.
-    int subsl = l >= 0 ? l + 1 : -1;
+    int nextLine = l >= 0 ? l + 1 : -1;
     if (InsertSlots != null)
       foreach (var i in InsertSlots.Slots)
-        subsl = i.RefreshLine(subsl);
-    return subsl;
+        nextLine = i.RefreshLine(nextLine);
+    return nextLine;
   }
 
 }

@@ -17,15 +17,15 @@ public class Subs : DragExpression
     public override int RefreshLine(int l)
 	{
         myLine = l;
-        int newl = myLine > 0 ? myLine : -1;
+        int nextLine = myLine > 0 ? myLine : -1;
         if(InsertSlots != null)
         {
             foreach (var item in InsertSlots.Slots)
             {
-                newl = item.RefreshLine(newl);
+                nextLine = item.RefreshLine(nextLine);
             }
         }
-        return newl;
+        return nextLine;
 	}
     /// <summary>
     /// Only empties the lists; the child objects are not destroyed, and the first gap is kept.
@@ -44,9 +44,9 @@ public class Subs : DragExpression
     public void Startup()
     {
         // Entry 33 of the drag data is the template used for the setup block.
-        DragExpression by_sample = DragManager.AllDragData[TokenEnum.Setup].Src;
-        DragExpression m = GameObject.Instantiate(by_sample, by_sample.transform.parent);
-        m.OnCreate(by_sample, true);
+        DragExpression setupSample = DragManager.AllDragData[TokenEnum.Setup].Src;
+        DragExpression m = GameObject.Instantiate(setupSample, setupSample.transform.parent);
+        m.OnCreate(setupSample, true);
         DragManager.mySetup = m;
         // Inserting at gap 0 puts the setup block first in the world.
         DragManager.myWorld.InsertSlots.OnInsert(DragManager.myWorld.InsertSlots.Inserts[0], m, true);
