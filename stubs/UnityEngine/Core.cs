@@ -79,11 +79,11 @@ namespace UnityEngine
             Collect(this, includeInactive, list);
             return list.ToArray();
         }
-        static void Collect<T>(GameObject g, bool inactive, List<T> list)
+        static void Collect<T>(GameObject g, bool includeInactive, List<T> list)
         {
-            if (!inactive && !g.activeInHierarchy) return;
+            if (!includeInactive && !g.activeInHierarchy) return;
             foreach (var c in g.comps) if (c is T t && !c.destroyed) list.Add(t);
-            foreach (var ch in g.transform.children) Collect(ch.go, inactive, list);
+            foreach (var ch in g.transform.children) Collect(ch.go, includeInactive, list);
         }
         public static GameObject Find(string name)
         {
