@@ -117,37 +117,37 @@ public class Inscription
             SymbolToToken = new Dictionary<Symbol, long>();
             // Maps each symbol to its numeric token; Negate, NegateV2 and NegateV3 appear only
             // here because they are produced by the parser, never typed.
-            SymbolToToken.Add(Symbol.Concat,130);
-            SymbolToToken.Add(Symbol.Add, 80);
-            SymbolToToken.Add(Symbol.Minus, 81);
-            SymbolToToken.Add(Symbol.Multiply, 82);
-            SymbolToToken.Add(Symbol.Devide, 83);
-            SymbolToToken.Add(Symbol.DevideInt, 87);
-            SymbolToToken.Add(Symbol.Modulus, 88);
-            SymbolToToken.Add(Symbol.Power, 89);
-            SymbolToToken.Add(Symbol.Negate, 86);
+            SymbolToToken.Add(Symbol.Concat, TokenEnum.StrAdd);
+            SymbolToToken.Add(Symbol.Add, TokenEnum.Add);
+            SymbolToToken.Add(Symbol.Minus, TokenEnum.Minus);
+            SymbolToToken.Add(Symbol.Multiply, TokenEnum.Multiply);
+            SymbolToToken.Add(Symbol.Devide, TokenEnum.Devide);
+            SymbolToToken.Add(Symbol.DevideInt, TokenEnum.DevideInt);
+            SymbolToToken.Add(Symbol.Modulus, TokenEnum.Modulus);
+            SymbolToToken.Add(Symbol.Power, TokenEnum.Power);
+            SymbolToToken.Add(Symbol.Negate, TokenEnum.Negate);
 
-            SymbolToToken.Add(Symbol.AddV2, 160);
-            SymbolToToken.Add(Symbol.MinusV2, 161);
-            SymbolToToken.Add(Symbol.MultiplyNV2, 162);
-            SymbolToToken.Add(Symbol.DevideNV2, 163);
-            SymbolToToken.Add(Symbol.MultiplyIV2, 168);
-            SymbolToToken.Add(Symbol.CrossV2, 167);
-            SymbolToToken.Add(Symbol.DotV2, 170);
-            SymbolToToken.Add(Symbol.LengthV2, 165);
-            SymbolToToken.Add(Symbol.NormalizeV2, 166);
-            SymbolToToken.Add(Symbol.NegateV2, 164);
+            SymbolToToken.Add(Symbol.AddV2, TokenEnum.V2Add);
+            SymbolToToken.Add(Symbol.MinusV2, TokenEnum.V2Minus);
+            SymbolToToken.Add(Symbol.MultiplyNV2, TokenEnum.V2MultiplyN);
+            SymbolToToken.Add(Symbol.DevideNV2, TokenEnum.V2DevideN);
+            SymbolToToken.Add(Symbol.MultiplyIV2, TokenEnum.V2MultiplyI);
+            SymbolToToken.Add(Symbol.CrossV2, TokenEnum.V2Cross);
+            SymbolToToken.Add(Symbol.DotV2, TokenEnum.V2Dot);
+            SymbolToToken.Add(Symbol.LengthV2, TokenEnum.V2Length);
+            SymbolToToken.Add(Symbol.NormalizeV2, TokenEnum.V2Normalize);
+            SymbolToToken.Add(Symbol.NegateV2, TokenEnum.V2Negate);
 
-            SymbolToToken.Add(Symbol.AddV3, 176);
-            SymbolToToken.Add(Symbol.MinusV3, 177);
-            SymbolToToken.Add(Symbol.MultiplyNV3, 178);
-            SymbolToToken.Add(Symbol.DevideNV3, 179);
-            SymbolToToken.Add(Symbol.CrossV3, 183);
-            SymbolToToken.Add(Symbol.DotV3, 184);
-            SymbolToToken.Add(Symbol.LengthV3, 181);
-            SymbolToToken.Add(Symbol.NormalizeV3, 182);
-            SymbolToToken.Add(Symbol.NegateV3, 180);
-            SymbolToToken.Add(Symbol.GroupItem, 23);
+            SymbolToToken.Add(Symbol.AddV3, TokenEnum.V3Add);
+            SymbolToToken.Add(Symbol.MinusV3, TokenEnum.V3Minus);
+            SymbolToToken.Add(Symbol.MultiplyNV3, TokenEnum.V3MultiplyN);
+            SymbolToToken.Add(Symbol.DevideNV3, TokenEnum.V3DevideN);
+            SymbolToToken.Add(Symbol.CrossV3, TokenEnum.V3Cross);
+            SymbolToToken.Add(Symbol.DotV3, TokenEnum.V3Dot);
+            SymbolToToken.Add(Symbol.LengthV3, TokenEnum.V3Length);
+            SymbolToToken.Add(Symbol.NormalizeV3, TokenEnum.V3Normalize);
+            SymbolToToken.Add(Symbol.NegateV3, TokenEnum.V3Negate);
+            SymbolToToken.Add(Symbol.GroupItem, TokenEnum.GroupItem);
 
         }
 
