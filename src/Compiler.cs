@@ -179,10 +179,10 @@ public static class Compiler
                 case CompileErrorEnum.EmptySlot:
                     str.AppendLine("第" + right.Item3 + "行：参数未设置。");
                     break;
-                case CompileErrorEnum.Undecleard_Sub:
+                case CompileErrorEnum.Undeclared_Sub:
                     str.AppendLine("第" + right.Item3 + "行：调用了未声明的子程序【" + right.Item2 + "】。");
                     break;
-                case CompileErrorEnum.Undecleard_Stop:
+                case CompileErrorEnum.Undeclared_Stop:
                     str.AppendLine("第" + right.Item3 + "行：跳转至未声明的路牌【" + right.Item2 + "】。");
                     break;
                 case CompileErrorEnum.Namesake_Stop_Stop:
@@ -223,16 +223,16 @@ public static class Compiler
                     str.AppendLine(FindLocalReferenceName(right.Item2, AllSubs[right.Item3].Item2));
                     str.AppendLine(FindSubName(right.Item2));
                     break;
-                case CompileErrorEnum.Unexpacted_Break:
+                case CompileErrorEnum.Unexpected_Break:
                     str.AppendLine("第" + right.Item3 + "行：【跳出循环】必须在循环中。");
                     break;
-                case CompileErrorEnum.Unexpacted_Continue:
+                case CompileErrorEnum.Unexpected_Continue:
                     str.AppendLine("第" + right.Item3 + "行：【继续下一次循环】必须在循环中。");
                     break;
-                case CompileErrorEnum.Unexpacted_Exitsub:
+                case CompileErrorEnum.Unexpected_Exitsub:
                     str.AppendLine("第" + right.Item3 + "行：【返回】必须在子程序，而不是函数子程序中。");
                     break;
-                case CompileErrorEnum.Unexpacted_Return:
+                case CompileErrorEnum.Unexpected_Return:
                     str.AppendLine("第" + right.Item3 + "行：【返回结果】必须在函数子程序，而不是子程序中。");
                     break;
                 case CompileErrorEnum.Unreachable_Goto:
@@ -351,11 +351,11 @@ public static class Compiler
             }
             if (de.TokenIndex == TokenEnum.ExitSub && de.WithinFunc())
             {
-                AllErrors.Add(new ValueTuple<CompileErrorEnum, string, string>(CompileErrorEnum.Unexpacted_Exitsub, "", de.Line.ToString()));
+                AllErrors.Add(new ValueTuple<CompileErrorEnum, string, string>(CompileErrorEnum.Unexpected_Exitsub, "", de.Line.ToString()));
             }
             if (de.TokenIndex == TokenEnum.ReturnValue && de.WithinSub())
             {
-                AllErrors.Add(new ValueTuple<CompileErrorEnum, string, string>(CompileErrorEnum.Unexpacted_Return, "", de.Line.ToString()));
+                AllErrors.Add(new ValueTuple<CompileErrorEnum, string, string>(CompileErrorEnum.Unexpected_Return, "", de.Line.ToString()));
             }
             if (de.TokenIndex == TokenEnum.Sub || de.TokenIndex == TokenEnum.Function)
             {
@@ -388,7 +388,7 @@ public static class Compiler
                 if (!AllStopboards.Values.Where(v => { bool same = v.Item1.ToLower() == sm; if (same) anystop = true; return same; })
                     .Any(v => { return cyc.EndsWith(v.Item2); }))
                 {
-                    if (!anystop) AllErrors.Add(new ValueTuple<CompileErrorEnum, string, string>(CompileErrorEnum.Undecleard_Stop, sm, de.Line.ToString()));
+                    if (!anystop) AllErrors.Add(new ValueTuple<CompileErrorEnum, string, string>(CompileErrorEnum.Undeclared_Stop, sm, de.Line.ToString()));
                     else if (anystop) AllErrors.Add(new ValueTuple<CompileErrorEnum, string, string>(CompileErrorEnum.Unreachable_Goto, sm, de.Line.ToString()));
                 }
             }
@@ -1274,7 +1274,7 @@ public static class Compiler
     {
         if (!de.WithinCycle())
         {
-            AllErrors.Add(new ValueTuple<CompileErrorEnum, string, string>(CompileErrorEnum.Unexpacted_Break, "", de.Line.ToString()));
+            AllErrors.Add(new ValueTuple<CompileErrorEnum, string, string>(CompileErrorEnum.Unexpected_Break, "", de.Line.ToString()));
         }
         List<long> ret = new List<long>();
         ret.Add(TokenEnum.Break);
@@ -1285,7 +1285,7 @@ public static class Compiler
     {
         if (!de.WithinCycle())
         {
-            AllErrors.Add(new ValueTuple<CompileErrorEnum, string, string>(CompileErrorEnum.Unexpacted_Continue, "", de.Line.ToString()));
+            AllErrors.Add(new ValueTuple<CompileErrorEnum, string, string>(CompileErrorEnum.Unexpected_Continue, "", de.Line.ToString()));
         }
         List<long> ret = new List<long>();
         ret.Add(TokenEnum.Continue);
