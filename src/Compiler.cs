@@ -58,20 +58,20 @@ public static class Compiler
         //追加所有子程序
         foreach (var item in AllSubPrograms)
         {
-            List<long> t = item.Value;
-            int wi = 0;
-            for (int j = 0; j < t.Count; j++)
+            List<long> fragment = item.Value;
+            int headerPos = 0;
+            for (int j = 0; j < fragment.Count; j++)
             {
-                if (t[j] == TokenEnum.Sub || t[j] == TokenEnum.Function)
+                if (fragment[j] == TokenEnum.Sub || fragment[j] == TokenEnum.Function)
                 {
-                    wi = j;
+                    headerPos = j;
                     break;
                 }
-                j += Width(t, j) - 1;
+                j += Width(fragment, j) - 1;
             }
             // AllProgram.Count is read before AddRange, so the entry is the fragment's offset plus
             // the position of its header opcode.
-            AllProgramEntries.Add(item.Key, AllProgram.Count + wi);
+            AllProgramEntries.Add(item.Key, AllProgram.Count + headerPos);
             AllProgram.AddRange(item.Value);
             //清除已经编译过的子程序
             AllSubPrograms[item.Key].Clear();
@@ -82,7 +82,7 @@ public static class Compiler
         {
             if (AllProgram[i] == TokenEnum.StopBoard)
             {
-                AllStopboardEntries[AllProgram[i + 1]] = (long)i;
+                AllStopboardEntries[AllProgram[i + 1]] = i;
             }
             i += Width(AllProgram, i) - 1;
         }
@@ -414,11 +414,11 @@ public static class Compiler
             }
             if (AllSubs.ContainsKey(rk)) AllErrors.Add(new ValueTuple<CompileErrorEnum, string, string>(CompileErrorEnum.Namesake_Ref_Sub, rk, ""));
         }
-        foreach (string path in AllSubs.Keys)
+        foreach (string subKey in AllSubs.Keys)
         {
-            foreach (string rk in AllLocalReferences.Keys)
+            foreach (string path in AllLocalReferences.Keys)
             {
-                if (AllLocalReferences[rk].ContainsKey(path)) AllErrors.Add(new ValueTuple<CompileErrorEnum, string, string>(CompileErrorEnum.Namesake_LocalRef_Sub, path, rk));
+                if (AllLocalReferences[path].ContainsKey(subKey)) AllErrors.Add(new ValueTuple<CompileErrorEnum, string, string>(CompileErrorEnum.Namesake_LocalRef_Sub, subKey, path));
             }
         }
         return ErrorString();
@@ -640,11 +640,11 @@ public static class Compiler
         // Inside literals a single backslash means a newline and a double backslash means a
         // literal backslash. "þ" is used as a temporary marker, so any "þ" already in the text
         // also comes out as a backslash.
-        string tmp = content.Replace("\\\\", "þ")
+        string text = content.Replace("\\\\", "þ")
             .Replace("\\", "\n")
             .Replace("þ", "\\");
         List<long> ret = new List<long>();
-        Number64[] data = Number64.EncodeUnicode(tmp);
+        Number64[] data = Number64.EncodeUnicode(text);
         ret.Add(TokenEnum.PushS);
         // The word count comes before the data so that scanners such as ReplaceBreakContinue can
         // skip the literal whole.
