@@ -1321,8 +1321,8 @@ public static class Compiler
     public static List<long> CalcExpress(DragExpression de)
     {
         // 将中缀表达式转换为程序段
-        var tmpfp = new List<long>();
-        string frxs = de.Content.AsString;
+        var code = new List<long>();
+        string expression = de.Content.AsString;
         string path = de.SubPath(), bad = "";
         bool GoNode(GTreeNode n)
         {
@@ -1340,16 +1340,16 @@ public static class Compiler
                 switch (n.Operator)
                 {
                     case Symbol.Value:
-                        tmpfp.AddRange(Value2(n.Value.AsNumber));
+                        code.AddRange(Value2(n.Value.AsNumber));
                         break;
                     case Symbol.Text:
-                        tmpfp.AddRange(StringValue2(n.Value.AsString));
+                        code.AddRange(StringValue2(n.Value.AsString));
                         break;
                     case Symbol.LocalReference:
                         string lk = n.Value.AsString.ToLower();
                         if (AllLocalReferences.ContainsKey(path) && AllLocalReferences[path].ContainsKey(lk))
                         {
-                            tmpfp.AddRange(LocalReference2(lk, path));
+                            code.AddRange(LocalReference2(lk, path));
                             break;
                         }
                         else
@@ -1361,7 +1361,7 @@ public static class Compiler
                         string kk = n.Value.AsString.ToLower();
                         if (AllReferences.ContainsKey(kk))
                         {
-                            tmpfp.AddRange(Reference2(kk));
+                            code.AddRange(Reference2(kk));
                             break;
                         }
                         else
@@ -1373,12 +1373,12 @@ public static class Compiler
                         string k = n.Value.AsString.ToLower();
                         if ((AllLocalReferences.ContainsKey(path) && AllLocalReferences[path].ContainsKey(k)))
                         {
-                            tmpfp.AddRange(LocalReference2(k, path));
+                            code.AddRange(LocalReference2(k, path));
                             break;
                         }
                         else if (AllReferences.ContainsKey(k))
                         {
-                            tmpfp.AddRange(Reference2(k));
+                            code.AddRange(Reference2(k));
                             break;
                         }
                         else
@@ -1387,8 +1387,8 @@ public static class Compiler
                             return false;
                         }
                     case Symbol.Group:
-                        tmpfp.Add(TokenEnum.MakeG);
-                        tmpfp.Add(n.Value.AsNumber.InternalData);
+                        code.Add(TokenEnum.MakeG);
+                        code.Add(n.Value.AsNumber.InternalData);
                         break;
                     default:
                         // 如果不是操作数就是运算符
@@ -1397,24 +1397,24 @@ public static class Compiler
                             bad = "不能计算【" + n.Operator + "】。";
                             return false;
                         }
-                        tmpfp.Add(Inscription.SymbolToToken[n.Operator]);
+                        code.Add(Inscription.SymbolToToken[n.Operator]);
                         break;
                 }
                 return true;
             }
         }
-        var iscrip = new Inscription();
-        iscrip.Compile(frxs);
-        Debug.Log(iscrip.Info);
-        Debug.Log(iscrip.Result);
+        var inscription = new Inscription();
+        inscription.Compile(expression);
+        Debug.Log(inscription.Info);
+        Debug.Log(inscription.Result);
         // A syntax error, a name that is no variable or a symbol with no opcode is a compile error of this line.
-        if (iscrip.Result.Length > 0) bad = iscrip.Result.Trim();
-        foreach (var node in iscrip.NodesResult.Values)
+        if (inscription.Result.Length > 0) bad = inscription.Result.Trim();
+        foreach (var node in inscription.NodesResult.Values)
         {
             if (bad.Length == 0) GoNode(node);
         }
         if (bad.Length > 0) AllErrors.Add(new ValueTuple<CompileErrorEnum, string, string>(CompileErrorEnum.Express_Error, bad, de.Line.ToString()));
-        return tmpfp;
+        return code;
     }
     public static List<long> Setup(DragExpression de)
     {
