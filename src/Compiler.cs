@@ -1191,7 +1191,7 @@ public static class Compiler
     {
         var ret = new List<long>();
         // 判TO条件
-        int clearTimerIdx = ret.Count;
+        int judgeIdx = ret.Count;
         ret.AddRange(de.Slots[0].Compile());
         // This loop has no exit test of its own; it leaves only through a Break or an outside
         // jump. Continue goes back to the Delay at the top.
@@ -1212,7 +1212,7 @@ public static class Compiler
         // 离体
         //确定离体地点
         int outIdx = ret.Count;
-        ReplaceBreakContinue(ret, outIdx, clearTimerIdx);
+        ReplaceBreakContinue(ret, outIdx, judgeIdx);
         return ret;
     }
     public static List<long> While(DragExpression de)
@@ -1294,18 +1294,18 @@ public static class Compiler
     }
     public static List<long> GotoStopboard(DragExpression de)
     {
-        string rn = de.SubPath() + "ú" + de.Content.AsString.ToLower();
+        string key = de.SubPath() + "ú" + de.Content.AsString.ToLower();
         List<long> ret = new List<long>();
         ret.Add(TokenEnum.GotoStopBoard);
-        ret.Add(AllStopboards.IndexOfKey(rn));
+        ret.Add(AllStopboards.IndexOfKey(key));
         return ret;
     }
     public static List<long> Stopboard(DragExpression de)
     {
-        string rn = de.SubPath() + "ú" + de.Content.AsString.ToLower();
+        string key = de.SubPath() + "ú" + de.Content.AsString.ToLower();
         List<long> ret = new List<long>();
         ret.Add(TokenEnum.StopBoard);
-        ret.Add(AllStopboards.IndexOfKey(rn));
+        ret.Add(AllStopboards.IndexOfKey(key));
         return ret;
     }
     public static List<long> Region(DragExpression de)
@@ -1514,13 +1514,13 @@ public static class Compiler
                 ret.AddRange(di.Compile());
             }
         }
-        int endsetupIdx = ret.Count;
+        int bodyEnd = ret.Count;
         for (int i = 0; i < ret.Count; i++)
         {
             if (ret[i] == TokenEnum.ExitSub)
             {
                 ret[i] = TokenEnum.Goto;
-                ret[i + 1] = endsetupIdx - i - 2;
+                ret[i + 1] = bodyEnd - i - 2;
             }
             i += Width(ret, i) - 1;
         }
@@ -1575,7 +1575,7 @@ public static class Compiler
                 ret.AddRange(di.Compile());
             }
         }
-        int endsetupIdx = ret.Count;
+        int bodyEnd = ret.Count;
         for (int i = 0; i < ret.Count; i++)
         {
             // In a function, ReturnValue plays the role ExitSub has in a sub. The value is already
@@ -1583,7 +1583,7 @@ public static class Compiler
             if (ret[i] == TokenEnum.ReturnValue)
             {
                 ret[i] = TokenEnum.Goto;
-                ret[i + 1] = endsetupIdx - i - 2;
+                ret[i + 1] = bodyEnd - i - 2;
             }
             i += Width(ret, i) - 1;
         }
@@ -1637,21 +1637,21 @@ public static class Compiler
     }
     public static List<long> ExitSub(DragExpression de)
     {
-        string rn = de.SubPath();
+        string path = de.SubPath();
         List<long> ret = new List<long>();
         ret.Add(TokenEnum.ExitSub);
         // Holds the AllSubs index only as a placeholder. Sub or Setup later rewrites this pair
         // into a Jump to the end of the body.
-        ret.Add(AllSubs.IndexOfKey(rn));
+        ret.Add(AllSubs.IndexOfKey(path));
         return ret;
     }
     public static List<long> Return(DragExpression de)
     {
-        string rn = de.SubPath();
+        string path = de.SubPath();
         List<long> ret = new List<long>();
         ret.AddRange(de.Slots[0].Compile());
         ret.Add(TokenEnum.ReturnValue);
-        ret.Add(AllSubs.IndexOfKey(rn));
+        ret.Add(AllSubs.IndexOfKey(path));
         return ret;
     }
     public static List<long> Select(DragExpression de)
@@ -1707,7 +1707,7 @@ public static class Compiler
         // value next to it. How PushRet combines them is left to the interpreter.
         ret.Add(TokenEnum.RefLocal);
         ret.Add(fvInt);
-        int jumptb = ret.Count;
+        int localIdx = ret.Count;
         ret.Add(TokenEnum.Local);
         ret.Add(0);
         ret.AddRange(de.Slots[1].Compile());
@@ -1719,7 +1719,7 @@ public static class Compiler
         ret.Add(TokenEnum.Index);
         // Sets the Local operand to the word count from its own operand through the Index opcode.
         // This matches the count CallFunction uses.
-        ret[jumptb + 1] = ret.Count - jumptb - 1;
+        ret[localIdx + 1] = ret.Count - localIdx - 1;
         ret.Add(TokenEnum.CallFunc);
         ret.Add(TokenEnum.PushRet);
         ret.Add(TokenEnum.RefLocal);
@@ -1767,11 +1767,11 @@ public static class Compiler
     }
     public static List<long> Align(DragExpression de)
     {
-        Number64 col = de.Content.AsNumber;
+        Number64 value = de.Content.AsNumber;
         List<long> ret = new List<long>();
         ret.Add(TokenEnum.PushN);
         // Pushes the number's internal form as Value2 does; the interpreter reads alignments by value.
-        ret.Add(col.InternalData);
+        ret.Add(value.InternalData);
         return ret;
 
     }
@@ -1793,10 +1793,10 @@ public static class Compiler
     }
     public static List<long> KeyIndex(DragExpression de)
     {
-        Number64 col = de.Content.AsNumber;
+        Number64 value = de.Content.AsNumber;
         List<long> ret = new List<long>();
         ret.Add(TokenEnum.PushN);
-        ret.Add(col.InternalData);
+        ret.Add(value.InternalData);
         return ret;
 
     }
@@ -1806,14 +1806,14 @@ public static class Compiler
     }
     public static List<long> V3Axis(DragExpression de)
     {
-        Vector3N64 col = de.Content.AsGroup.AsV3;
+        Vector3N64 axis = de.Content.AsGroup.AsV3;
         List<long> ret = new List<long>();
         ret.Add(TokenEnum.PushN);
-        ret.Add(col.X.InternalData);
+        ret.Add(axis.X.InternalData);
         ret.Add(TokenEnum.PushN);
-        ret.Add(col.Y.InternalData);
+        ret.Add(axis.Y.InternalData);
         ret.Add(TokenEnum.PushN);
-        ret.Add(col.Z.InternalData);
+        ret.Add(axis.Z.InternalData);
         // Builds a three-element group from X, Y and Z, pushed in that order.
         ret.Add(TokenEnum.MakeG);
         ret.Add(3);
