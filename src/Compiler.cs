@@ -429,26 +429,26 @@ public static class Compiler
     {
         var str = new StringBuilder();
         str.Append("全局变量【" + rn + "】在第");
-        int l = -1;
-        int cntw = 0;
+        int lastLine = -1;
+        int listed = 0;
         foreach (DragExpression sl in OverRun(DragManager.myWorld, TokenEnum.Reference))
         {
-            if (sl.Line != l && sl.Content.AsString.ToLower() == rn)
+            if (sl.Line != lastLine && sl.Content.AsString.ToLower() == rn)
             {
                 // At most six line numbers are listed, then "等" is added. Repeated entries on the
-                // same line are counted once, through the check against l.
-                if (cntw > 5)
+                // same line are counted once, through the check against lastLine.
+                if (listed > 5)
                 {
                     str.Append("等");
                     break;
                 }
-                if (cntw > 0) str.Append("、");
+                if (listed > 0) str.Append("、");
                 str.Append(sl.Line);
-                l = sl.Line;
-                cntw++;
+                lastLine = sl.Line;
+                listed++;
             }
         }
-        if (cntw > 0)
+        if (listed > 0)
         {
             str.Append("行出现过。");
             return str.ToString();
@@ -459,24 +459,24 @@ public static class Compiler
     {
         var str = new StringBuilder();
         str.Append("局部变量【" + rn + "】在第");
-        int l = -1;
-        int cntw = 0;
+        int lastLine = -1;
+        int listed = 0;
         foreach (DragExpression sl in OverRun(subde, TokenEnum.RefLocal))
         {
-            if (sl.Line != l && sl.Content.AsString.ToLower() == rn)
+            if (sl.Line != lastLine && sl.Content.AsString.ToLower() == rn)
             {
-                if (cntw > 5)
+                if (listed > 5)
                 {
                     str.Append("等");
                     break;
                 }
-                if (cntw > 0) str.Append("、");
+                if (listed > 0) str.Append("、");
                 str.Append(sl.Line);
-                l = sl.Line;
-                cntw++;
+                lastLine = sl.Line;
+                listed++;
             }
         }
-        if (cntw > 0)
+        if (listed > 0)
         {
             str.Append("行出现过。");
             return str.ToString();
@@ -487,24 +487,24 @@ public static class Compiler
     {
         var str = new StringBuilder();
         str.Append("路牌【" + rn + "】在第");
-        int l = -1;
-        int cntw = 0;
+        int lastLine = -1;
+        int listed = 0;
         foreach (DragExpression sl in OverRun(subde, TokenEnum.StopBoard))
         {
-            if (sl.Line != l && sl.Content.AsString.ToLower() == rn)
+            if (sl.Line != lastLine && sl.Content.AsString.ToLower() == rn)
             {
-                if (cntw > 5)
+                if (listed > 5)
                 {
                     str.Append("等");
                     break;
                 }
-                if (cntw > 0) str.Append("、");
+                if (listed > 0) str.Append("、");
                 str.Append(sl.Line);
-                l = sl.Line;
-                cntw++;
+                lastLine = sl.Line;
+                listed++;
             }
         }
-        if (cntw > 0)
+        if (listed > 0)
         {
             str.Append("行出现过。");
             return str.ToString();
@@ -515,24 +515,24 @@ public static class Compiler
     {
         var str = new StringBuilder();
         str.Append("子程序【" + rn + "】在第");
-        int l = -1;
-        int cntw = 0;
+        int lastLine = -1;
+        int listed = 0;
         foreach (DragExpression sl in OverRun(DragManager.myWorld, TokenEnum.Sub, TokenEnum.Function))
         {
-            if (sl.Line != l && sl.Content.AsString.ToLower() == rn)
+            if (sl.Line != lastLine && sl.Content.AsString.ToLower() == rn)
             {
-                if (cntw > 5)
+                if (listed > 5)
                 {
                     str.Append("等");
                     break;
                 }
-                if (cntw > 0) str.Append("、");
+                if (listed > 0) str.Append("、");
                 str.Append(sl.Line);
-                l = sl.Line;
-                cntw++;
+                lastLine = sl.Line;
+                listed++;
             }
         }
-        if (cntw > 0)
+        if (listed > 0)
         {
             str.Append("行出现过。");
             return str.ToString();
