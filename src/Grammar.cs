@@ -161,7 +161,7 @@ public class Inscription
     /// characters are overwritten with Compiled so later passes cannot match them again. Keys stay
     /// unique because earlier passes have already masked these spans.
     /// </summary>
-    public string CompileAndReplace(string src, string pattern, Symbol syb, int offset, int offlen)
+    public string CompileAndReplace(string src, string pattern, Symbol symbol, int offset, int offlen)
     {
         MatchCollection matches = Regex.Matches(src, pattern);
         char[] dest = src.ToCharArray();
@@ -175,7 +175,7 @@ public class Inscription
             // not end the match; they are restored here.
             value = value.Replace(Quote, '"').Replace(SQuote, '\'').Replace(CQuote, '`');
             IMemory variant;
-            if (syb == Symbol.Value)
+            if (symbol == Symbol.Value)
             {
                 variant = Number64.Parse(value);
             }
@@ -185,7 +185,7 @@ public class Inscription
             }
             // SortedList.Add throws on a duplicate position, so two passes must never create a
             // node at the same index.
-            nodes.Add(m.Index, new GTreeNode(syb, variant));
+            nodes.Add(m.Index, new GTreeNode(symbol, variant));
 
             for (int i = 0; i < m.Length; i++)
             {
@@ -268,10 +268,10 @@ public class Inscription
         UnityEngine.Debug.Log(src3);
 
         // An empty expression has no nodes and is a syntax error.
-        int lastadd = nodes.Count == 0 ? -1 : GoGrammar(nodes.Keys.First(), nodes.Keys.Last());
+        int rootKey = nodes.Count == 0 ? -1 : GoGrammar(nodes.Keys.First(), nodes.Keys.Last());
         // A full reduction leaves exactly one node; any leftover node means operands or operators
         // did not pair up.
-        if (nodes.Count > 1 || lastadd == -1) resultSB.AppendLine("有语法错误。");
+        if (nodes.Count > 1 || rootKey == -1) resultSB.AppendLine("有语法错误。");
 
         PrintNodes();
 
@@ -301,10 +301,9 @@ public class Inscription
 
         int index = startIndex;
 
-        int s = 0;
-        int e = 0;
+        int innerStart = 0;
+        int innerEnd = 0;
         int c = 0;
-        int f = 0;
         // 记录下当前最新的准备化简的内容
         int prev = nodes.Keys[startIndex];
 
@@ -331,7 +330,7 @@ public class Inscription
                 if (stackVar.Count == 1)
                 {
                     // Past the last node this reads 0; the bracket is then reported unclosed below.
-                    s = nodes.Keys.ElementAtOrDefault(index + 1);
+                    innerStart = nodes.Keys.ElementAtOrDefault(index + 1);
                 }
             }
             else if (container.Operator == Symbol.LeftBrkt)
@@ -342,7 +341,7 @@ public class Inscription
                 if (stackVar.Count == 1)
                 {
                     // 集合分组和内容分组的起始点
-                    s = nodes.Keys.ElementAtOrDefault(index + 1);
+                    innerStart = nodes.Keys.ElementAtOrDefault(index + 1);
                     // 集合分组
                     if (index >= 1)
                     {
@@ -364,7 +363,7 @@ public class Inscription
                 // 仅记录最外层
                 if (stackVar.Count == 1)
                 {
-                    s = nodes.Keys.ElementAtOrDefault(index + 1);
+                    innerStart = nodes.Keys.ElementAtOrDefault(index + 1);
                     c = nodes.Keys.ElementAtOrDefault(index + 1);
                     groupComma.Clear();
                     groupComma.Add(c);
@@ -377,7 +376,7 @@ public class Inscription
                     // 处理最外层
                     if (stackVar.Count == 1)
                     {
-                        e = nodes.Keys[index - 1];
+                        innerEnd = nodes.Keys[index - 1];
                         // 修正当前的循环值
                         // 删除左右括号
                         nodes.Remove(nodes.Keys[index]);
@@ -386,7 +385,7 @@ public class Inscription
                         int lastSetKeyIndex = nodes.Keys.IndexOf(c);
                         int lastSetKey = nodes.Keys[lastSetKeyIndex];
                         // 进行整数序号分组合并
-                        int lastFormula = GoGrammar(s, e);
+                        int lastFormula = GoGrammar(innerStart, innerEnd);
                         GTreeNode grItemsNode = new GTreeNode(Symbol.Term, new MEmpty());
                         if (lastFormula == -1)
                         {
@@ -429,15 +428,15 @@ public class Inscription
                     // 处理最外层
                     if (stackVar.Count == 1)
                     {
-                        e = nodes.Keys[index - 1];
+                        innerEnd = nodes.Keys[index - 1];
                         // 修正当前的循环值
                         // 删除左右括号
                         nodes.Remove(nodes.Keys[index]);
                         nodes.Remove(stackVar[0].Item1);
 
-                        int lastKeyIndex = nodes.Keys.IndexOf(s);
+                        int lastKeyIndex = nodes.Keys.IndexOf(innerStart);
                         // 进行范围内处理并返回最终化简结果键
-                        prev = GoGrammar(s, e);
+                        prev = GoGrammar(innerStart, innerEnd);
                         if (prev == -1)
                         {
                             resultSB.AppendLine("小括号里缺少内容。");
@@ -461,14 +460,14 @@ public class Inscription
                     // 处理最外层
                     if (stackVar.Count == 1)
                     {
-                        e = nodes.Keys[index - 1];
+                        innerEnd = nodes.Keys[index - 1];
                         // 修正当前的循环值
                         // 删除左右括号
                         nodes.Remove(nodes.Keys[index]);
                         nodes.Remove(stackVar[0].Item1);
                         // The last element runs from the key after the latest comma to just before
                         // the closing brace.
-                        prev = GoGrammar(groupComma.Last(), e);
+                        prev = GoGrammar(groupComma.Last(), innerEnd);
                         if (prev == -1)
                         {
                             resultSB.AppendLine("大括号里缺少内容。");
@@ -478,7 +477,7 @@ public class Inscription
                         groupComma.Add(prev);
 
                         // 进行范围内处理并返回最终化简结果键
-                        // The group takes its first element's key; s is gone once that element reduced.
+                        // The group takes its first element's key; innerStart is gone once that element reduced.
                         int lastKeyIndex = nodes.Keys.IndexOf(groupComma[0]);
                         int lastKey = nodes.Keys[lastKeyIndex];
                         GTreeNode grNode = new GTreeNode(Symbol.Term, new MEmpty());
@@ -512,7 +511,7 @@ public class Inscription
                 {
                     // Each comma closes one element. The element is reduced now and its key is
                     // kept, and the next element starts at the key after the comma.
-                    e = nodes.Keys[index - 1];
+                    innerEnd = nodes.Keys[index - 1];
                     // 修正当前的循环值
                     // 删除左右括号
                     nodes.Remove(nodes.Keys[index]);
@@ -520,7 +519,7 @@ public class Inscription
 
                     // 进行范围内处理并返回最终化简结果键
                     int lastKeyIndex = nodes.Keys.IndexOf(groupComma.Last());
-                    prev = GoGrammar(groupComma.Last(), e);
+                    prev = GoGrammar(groupComma.Last(), innerEnd);
                     if (prev == -1)
                     {
                         resultSB.AppendLine("大括号里缺少内容。");
@@ -529,8 +528,7 @@ public class Inscription
                     groupComma.Remove(groupComma.Last());
                     groupComma.Add(prev);
                     index = lastKeyIndex;
-                    f = nodes.Keys.ElementAtOrDefault(index + 1);
-                    groupComma.Add(f);
+                    groupComma.Add(nodes.Keys.ElementAtOrDefault(index + 1));
                 }
             }
 
