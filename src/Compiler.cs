@@ -937,8 +937,7 @@ public static class Compiler
         // 离体
         //确定离体地点
         ret[unlessIdx + 1] = (ret.Count - unlessIdx - 2);
-        int outIdx = ret.Count;
-        ReplaceBreakContinue(ret, outIdx, stepLoc);
+        ReplaceBreakContinue(ret, ret.Count, stepLoc);
         return ret;
     }
     public static List<long> ForBasic(DragExpression de)
@@ -985,8 +984,7 @@ public static class Compiler
         // 离体
         //确定离体地点
         ret[unlessIdx + 1] = (ret.Count - unlessIdx - 2);
-        int outIdx = ret.Count;
-        ReplaceBreakContinue(ret, outIdx, stepLoc);
+        ReplaceBreakContinue(ret, ret.Count, stepLoc);
         return ret;
     }
     public static List<long> ForRange(DragExpression de)
@@ -1032,8 +1030,7 @@ public static class Compiler
         // 离体
         //确定离体地点
         ret[unlessIdx + 1] = (ret.Count - unlessIdx - 2);
-        int outIdx = ret.Count;
-        ReplaceBreakContinue(ret, outIdx, stepLoc);
+        ReplaceBreakContinue(ret, ret.Count, stepLoc);
         return ret;
     }
     public static List<long> ForCount(DragExpression de)
@@ -1094,8 +1091,7 @@ public static class Compiler
         // 离体
         //确定离体地点
         ret[unlessIdx + 1] = (ret.Count - unlessIdx - 2);
-        int outIdx = ret.Count;
-        ReplaceBreakContinue(ret, outIdx, stepLoc);
+        ReplaceBreakContinue(ret, ret.Count, stepLoc);
         return ret;
     }
     public static List<long> ForEach(DragExpression de)
@@ -1182,8 +1178,7 @@ public static class Compiler
         // 离体
         //确定离体地点
         ret[unlessIdx + 1] = (ret.Count - unlessIdx - 2);
-        int outIdx = ret.Count;
-        ReplaceBreakContinue(ret, outIdx, stepLoc);
+        ReplaceBreakContinue(ret, ret.Count, stepLoc);
 
         return ret;
     }
@@ -1211,8 +1206,7 @@ public static class Compiler
         ret.Add(-ret.Count-1);
         // 离体
         //确定离体地点
-        int outIdx = ret.Count;
-        ReplaceBreakContinue(ret, outIdx, judgeIdx);
+        ReplaceBreakContinue(ret, ret.Count, judgeIdx);
         return ret;
     }
     public static List<long> While(DragExpression de)
@@ -1240,8 +1234,7 @@ public static class Compiler
         // 离体
         //确定离体地点
         ret[unlessIdx + 1] = (ret.Count - unlessIdx - 2);
-        int outIdx = ret.Count;
-        ReplaceBreakContinue(ret, outIdx, judgeIdx);
+        ReplaceBreakContinue(ret, ret.Count, judgeIdx);
         return ret;
     }
     public static List<long> DoWhile(DragExpression de)
@@ -1266,8 +1259,7 @@ public static class Compiler
 
         // 离体
         //确定离体地点
-        int outIdx = ret.Count;
-        ReplaceBreakContinue(ret, outIdx, judgeIdx);
+        ReplaceBreakContinue(ret, ret.Count, judgeIdx);
         return ret;
     }
     public static List<long> Break(DragExpression de)
