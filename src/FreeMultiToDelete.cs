@@ -18,9 +18,9 @@ public class FreeMultiToDelete : Operate {
     protected override void OnDo() {
         // MultiDragName is empty until the first undo stores the rebuilt object's name, so this
         // lookup depends on an undo having run first.
-        DragExpression im = GameObject.Find(MultiDragName).GetComponent<DragExpression>();
-        if (im != null) {
-            Object.Destroy(im.gameObject);
+        DragExpression MultiDrag = GameObject.Find(MultiDragName).GetComponent<DragExpression>();
+        if (MultiDrag != null) {
+            Object.Destroy(MultiDrag.gameObject);
         }
     }
 

@@ -9,10 +9,10 @@ public class InsertToFree : Operate {
     private Vector2 FreePosition;
     private int FromInsertIndex;
 
-    public InsertToFree(DragExpression Drag, string FromP, int FromII, Vector2 ToP) {
+    public InsertToFree(DragExpression Drag, string FromP, int FromII, Vector2 ToPosition) {
         DragName = Drag.name;
         FromParentName = FromP;
-        FreePosition = ToP;
+        FreePosition = ToPosition;
         FromInsertIndex = FromII;
     }
 

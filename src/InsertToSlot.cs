@@ -25,11 +25,11 @@ public class InsertToSlot : Operate {
     }
 
     protected override void OnDo() {
-        GameObject ToDrag = GameObject.Find(DragName);
+        GameObject InsertDrag = GameObject.Find(DragName);
         GameObject FromP = GameObject.Find(FromParentName);
         GameObject ToP = GameObject.Find(ToParentName);
-        if (ToDrag != null && FromP != null && ToP != null) {
-            DragExpression Drag = ToDrag.GetComponent<DragExpression>();
+        if (InsertDrag != null && FromP != null && ToP != null) {
+            DragExpression Drag = InsertDrag.GetComponent<DragExpression>();
             DragExpression FromParent = FromP.GetComponent<DragExpression>();
             DragExpression ToParent = ToP.GetComponent<DragExpression>();
             // The block must be rejected from the row before it is attached, so it never has two
@@ -41,12 +41,12 @@ public class InsertToSlot : Operate {
     }
 
     protected override void OnUndo() {
-        GameObject ToDrag = GameObject.Find(DragName);
+        GameObject InsertDrag = GameObject.Find(DragName);
         GameObject FromP = GameObject.Find(FromParentName);
         GameObject ToP = GameObject.Find(ToParentName);
 
-        if (ToDrag != null && FromP != null && ToP != null) {
-            DragExpression Drag = ToDrag.GetComponent<DragExpression>();
+        if (InsertDrag != null && FromP != null && ToP != null) {
+            DragExpression Drag = InsertDrag.GetComponent<DragExpression>();
             DragExpression FromParent = FromP.GetComponent<DragExpression>();
             DragExpression ToParent = ToP.GetComponent<DragExpression>();
             // The block is detached from the slot first, then re-inserted at its old row index.

@@ -126,10 +126,10 @@ public class SlotToDelete : Operate {
 
         GameObject P = GameObject.Find(ParentName);
         if(P != null) {
-            var Drag2 = P.GetComponent<DragExpression>();
-            var Empty = Drag2.Empties[SlotIndex];
+            var Parent = P.GetComponent<DragExpression>();
+            var Empty = Parent.Empties[SlotIndex];
             if(Empty != null) {
-                Drag2.OnAttach(Empty, Drag, true);
+                Parent.OnAttach(Empty, Drag, true);
             }
         }
     }
@@ -145,10 +145,10 @@ public class SlotToFree : Operate {
     Vector2 FreePosition;
     int FromSlotIndex;
 
-    public SlotToFree (DragExpression Drag, string FromP, int FromSI, Vector2 ToP) {
+    public SlotToFree (DragExpression Drag, string FromP, int FromSI, Vector2 ToPosition) {
         DragName = Drag.name;
         FromParentName = FromP;
-        FreePosition = ToP;
+        FreePosition = ToPosition;
         FromSlotIndex = FromSI;
     }
 
