@@ -43,25 +43,19 @@ public class DragContextMenu:MonoBehaviour
 
     public void Show(ContextFlag cf)
     {
-        Vector3[] CornPoints=new Vector3[4];
-        Vector3[] CornPoints2 = new Vector3[4];
-        BackRect.GetWorldCorners(CornPoints);
-        DragManager.MainRect.GetWorldCorners(CornPoints2);
+        Vector3[] BackCorners=new Vector3[4];
+        Vector3[] MainCorners = new Vector3[4];
+        BackRect.GetWorldCorners(BackCorners);
+        DragManager.MainRect.GetWorldCorners(MainCorners);
 
-        var Dis = CornPoints2[0].x - CornPoints[0].x;
+        var DisX = MainCorners[0].x - BackCorners[0].x;
 
-        var Point=CornPoints2[2];
-
-        var Po = CornPoints[0];
-
-        var DisY = CornPoints2[2].y - CornPoints[2].y;
-        var Po2 = CornPoints2[0];
-        var Po1 = CornPoints[2];
+        var DisY = MainCorners[2].y - BackCorners[2].y;
 
         // Shifts the back panel so its lower-left corner meets MainRect's lower-left in x and its
         // upper-right meets MainRect's upper-right in y, then copies MainRect's size so the panel
         // covers it.
-        BackRect.anchoredPosition += new Vector2(Dis,DisY);
+        BackRect.anchoredPosition += new Vector2(DisX,DisY);
         BackRect.sizeDelta = DragManager.MainRect.sizeDelta;
         BackRect.gameObject.SetActive(true);
         var MaxY = -5f;
