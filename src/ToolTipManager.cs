@@ -141,12 +141,11 @@ public class ToolTipManager : MonoBehaviour
     myContentFitter.SetLayoutVertical();
     myFitter.SetLayoutHorizontal();
     myFitter.SetLayoutVertical();
-    float fx = OffsetX, fy = OffsetY;
     // Changing anchors here persists, so later Popup calls that set world position still work, but
     // anchoredPosition deltas in Trim are measured from this corner.
     myTipRect.anchorMin = new Vector2(0, 1);
     myTipRect.anchorMax = new Vector2(0, 1);
-    myTipRect.anchoredPosition = new Vector3(fx, fy, 0);
+    myTipRect.anchoredPosition = new Vector3(OffsetX, OffsetY, 0);
     myCoolDown = CoolDown;
   }
 
@@ -424,10 +423,10 @@ public class ToolTipManager : MonoBehaviour
     myMainRect = GameObject.Find("MainPanel").transform as RectTransform;
     myResRect = GameObject.Find("ResourcePanel").transform as RectTransform;
 
-    var Temp = GameObject.Find("RunPanel");
-    myRunPanelRect = Temp.transform as RectTransform;
+    var RunPanel = GameObject.Find("RunPanel");
+    myRunPanelRect = RunPanel.transform as RectTransform;
     // RunPanel is looked up before it is hidden, because GameObject.Find skips inactive objects.
-    Temp.SetActive(false);
+    RunPanel.SetActive(false);
 
     DragManager.RunPauseCom.SetActive(false);
     DragManager.RunStopCom.SetActive(false);
