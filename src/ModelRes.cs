@@ -34,10 +34,10 @@ public class ModelRes : MonoBehaviour
     {
         if (DragManager.myResManager.ShortSelect)
         {
-            var Tar = new December.MString(ShortName);
+            var shortName = new December.MString(ShortName);
             DragManager.myResManager.HideSelect();
-            var func = (DragManager.myResManager.SelectFor as Model);
-            func.OnLoad(Tar);
+            var model = (DragManager.myResManager.SelectFor as Model);
+            model.OnLoad(shortName);
         }
         else
             DragManager.myResManager.SetModelPlayer(FullName);

@@ -34,16 +34,16 @@ public class MovieRes : MonoBehaviour
     }
     /// <summary>
     /// In selection mode, the short name is passed to the Movie that requested it; otherwise the
-    /// full path is sent to the player. SelectFor must be a Movie, or func will be null.
+    /// full path is sent to the player. SelectFor must be a Movie, or movie will be null.
     /// </summary>
     public void OnMovieClick()
     {
         if (DragManager.myResManager.ShortSelect)
         {
-            var Tar = new December.MString(ShortName);
+            var shortName = new December.MString(ShortName);
             DragManager.myResManager.HideSelect();
-            var func = (DragManager.myResManager.SelectFor as Movie);
-            func.OnLoad(Tar);
+            var movie = (DragManager.myResManager.SelectFor as Movie);
+            movie.OnLoad(shortName);
         }
         else
             DragManager.myResManager.SetMoviePlayer(FullName);

@@ -21,42 +21,42 @@ public class Picture: DragSolver
   public override void OnLoad(IMemory v)
   {
     // The 2x2 size is a placeholder; LoadImage resizes the texture to the image.
-    Texture2D tmpt2d = new Texture2D(2, 2, TextureFormat.ARGB32, false);
-    RectTransform trt = ThumbImage.rectTransform;
+    Texture2D texture = new Texture2D(2, 2, TextureFormat.ARGB32, false);
+    RectTransform thumbRect = ThumbImage.rectTransform;
     bool ok = false;
     void LoadTexture(string filename)
     {
       byte[] byteTexture = File.ReadAllBytes(filename);
-      tmpt2d.LoadImage(byteTexture);
+      texture.LoadImage(byteTexture);
       // Aspect ratio keeps the thumbnail inside 32x32; e.g. 64x32 gives 32x16.
-      float xy = ((float)tmpt2d.width / tmpt2d.height);
-      if (xy > 1)
+      float ratio = ((float)texture.width / texture.height);
+      if (ratio > 1)
       {
-        trt.sizeDelta = new Vector2(32, 32 / xy);
+        thumbRect.sizeDelta = new Vector2(32, 32 / ratio);
       }
       else
       {
-        trt.sizeDelta = new Vector2(32 * xy, 32);
+        thumbRect.sizeDelta = new Vector2(32 * ratio, 32);
       }
-      NameText.text = $"{tmpt2d.width}*{tmpt2d.height}\n{v.AsString}";
-      ThumbImage.texture = tmpt2d;
+      NameText.text = $"{texture.width}*{texture.height}\n{v.AsString}";
+      ThumbImage.texture = texture;
       // Set only after a full load, so a read or decode exception leaves ok false.
       ok = true;
     }
     try
     {
       // Private folder takes priority over the shared folder.
-      string pvfile = DragManager.PrivatePath(DragManager.myFilename) + "\\" + v.AsString;
-      if (File.Exists(pvfile))
+      string privateFile = DragManager.PrivatePath(DragManager.myFilename) + "\\" + v.AsString;
+      if (File.Exists(privateFile))
       {
-        LoadTexture(pvfile);
+        LoadTexture(privateFile);
       }
       else
       {
-        string shfile = DragManager.SharedPath(DragManager.myFilename) + "\\" + v.AsString;
-        if (File.Exists(shfile))
+        string sharedFile = DragManager.SharedPath(DragManager.myFilename) + "\\" + v.AsString;
+        if (File.Exists(sharedFile))
         {
-          LoadTexture(shfile);
+          LoadTexture(sharedFile);
         }
       }
     }
@@ -69,7 +69,7 @@ public class Picture: DragSolver
     {
       // On failure the content is emptied and a placeholder icon shown.
       Content = new MEmpty();
-      Destroy(tmpt2d);
+      Destroy(texture);
       NameText.text = "图片资源\n未设置";
       ThumbImage.texture = DragManager.myResManager.PictureQuestion;
     }

@@ -24,7 +24,7 @@ public class PictureRes : MonoBehaviour {
 				t.LoadImage(bs);
 				// Fits the image into a 100x90 box. For example, 200x100 gives a ratio of 2 and a
 				// size of 100x50. The threshold 1.1111 is 100/90.
-				float tratio = (float)t.width / (float)t.height;
+				float tratio = (float)t.width / t.height;
 				if (tratio > 1.1111f) {
 					rt.sizeDelta = new Vector2(100, 100/tratio);
 				} else {
