@@ -31,9 +31,9 @@ public class CreateToInsert : Operate {
             DragExpression p = pG.GetComponent<DragExpression>();
             // The insert target is read afresh on each do, so the parent's rows must be in the
             // same state as when the step was made.
-            InsertEmpty pET = p.InsertSlots.Inserts[InsertIndex];
-            if (pET != null) {
-                p.InsertSlots.OnInsert(pET, Drag, true);
+            InsertEmpty Target = p.InsertSlots.Inserts[InsertIndex];
+            if (Target != null) {
+                p.InsertSlots.OnInsert(Target, Drag, true);
             }
         }
     }

@@ -30,9 +30,9 @@ public class CreateToSlot : Operate {
             DragExpression p = P.GetComponent<DragExpression>();
             // Empties and Slots are assumed to share indices, so the slot found at creation names
             // the empty to fill on redo.
-            Empty pET = p.Empties[SlotIndex];
-            if (pET != null) {
-                p.OnAttach(pET, Drag, true);
+            Empty Target = p.Empties[SlotIndex];
+            if (Target != null) {
+                p.OnAttach(Target, Drag, true);
             }
         }
     }

@@ -29,9 +29,9 @@ public class FreeToInsert : Operate {
         if (P != null && FreeDrag != null) {
             DragExpression Drag = FreeDrag.GetComponent<DragExpression>();
             DragExpression p = P.GetComponent<DragExpression>();
-            InsertEmpty pET = P.GetComponent<DragExpression>().InsertSlots.Inserts[InsertIndex];
+            InsertEmpty Target = P.GetComponent<DragExpression>().InsertSlots.Inserts[InsertIndex];
             // Does nothing if either the block or the parent is missing by name.
-            p.InsertSlots.OnInsert(pET, Drag, true);
+            p.InsertSlots.OnInsert(Target, Drag, true);
         }
     }
 

@@ -31,8 +31,8 @@ public class FreeToSlot : Operate {
             DragExpression Drag = FreeDrag.GetComponent<DragExpression>();
             DragExpression p = P.GetComponent<DragExpression>();
             // Empties is assumed to index like Slots, so SlotIndex selects the same place.
-            Empty pET = P.GetComponent<DragExpression>().Empties[SlotIndex];
-         p.OnAttach(pET, Drag, true);
+            Empty Target = P.GetComponent<DragExpression>().Empties[SlotIndex];
+         p.OnAttach(Target, Drag, true);
         }
     }
 

@@ -41,9 +41,9 @@ public class InsertMultiToDelete : Operate {
             // Inserted back to front at the same index, so each earlier block pushes the later
             // ones down and the original order returns.
             for(int i = Drags.Length - 1; i >= 0; i--) {
-                InsertEmpty IE = DragParent.InsertSlots.Inserts[InsertIndex];
-                if (IE != null) {
-                    DragParent.InsertSlots.OnInsert(IE, Drags[i], true);
+                InsertEmpty Target = DragParent.InsertSlots.Inserts[InsertIndex];
+                if (Target != null) {
+                    DragParent.InsertSlots.OnInsert(Target, Drags[i], true);
                 }
             }
         }

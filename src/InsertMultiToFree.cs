@@ -66,9 +66,9 @@ public class InsertMultiToFree : Operate {
             for (int i = SrcSerializedData.Count - 1; i >= 0; i--) {
                 // Each entry is deserialized alone and only its first block is used.
                 DragExpression[] Drags = DragManager.FromTexts(SrcSerializedData[i]);
-                InsertEmpty IE = DragParent.InsertSlots.Inserts[InsertIndex];
-                if (IE != null) {
-                    DragParent.InsertSlots.OnInsert(IE, Drags[0], true);
+                InsertEmpty Target = DragParent.InsertSlots.Inserts[InsertIndex];
+                if (Target != null) {
+                    DragParent.InsertSlots.OnInsert(Target, Drags[0], true);
                 }
             }
         }

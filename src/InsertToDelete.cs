@@ -36,9 +36,9 @@ public class InsertToDelete : Operate {
         GameObject pG = GameObject.Find(ParentName);
         if(pG != null) {
             DragExpression p = pG.GetComponent<DragExpression>();
-            InsertEmpty pET = p.InsertSlots.Inserts[InsertIndex];
-            if (pET != null) {
-                p.InsertSlots.OnInsert(pET, Drag, true);
+            InsertEmpty Target = p.InsertSlots.Inserts[InsertIndex];
+            if (Target != null) {
+                p.InsertSlots.OnInsert(Target, Drag, true);
             }
         }
     }
