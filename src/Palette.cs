@@ -63,11 +63,11 @@ public class Palette: DragSolver
     float h = (float)hsv[0].AsNumber;
     float s = (float)hsv[1].AsNumber;
     float v = (float)hsv[2].AsNumber;
-    // Value spans 0 to 240, so v2 is a grey level 0 to 1; e.g. v=120 gives 0.5.
-    float v2 = v / 240f;
+    // Value spans 0 to 240, so grey is a level from 0 to 1; e.g. v=120 gives 0.5.
+    float grey = v / 240f;
     // Pointer y runs from -240 at v=0 up to 0 at v=240.
     ValuePointer.anchoredPosition = new Vector2(0, -240 + v);
-    SpectumImage.color = new Color(v2, v2, v2, 1);
+    SpectumImage.color = new Color(grey, grey, grey, 1);
     SpactumPointer.anchoredPosition = new Vector2(h, -240 + s);
   }
   public void SetHSV(Number64 h, Number64 s, Number64 v)
@@ -179,8 +179,8 @@ public class Palette: DragSolver
     ValuePointer.anchoredPosition = new Vector2(0, -xy.y);
     // Top of the value bar is 240, bottom 0.
     v = 240 - xy.y;
-    float v2 = v / 240f;
-    SpectumImage.color = new Color(v2, v2, v2, 1);
+    float grey = v / 240f;
+    SpectumImage.color = new Color(grey, grey, grey, 1);
     SetHSV(h, s, v);
     UpdateColor();
   }

@@ -113,11 +113,11 @@ public class ToolTipManager : MonoBehaviour
     myTipRect.anchoredPosition += delta;
     // Corners are read again because the shift above moved the border.
     myBorderRect.GetWorldCorners(_Corners);
-    var ms = (Vector2)Input.mousePosition;
+    var mouse = (Vector2)Input.mousePosition;
     // When the pointer lies inside the bubble, the bubble jumps one full height up or down so it
     // does not cover what is being hovered.
-    if(ms.x > _Corners[1].x && ms.x < _Corners[3].x 
-      && ms.y > _Corners[3].y && ms.y < _Corners[1].y)
+    if(mouse.x > _Corners[1].x && mouse.x < _Corners[3].x 
+      && mouse.y > _Corners[3].y && mouse.y < _Corners[1].y)
     {
       // Moves up if moving down would go below the window bottom, otherwise moves down. Example:
       // border from y=100 to y=160 with window bottom 80: 100-60=40 < 80, so it moves up by 60.
