@@ -87,31 +87,31 @@ public class Interpreter:DecemberAccess
 
 	private SortedList<KeyCode,byte> KeyCode_VK=new SortedList<KeyCode, byte>
 	{
-		{KeyCode.Return,(byte)13},
-		{KeyCode.Space,(byte)32},
-		{KeyCode.Backspace,(byte)8},
-		{KeyCode.Tab,(byte)9},
-		{KeyCode.UpArrow,(byte)38},{KeyCode.DownArrow,(byte)40},
-		{KeyCode.LeftArrow,(byte)37},{KeyCode.RightArrow,(byte)39},//方向键
-		{KeyCode.LeftControl,(byte)17},{KeyCode.RightControl,(byte)17},
-		{KeyCode.LeftAlt,(byte)18},{KeyCode.RightAlt,(byte)18},
-		{KeyCode.LeftShift,(byte)16},{KeyCode.RightShift,(byte)16},
-		{KeyCode.Insert,(byte)45},{KeyCode.Delete,(byte)46},
-		{KeyCode.Home,(byte)36},{KeyCode.End,(byte)35},
-		{KeyCode.PageUp,(byte)33},{KeyCode.PageDown,(byte)34},
-		{KeyCode.F1,(byte)112},{KeyCode.F2,(byte)113},
-		{KeyCode.F3,(byte)114},{KeyCode.F4,(byte)115},
-		{KeyCode.F5,(byte)116},{KeyCode.F6,(byte)117},
-		{KeyCode.F7,(byte)118},{KeyCode.F8,(byte)119},
-		{KeyCode.F9,(byte)120},{KeyCode.F10,(byte)121},
-		{KeyCode.F11,(byte)122},{KeyCode.F12,(byte)123},//数字
-		{KeyCode.Alpha1,(byte)49},{KeyCode.Alpha2,(byte)50},{KeyCode.Alpha3,(byte)51},{KeyCode.Alpha4,(byte)52},{KeyCode.Alpha5,(byte)53},
-		{KeyCode.Alpha6,(byte)54},{KeyCode.Alpha7,(byte)55},{KeyCode.Alpha8,(byte)56},{KeyCode.Alpha9,(byte)57},{KeyCode.Alpha0,(byte)48},
-		{KeyCode.A,(byte)65},{KeyCode.B,(byte)66},{KeyCode.C,(byte)67},{KeyCode.D,(byte)68},{KeyCode.E,(byte)69},
-		{KeyCode.F,(byte)70},{KeyCode.G,(byte)71},{KeyCode.H,(byte)72},{KeyCode.I,(byte)73},{KeyCode.J,(byte)74},
-		{KeyCode.K,(byte)75},{KeyCode.L,(byte)76},{KeyCode.M,(byte)77},{KeyCode.N,(byte)78},{KeyCode.O,(byte)79},
-		{KeyCode.P,(byte)80},{KeyCode.Q,(byte)81},{KeyCode.R,(byte)82},{KeyCode.S,(byte)83},{KeyCode.T,(byte)84},
-		{KeyCode.U,(byte)85},{KeyCode.V,(byte)86},{KeyCode.W,(byte)87},{KeyCode.X,(byte)88},{KeyCode.Y,(byte)89},{KeyCode.Z,(byte)90}
+		{KeyCode.Return,13},
+		{KeyCode.Space,32},
+		{KeyCode.Backspace,8},
+		{KeyCode.Tab,9},
+		{KeyCode.UpArrow,38},{KeyCode.DownArrow,40},
+		{KeyCode.LeftArrow,37},{KeyCode.RightArrow,39},//方向键
+		{KeyCode.LeftControl,17},{KeyCode.RightControl,17},
+		{KeyCode.LeftAlt,18},{KeyCode.RightAlt,18},
+		{KeyCode.LeftShift,16},{KeyCode.RightShift,16},
+		{KeyCode.Insert,45},{KeyCode.Delete,46},
+		{KeyCode.Home,36},{KeyCode.End,35},
+		{KeyCode.PageUp,33},{KeyCode.PageDown,34},
+		{KeyCode.F1,112},{KeyCode.F2,113},
+		{KeyCode.F3,114},{KeyCode.F4,115},
+		{KeyCode.F5,116},{KeyCode.F6,117},
+		{KeyCode.F7,118},{KeyCode.F8,119},
+		{KeyCode.F9,120},{KeyCode.F10,121},
+		{KeyCode.F11,122},{KeyCode.F12,123},//数字
+		{KeyCode.Alpha1,49},{KeyCode.Alpha2,50},{KeyCode.Alpha3,51},{KeyCode.Alpha4,52},{KeyCode.Alpha5,53},
+		{KeyCode.Alpha6,54},{KeyCode.Alpha7,55},{KeyCode.Alpha8,56},{KeyCode.Alpha9,57},{KeyCode.Alpha0,48},
+		{KeyCode.A,65},{KeyCode.B,66},{KeyCode.C,67},{KeyCode.D,68},{KeyCode.E,69},
+		{KeyCode.F,70},{KeyCode.G,71},{KeyCode.H,72},{KeyCode.I,73},{KeyCode.J,74},
+		{KeyCode.K,75},{KeyCode.L,76},{KeyCode.M,77},{KeyCode.N,78},{KeyCode.O,79},
+		{KeyCode.P,80},{KeyCode.Q,81},{KeyCode.R,82},{KeyCode.S,83},{KeyCode.T,84},
+		{KeyCode.U,85},{KeyCode.V,86},{KeyCode.W,87},{KeyCode.X,88},{KeyCode.Y,89},{KeyCode.Z,90}
 	};
 
 
