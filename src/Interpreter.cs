@@ -228,23 +228,23 @@ public class Interpreter:DecemberAccess
 			}
 			if(Index==-1)
 			{
-				var t=RunTime;
-				var nx=-1;
+				var earliest=RunTime;
+				var next=-1;
 				for(var i=0;i<TaskIndices.Count;i++)
 				{
-					if(TaskIndices[i].CallTime<t)
+					if(TaskIndices[i].CallTime<earliest)
 					{
-						nx=i;
-						t=TaskIndices[i].CallTime;
+						next=i;
+						earliest=TaskIndices[i].CallTime;
 					}
 				}					
-				if(nx>-1)
+				if(next>-1)
 				{
-					Index=TaskIndices[nx].CallIndex+1;
-					myLocalMemory=TaskIndices[nx].Memory;
-					myLocalIndex=TaskIndices[nx].MemoryIndex;
-					EventName=TaskIndices[nx].CallEventName;
-					TaskIndices.RemoveAt(nx);
+					Index=TaskIndices[next].CallIndex+1;
+					myLocalMemory=TaskIndices[next].Memory;
+					myLocalIndex=TaskIndices[next].MemoryIndex;
+					EventName=TaskIndices[next].CallEventName;
+					TaskIndices.RemoveAt(next);
 
 				}
 			}
@@ -364,23 +364,23 @@ public class Interpreter:DecemberAccess
 	{
 		Program.Clear();
 		AllEntries.Clear();
-		var pcount=0;
+		var wordCount=0;
 		try
 		{
-			using(var sr=new StreamReader(fn,UTF32Encoding.Unicode))
+			using(var sr=new StreamReader(fn,Encoding.Unicode))
 			{
-				pcount=int.Parse(sr.ReadLine());
-				for(var i=0;i<pcount;i++)
+				wordCount=int.Parse(sr.ReadLine());
+				for(var i=0;i<wordCount;i++)
 				{
-					long e=long.Parse(sr.ReadLine().Split(new char[]{' '})[0].Split(new char[]{':'})[1]);
-					Program.Add(e);
+					long word=long.Parse(sr.ReadLine().Split(new char[]{' '})[0].Split(new char[]{':'})[1]);
+					Program.Add(word);
 				}
-				var ecount=int.Parse(sr.ReadLine());
-				for(var i=0;i<ecount;i++)
+				var entryCount=int.Parse(sr.ReadLine());
+				for(var i=0;i<entryCount;i++)
 				{
-					var n=sr.ReadLine();
-					var p=int.Parse(sr.ReadLine());
-					AllEntries.Add(n,p);
+					var name=sr.ReadLine();
+					var entry=int.Parse(sr.ReadLine());
+					AllEntries.Add(name,entry);
 				}
 			}
 			return true;
@@ -393,42 +393,42 @@ public class Interpreter:DecemberAccess
 	}
 	public void LoadOneInterpreter(string line)
 	{
-		var rs=line.Split(new char[]{'|'});
-		if(rs.Length>=2)
+		var fields=line.Split(new char[]{'|'});
+		if(fields.Length>=2)
 		{
-			var n=long.Parse(rs[0]);
-			var k=rs[1];
-			var p=typeof(Interpreter).GetMethod(k);
-			if(null != p)
+			var code=long.Parse(fields[0]);
+			var methodName=fields[1];
+			var method=typeof(Interpreter).GetMethod(methodName);
+			if(null != method)
 			{
-				var f=Delegate.CreateDelegate(typeof(InterpretHandler), this, p) as InterpretHandler;
-				InterpretorMapper.Add(n,f);
+				var handler=Delegate.CreateDelegate(typeof(InterpretHandler), this, method) as InterpretHandler;
+				InterpretorMapper.Add(code,handler);
 				if(WithDebug)
 				{
-					Debug.Log("Load Internal Interpretor "+DragManager.AllDragData[n].Name);
+					Debug.Log("Load Internal Interpretor "+DragManager.AllDragData[code].Name);
 				}
 			}
 		}
 	}
 
-	public string LoadExternalInterpreterSet(string file,InteropBase ib)
+	public string LoadExternalInterpreterSet(string line,InteropBase ib)
 	{
 		var result=new StringBuilder();
 		try
 		{
-			var rs=file.Split(new char[]{'|'});
-			if(rs.Length>=2)
+			var fields=line.Split(new char[]{'|'});
+			if(fields.Length>=2)
 			{
-				var n=long.Parse(rs[0]);
-				var k=rs[1];
-				var p=ib.GetType().GetMethod(k);
-				if(null != p)
+				var code=long.Parse(fields[0]);
+				var methodName=fields[1];
+				var method=ib.GetType().GetMethod(methodName);
+				if(null != method)
 				{
-					var f=Delegate.CreateDelegate(typeof(InterpretHandler), ib, p) as InterpretHandler;
-					InterpretorMapper.Add(n,f);
+					var handler=Delegate.CreateDelegate(typeof(InterpretHandler), ib, method) as InterpretHandler;
+					InterpretorMapper.Add(code,handler);
 					if(WithDebug)
 					{
-						Debug.Log(string.Format("Load External Interpretor ({0}){1} in {2}",n,k,ib.GetType()));
+						Debug.Log(string.Format("Load External Interpretor ({0}){1} in {2}",code,methodName,ib.GetType()));
 					}
 				}
 				else
