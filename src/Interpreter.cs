@@ -1569,20 +1569,20 @@ public class Interpreter:DecemberAccess
 	{
 		var prm1=Pop();
 		var n1=ReadValue(prm1).AsNumber;
-		var a1=(ushort)(int)(n1%65536);
-		var b1=BitConverter.GetBytes(a1);
-		var c1=Encoding.Unicode.GetString(b1).Trim('\0');
-		Push(new MString(c1));
+		var code=(ushort)(int)(n1%65536);
+		var bytes=BitConverter.GetBytes(code);
+		var text=Encoding.Unicode.GetString(bytes).Trim('\0');
+		Push(new MString(text));
 	}
 
 	public void StrAsc()
 	{
 		var prm=Pop();
 		var s=ReadValue(prm).AsString;
-		var st=s.Substring(0,1);
-		var stu8a=Encoding.Unicode.GetBytes(st);
-		var ti=BitConverter.ToUInt16(stu8a,0);
-		Push((Number64)(int)ti);
+		var first=s.Substring(0,1);
+		var bytes=Encoding.Unicode.GetBytes(first);
+		var code=BitConverter.ToUInt16(bytes,0);
+		Push((Number64)(int)code);
 	}
 
 	public void ToLower()
@@ -2819,11 +2819,11 @@ public class Interpreter:DecemberAccess
 		var prm2=Pop();
 		var prm1=Pop();
 		var name=ReadValue(prm1).AsString;
-		var pos=ReadValue(prm2).AsNumber;
+		var angle=ReadValue(prm2).AsNumber;
 		if(AllControls.ContainsKey(name))
 		{
 			var button=AllControls[name];
-			button.Rotation=(float)pos;
+			button.Rotation=(float)angle;
 		}
 	}
 
@@ -2941,13 +2941,13 @@ public class Interpreter:DecemberAccess
 		var prm2=Pop();
 		var prm1=Pop();
 		var name=ReadValue(prm1).AsString;
-		var picure=ReadValue(prm2).AsString;
+		var picture=ReadValue(prm2).AsString;
 		if(AllControls.ContainsKey(name))
 		{
 			var img=AllControls[name];
 			if(null!=img)
 			{
-				img.Picture=LoadTexture(picure);
+				img.Picture=LoadTexture(picture);
 			}
 		}
 	}
@@ -2956,13 +2956,13 @@ public class Interpreter:DecemberAccess
 		var prm2=Pop();
 		var prm1=Pop();
 		var name=ReadValue(prm1).AsString;
-		var picure=ReadValue(prm2).AsString;
+		var picture=ReadValue(prm2).AsString;
 		if(AllControls.ContainsKey(name))
 		{
 			var img=AllControls[name];
 			if(null!=img)
 			{
-				img.Picture=LoadTexture(picure,true);
+				img.Picture=LoadTexture(picture,true);
 			}
 		}
 	}
@@ -2986,13 +2986,13 @@ public class Interpreter:DecemberAccess
 		var prm2=Pop();
 		var prm1=Pop();
 		var name=ReadValue(prm1).AsString;
-		var pos=ReadValue(prm2).AsNumber;
+		var angle=ReadValue(prm2).AsNumber;
 		if(AllControls.ContainsKey(name))
 		{
 			var ctrl=AllControls[name];
 			if(null!=ctrl)
 			{
-				ctrl.Rotation+=(float)pos;
+				ctrl.Rotation+=(float)angle;
 			}
 		}
 	}
@@ -3001,13 +3001,13 @@ public class Interpreter:DecemberAccess
 		var prm2=Pop();
 		var prm1=Pop();
 		var name=ReadValue(prm1).AsString;
-		var pos=ReadValue(prm2).AsNumber;
+		var scale=ReadValue(prm2).AsNumber;
 		if(AllControls.ContainsKey(name))
 		{
 			var ctrl=AllControls[name];
 			if(null!=ctrl)
 			{
-				ctrl.Size=new Vector2((float)(ctrl.Size.x*pos),(float)(ctrl.Size.y*pos));
+				ctrl.Size=new Vector2((float)(ctrl.Size.x*scale),(float)(ctrl.Size.y*scale));
 			}
 		}
 	}
@@ -3063,10 +3063,10 @@ public class Interpreter:DecemberAccess
 	var prm2=Pop();
 		var prm1=Pop();
 		var name=ReadValue(prm1).AsString;
-		var n2=ReadValue(prm2).AsString.ToLower();
+		var subname=ReadValue(prm2).AsString.ToLower();
 		if(AllControls.ContainsKey(name))
 		{
-			AllControls[name].SetMouseDownEvent(n2);
+			AllControls[name].SetMouseDownEvent(subname);
 		}
 	}
 
@@ -3075,10 +3075,10 @@ public class Interpreter:DecemberAccess
 		var prm2=Pop();
 		var prm1=Pop();
 		var name=ReadValue(prm1).AsString;
-		var n2=ReadValue(prm2).AsString.ToLower();
+		var subname=ReadValue(prm2).AsString.ToLower();
 		if(AllControls.ContainsKey(name))
 		{
-			AllControls[name].SetMouseUpEvent(n2);
+			AllControls[name].SetMouseUpEvent(subname);
 		}
 	}
 
@@ -3087,10 +3087,10 @@ public class Interpreter:DecemberAccess
 	var prm2=Pop();
 		var prm1=Pop();
 		var name=ReadValue(prm1).AsString;
-		var n2=ReadValue(prm2).AsString.ToLower();
+		var subname=ReadValue(prm2).AsString.ToLower();
 		if(AllControls.ContainsKey(name))
 		{
-			AllControls[name].SetMouseEnterEvent(n2);
+			AllControls[name].SetMouseEnterEvent(subname);
 		}
 	}
 	public void HandleMouseExit()
@@ -3098,10 +3098,10 @@ public class Interpreter:DecemberAccess
 		var prm2=Pop();
 		var prm1=Pop();
 		var name=ReadValue(prm1).AsString;
-		var n2=ReadValue(prm2).AsString.ToLower();
+		var subname=ReadValue(prm2).AsString.ToLower();
 		if(AllControls.ContainsKey(name))
 		{
-			AllControls[name].SetMouseExitEvent(n2);
+			AllControls[name].SetMouseExitEvent(subname);
 		}
 	}
 
@@ -3110,16 +3110,16 @@ public class Interpreter:DecemberAccess
 		var prm2=Pop();
 		var prm1=Pop();
 		var name=ReadValue(prm1).AsString;
-		var n2=ReadValue(prm2).AsString.ToLower();
+		var subname=ReadValue(prm2).AsString.ToLower();
 		if(AllControls.ContainsKey(name))
 		{
 			if(AllControls[name] is VScrollButtonControl cvsb)
 			{
-				cvsb.SetScrollEvent(n2);
+				cvsb.SetScrollEvent(subname);
 			}
 			else if(AllControls[name] is HScrollButtonControl chsb)
 			{
-				chsb.SetScrollEvent(n2);
+				chsb.SetScrollEvent(subname);
 			}
 		}
 	}
@@ -3128,17 +3128,17 @@ public class Interpreter:DecemberAccess
 	{
 		var prm2=Pop();
 		var prm1=Pop();
-		var name=(KeyCode)(int)ReadValue(prm1).AsNumber;
-		var n2=ReadValue(prm2).AsString.ToLower();
-		Keys.SetKeyDownEvent(name,n2);
+		var key=(KeyCode)(int)ReadValue(prm1).AsNumber;
+		var subname=ReadValue(prm2).AsString.ToLower();
+		Keys.SetKeyDownEvent(key,subname);
 	}
 	public void HandleKeyUp()
 	{
 		var prm2=Pop();
 		var prm1=Pop();
-		var name=(KeyCode)(int)ReadValue(prm1).AsNumber;
-		var n2=ReadValue(prm2).AsString.ToLower();
-		Keys.SetKeyUpEvent(name,n2);
+		var key=(KeyCode)(int)ReadValue(prm1).AsNumber;
+		var subname=ReadValue(prm2).AsString.ToLower();
+		Keys.SetKeyUpEvent(key,subname);
 	}
 
 	public void CancelMouseDown()
@@ -3146,10 +3146,10 @@ public class Interpreter:DecemberAccess
 		var prm2=Pop();
 		var prm1=Pop();
 		var name=ReadValue(prm1).AsString;
-		var n2=ReadValue(prm2).AsString.ToLower();
+		var subname=ReadValue(prm2).AsString.ToLower();
 		if(AllControls.ContainsKey(name))
 		{
-			AllControls[name].RemoveMouseDownEvent(n2);
+			AllControls[name].RemoveMouseDownEvent(subname);
 		}
 	}
 
@@ -3158,10 +3158,10 @@ public class Interpreter:DecemberAccess
 		var prm2=Pop();
 		var prm1=Pop();
 		var name=ReadValue(prm1).AsString;
-		var n2=ReadValue(prm2).AsString.ToLower();
+		var subname=ReadValue(prm2).AsString.ToLower();
 		if(AllControls.ContainsKey(name))
 		{
-			AllControls[name].RemoveMouseUpEvent(n2);
+			AllControls[name].RemoveMouseUpEvent(subname);
 		}
 	}
 
@@ -3170,10 +3170,10 @@ public class Interpreter:DecemberAccess
 		var prm2=Pop();
 		var prm1=Pop();
 		var name=ReadValue(prm1).AsString;
-		var n2=ReadValue(prm2).AsString.ToLower();
+		var subname=ReadValue(prm2).AsString.ToLower();
 		if(AllControls.ContainsKey(name))
 		{
-			AllControls[name].RemoveMouseEnterEvent(n2);
+			AllControls[name].RemoveMouseEnterEvent(subname);
 		}
 	}
 	public void CancelMouseExit()
@@ -3181,10 +3181,10 @@ public class Interpreter:DecemberAccess
 		var prm2=Pop();
 		var prm1=Pop();
 		var name=ReadValue(prm1).AsString;
-		var n2=ReadValue(prm2).AsString.ToLower();
+		var subname=ReadValue(prm2).AsString.ToLower();
 		if(AllControls.ContainsKey(name))
 		{
-			AllControls[name].RemoveMouseExitEvent(n2);
+			AllControls[name].RemoveMouseExitEvent(subname);
 		}
 	}
 
@@ -3192,17 +3192,17 @@ public class Interpreter:DecemberAccess
 	{
 		var prm2=Pop();
 		var prm1=Pop();
-		var name=(KeyCode)(int)ReadValue(prm1).AsNumber;
-		var n2=ReadValue(prm2).AsString.ToLower();
-		if(Keys.KeyDownEvents.ContainsKey(name)) Keys.KeyDownEvents[name].Remove(n2);
+		var key=(KeyCode)(int)ReadValue(prm1).AsNumber;
+		var subname=ReadValue(prm2).AsString.ToLower();
+		if(Keys.KeyDownEvents.ContainsKey(key)) Keys.KeyDownEvents[key].Remove(subname);
 	}
 	public void CancelKeyUp()
 	{
 		var prm2=Pop();
 		var prm1=Pop();
-		var name=(KeyCode)(int)ReadValue(prm1).AsNumber;
-		var n2=ReadValue(prm2).AsString.ToLower();
-		if(Keys.KeyUpEvents.ContainsKey(name)) Keys.KeyUpEvents[name].Remove(n2);
+		var key=(KeyCode)(int)ReadValue(prm1).AsNumber;
+		var subname=ReadValue(prm2).AsString.ToLower();
+		if(Keys.KeyUpEvents.ContainsKey(key)) Keys.KeyUpEvents[key].Remove(subname);
 	}
 
 	public void MouseLeftUnderPress()
