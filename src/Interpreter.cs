@@ -607,17 +607,17 @@ public class Interpreter:DecemberAccess
 
 	public void Apply()
 	{
-		var num=Next();
-		for(var i=0;i<num;i++)
+		var count=Next();
+		for(var i=0;i<count;i++)
 		{
 			myMemory.Add(new MEmpty());
 		}
 	}
 	public void Alloc()
 	{
-		var num=Next();
+		var count=Next();
 		var locaddr=myLocalIndex.Last();
-		for(var i=myLocalMemory.Count;i<locaddr+num;i++)
+		for(var i=myLocalMemory.Count;i<locaddr+count;i++)
 		{
 			Push(new MEmpty());
 		}
@@ -629,8 +629,8 @@ public class Interpreter:DecemberAccess
 	}
 	public void PopGoto()
 	{
-			var num=Next();
-			for(var i=0;i<num;i++)
+			var count=Next();
+			for(var i=0;i<count;i++)
 			{
 				if(myLocalMemory.Count>0)
 				{
@@ -657,10 +657,10 @@ public class Interpreter:DecemberAccess
 	}
 	public void PopReturn()
 	{
-		var num=Next();
+		var count=Next();
 		var target=Pop();
 		var value=ReadValue(target);
-		for(var i=0;i<num;i++)
+		for(var i=0;i<count;i++)
 		{
 			if(myLocalMemory.Count>0)
 			{
@@ -1196,8 +1196,8 @@ public class Interpreter:DecemberAccess
 	//N表，集合相关功能
 	public void Group()
 	{
-		var num=Next();
-		var gm=new IMemory[num];
+		var count=Next();
+		var gm=new IMemory[count];
 		for(var i=gm.Length-1;i>=0;i--)
 		{
 			gm[i]=Pop();
@@ -2596,14 +2596,14 @@ public class Interpreter:DecemberAccess
 		var file=ReadValue(prm5).AsString;
 		if(!AllControls.ContainsKey(name))
 		{
-			var button=UnityEngine.Object.Instantiate(SrcHSlider,ControlsRect);
-			button.thisRect=button.transform as RectTransform;
-			button.name=name;
-			button.Position=pos;
-			button.Size=size;
-			button.SetHandleSize(grips);
-			button.Picture=LoadTexture(file);
-			AllControls.Add(name,button);
+			var slider=UnityEngine.Object.Instantiate(SrcHSlider,ControlsRect);
+			slider.thisRect=slider.transform as RectTransform;
+			slider.name=name;
+			slider.Position=pos;
+			slider.Size=size;
+			slider.SetHandleSize(grips);
+			slider.Picture=LoadTexture(file);
+			AllControls.Add(name,slider);
 		}
 	}
 	public void CreateVScroll()
@@ -2620,14 +2620,14 @@ public class Interpreter:DecemberAccess
 		var file=ReadValue(prm5).AsString;
 		if(!AllControls.ContainsKey(name))
 		{
-			var button=UnityEngine.Object.Instantiate(SrcVSlider,ControlsRect);
-			button.thisRect=button.transform as RectTransform;
-			button.name=name;
-			button.Position=pos;
-			button.Size=size;
-			button.SetHandleSize(grips);
-			button.Picture=LoadTexture(file);
-			AllControls.Add(name,button);
+			var slider=UnityEngine.Object.Instantiate(SrcVSlider,ControlsRect);
+			slider.thisRect=slider.transform as RectTransform;
+			slider.name=name;
+			slider.Position=pos;
+			slider.Size=size;
+			slider.SetHandleSize(grips);
+			slider.Picture=LoadTexture(file);
+			AllControls.Add(name,slider);
 		}
 	}
 	private Texture2D LoadTexture(string filename,bool update=false)
@@ -3915,49 +3915,49 @@ public class Interpreter:DecemberAccess
 	public void ConnectEasyNet()
 	{
 		var prm1=Pop();
-		var file=ReadValue(prm1).AsString;
-		Networks.Connect(file);
+		var address=ReadValue(prm1).AsString;
+		Networks.Connect(address);
 	}
 	public void SendEasyNet()
 	{
 		var prm3=Pop();
 		var prm2=Pop();
 		var prm1=Pop();
-		var i1=ReadValue(prm1).AsString;
-		var s1=(byte)(Int32)Number64.Clamp(ReadValue(prm2).AsNumber,0,255);
-		var i2=(Int32)Number64.Clamp(ReadValue(prm3).AsNumber,Int32.MinValue,Int32.MaxValue);
-		Networks.SendEasy(i1,s1,i2);
+		var address=ReadValue(prm1).AsString;
+		var channel=(byte)(Int32)Number64.Clamp(ReadValue(prm2).AsNumber,0,255);
+		var content=(Int32)Number64.Clamp(ReadValue(prm3).AsNumber,Int32.MinValue,Int32.MaxValue);
+		Networks.SendEasy(address,channel,content);
 	}
 	public void SendEasyNet4()
 	{
 		var prm3=Pop();
 		var prm2=Pop();
 		var prm1=Pop();
-		var i1=ReadValue(prm1).AsString;
-		var s1=(byte)(Int32)Number64.Clamp(ReadValue(prm2).AsNumber,0,255);
-		var i2=ReadValue(prm3).AsGroup;
-		var bb=new byte[4];
+		var address=ReadValue(prm1).AsString;
+		var channel=(byte)(Int32)Number64.Clamp(ReadValue(prm2).AsNumber,0,255);
+		var group=ReadValue(prm3).AsGroup;
+		var bytes=new byte[4];
 		for(var i=0;i<4;i++)
 		{
-			bb[i]=(byte)(Int32)Number64.Clamp(ReadValue(i2[i]).AsNumber,0,255);
+			bytes[i]=(byte)(Int32)Number64.Clamp(ReadValue(group[i]).AsNumber,0,255);
 		}
-		var s2=BitConverter.ToInt32(bb,0);
-		Networks.SendEasy(i1,s1,s2);
+		var content=BitConverter.ToInt32(bytes,0);
+		Networks.SendEasy(address,channel,content);
 	}
 	public void SendNet()
 	{
 		var prm3=Pop();
 		var prm2=Pop();
 		var prm1=Pop();
-		var i1=ReadValue(prm1).AsString;
-		var s1=(UInt16)(Int32)Number64.Clamp(ReadValue(prm2).AsNumber,1024,65535);
+		var address=ReadValue(prm1).AsString;
+		var port=(UInt16)(Int32)Number64.Clamp(ReadValue(prm2).AsNumber,1024,65535);
 		var gr=ReadValue(prm3).AsGroup;
-		var b=new byte[gr.Count];
+		var content=new byte[gr.Count];
 		for(var i=0;i<gr.Count;i++)
 		{
-			b[i]=(byte)(Int32)Number64.Clamp(ReadValue(gr[i]).AsNumber,0,255);
+			content[i]=(byte)(Int32)Number64.Clamp(ReadValue(gr[i]).AsNumber,0,255);
 		}
-		Networks.Send(i1,s1,b);
+		Networks.Send(address,port,content);
 	}
 
 	public void HandleReceiveEasyNet()
@@ -3971,9 +3971,9 @@ public class Interpreter:DecemberAccess
 	{
 		var prm2=Pop();
 		var prm1=Pop();
-		var s1=(UInt16)(Int32)Number64.Clamp(ReadValue(prm1).AsNumber,1024,65535);
+		var port=(UInt16)(Int32)Number64.Clamp(ReadValue(prm1).AsNumber,1024,65535);
 		var name=ReadValue(prm2).AsString.ToLower();		
-		Networks.SetReceiveEvent(s1,name);
+		Networks.SetReceiveEvent(port,name);
 	}
 
 	public void SendKeyDown()
