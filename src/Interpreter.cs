@@ -715,8 +715,8 @@ public class Interpreter:DecemberAccess
 	public void If()
 	{
 		var Addr=Next();
-		var Value=ReadValue(Pop());
-		if(!Value.AsBoolean)
+		var condition=ReadValue(Pop());
+		if(!condition.AsBoolean)
 		{
 			Index+=Addr;
 		}
@@ -2554,7 +2554,7 @@ public class Interpreter:DecemberAccess
 			label.Size=size;
 			label.Text=text;
 			label.Color=background;
-			label.Align=(TextAnchor)(int)align;
+			label.Align=(TextAnchor)align;
 			AllControls.Add(name,label);
 		}
 	}
@@ -3473,7 +3473,7 @@ public class Interpreter:DecemberAccess
 			var sound=AllControls[name] as SoundControl;
 			if(null!=sound)
 			{
-				sound.Value=(Number64)time;
+				sound.Value=time;
 			}
 		}
 	}
@@ -3715,7 +3715,7 @@ public class Interpreter:DecemberAccess
 			var movie=AllControls[name] as MovieControl;
 			if(null!=movie)
 			{
-				movie.Value=(Number64)time;
+				movie.Value=time;
 			}
 		}
 	}
