@@ -2466,40 +2466,40 @@ public class Interpreter:DecemberAccess
 
 	public void CanvasSize()
 	{
-		var size=RunPanel.transform as RectTransform;
-		Vector2N64 s=size.rect.size;
+		var panel=RunPanel.transform as RectTransform;
+		Vector2N64 s=panel.rect.size;
 		Push(s);
 	}
 
 	public void CanvasHalf()
 	{
-		var size=RunPanel.transform as RectTransform;
-		Vector2N64 s=size.rect.size/2;
+		var panel=RunPanel.transform as RectTransform;
+		Vector2N64 s=panel.rect.size/2;
 		Push(s);
 	}
 	public void CanvasWidth()
 	{
-		var size=RunPanel.transform as RectTransform;
-		Number64 s=size.rect.width;
+		var panel=RunPanel.transform as RectTransform;
+		Number64 s=panel.rect.width;
 		Push(s);
 	}
 	public void CanvasHeight()
 	{
-		var size=RunPanel.transform as RectTransform;
-		Number64 s=size.rect.height;
+		var panel=RunPanel.transform as RectTransform;
+		Number64 s=panel.rect.height;
 		Push(s);
 	}
 
 	public void CanvasHalfWidth()
 	{
-		var size=RunPanel.transform as RectTransform;
-		Number64 s=size.rect.width/2;
+		var panel=RunPanel.transform as RectTransform;
+		Number64 s=panel.rect.width/2;
 		Push(s);
 	}
 	public void CanvasHalfHeight()
 	{
-		var size=RunPanel.transform as RectTransform;
-		Number64 s=size.rect.height/2;
+		var panel=RunPanel.transform as RectTransform;
+		Number64 s=panel.rect.height/2;
 		Push(s);
 	}
 
@@ -2507,16 +2507,16 @@ public class Interpreter:DecemberAccess
 	{
 		var prm1=Pop();
 		var num=ReadValue(prm1).AsNumber;
-		var size=RunPanel.transform as RectTransform;
-		Number64 s=size.rect.width/100 * num;
+		var panel=RunPanel.transform as RectTransform;
+		Number64 s=panel.rect.width/100 * num;
 		Push(s);
 	}
 	public void CanvasHeightRate()
 	{
 		var prm1=Pop();
 		var num=ReadValue(prm1).AsNumber;
-		var size=RunPanel.transform as RectTransform;
-		Number64 s=size.rect.height/100 * num;
+		var panel=RunPanel.transform as RectTransform;
+		Number64 s=panel.rect.height/100 * num;
 		Push(s);
 	}
 	public void CanvasRate()
@@ -2704,9 +2704,9 @@ public class Interpreter:DecemberAccess
 		var name=ReadValue(prm1).AsString;
 		if(AllControls.ContainsKey(name))
 		{
-			var btn=AllControls[name];
+			var control=AllControls[name];
 			AllControls.Remove(name);
-			UnityEngine.Object.Destroy(btn.gameObject);
+			UnityEngine.Object.Destroy(control.gameObject);
 		}
 	}
 
@@ -2716,8 +2716,8 @@ public class Interpreter:DecemberAccess
 		var name=ReadValue(prm1).AsString;
 		if(AllControls.ContainsKey(name))
 		{
-			var button=AllControls[name];
-			button.Pivot=new Vector2(0f,0f);
+			var control=AllControls[name];
+			control.Pivot=new Vector2(0f,0f);
 		}
 	}
 	public void SetControlCenterPivot()
@@ -2726,8 +2726,8 @@ public class Interpreter:DecemberAccess
 		var name=ReadValue(prm1).AsString;
 		if(AllControls.ContainsKey(name))
 		{
-			var button=AllControls[name];
-			button.Pivot=new Vector2(0.5f,0.5f);
+			var control=AllControls[name];
+			control.Pivot=new Vector2(0.5f,0.5f);
 		}
 	}
 	public void SetControlPivot2()
@@ -2738,7 +2738,7 @@ public class Interpreter:DecemberAccess
         TextAnchor cp=(TextAnchor)(int)ReadValue(prm2).AsNumber;
 		if(AllControls.ContainsKey(name))
 		{
-			var button=AllControls[name];
+			var control=AllControls[name];
 			Vector2 newp;
 			switch(cp)
 			{
@@ -2773,7 +2773,7 @@ public class Interpreter:DecemberAccess
 					newp=new Vector2(0.5f,0.5f);
 					break;
 			}
-			button.Pivot=newp;
+			control.Pivot=newp;
 		}
 	}
 	public void SetControlPivot()
@@ -2784,8 +2784,8 @@ public class Interpreter:DecemberAccess
         Vector2N64 cp=ReadValue(prm2).AsGroup.AsV2;
 		if(AllControls.ContainsKey(name))
 		{
-			var button=AllControls[name];
-			button.PivotAbs=cp;
+			var control=AllControls[name];
+			control.PivotAbs=cp;
 		}
 	}
 	public void MoveControlPivot()
@@ -2796,9 +2796,9 @@ public class Interpreter:DecemberAccess
         Vector2N64 cp=ReadValue(prm2).AsGroup.AsV2;
 		if(AllControls.ContainsKey(name))
 		{
-			var button=AllControls[name];
-			button.Pivot+=cp/button.Size;
-			button.Position+=cp;
+			var control=AllControls[name];
+			control.Pivot+=cp/control.Size;
+			control.Position+=cp;
 		}
 	}
 	public void SetControlPosition()
@@ -2809,8 +2809,8 @@ public class Interpreter:DecemberAccess
 		var pos=ReadValue(prm2).AsGroup.AsV2;
 		if(AllControls.ContainsKey(name))
 		{
-			var button=AllControls[name];
-			button.Position=pos;
+			var control=AllControls[name];
+			control.Position=pos;
 		}
 	}
 
@@ -2822,8 +2822,8 @@ public class Interpreter:DecemberAccess
 		var angle=ReadValue(prm2).AsNumber;
 		if(AllControls.ContainsKey(name))
 		{
-			var button=AllControls[name];
-			button.Rotation=(float)angle;
+			var control=AllControls[name];
+			control.Rotation=(float)angle;
 		}
 	}
 
@@ -2835,8 +2835,8 @@ public class Interpreter:DecemberAccess
 		var size=ReadValue(prm2).AsGroup.AsV2;
 		if(AllControls.ContainsKey(name))
 		{
-			var button=AllControls[name];
-			button.Size=size;
+			var control=AllControls[name];
+			control.Size=size;
 		}
 	}
 	public void ControlShow()
@@ -2845,8 +2845,8 @@ public class Interpreter:DecemberAccess
 		var name=ReadValue(prm1).AsString;
 		if(AllControls.ContainsKey(name))
 		{
-			var button=AllControls[name];
-			button.Visible=true;
+			var control=AllControls[name];
+			control.Visible=true;
 		}
 	}
 	public void ControlHide()
@@ -2855,8 +2855,8 @@ public class Interpreter:DecemberAccess
 		var name=ReadValue(prm1).AsString;
 		if(AllControls.ContainsKey(name))
 		{
-			var button=AllControls[name];
-			button.Visible=false;
+			var control=AllControls[name];
+			control.Visible=false;
 		}
 	}
 	public void ControlBringToFront()
@@ -2865,8 +2865,8 @@ public class Interpreter:DecemberAccess
 		var name=ReadValue(prm1).AsString;
 		if(AllControls.ContainsKey(name))
 		{
-			var button=AllControls[name];
-			button.BringToFront();
+			var control=AllControls[name];
+			control.BringToFront();
 		}
 	}
 	public void ControlTakeToBack()
@@ -2875,8 +2875,8 @@ public class Interpreter:DecemberAccess
 		var name=ReadValue(prm1).AsString;
 		if(AllControls.ContainsKey(name))
 		{
-			var button=AllControls[name];
-			button.TakeToBack();
+			var control=AllControls[name];
+			control.TakeToBack();
 		}
 	}
 	public void GetControlPosition()
@@ -2885,8 +2885,8 @@ public class Interpreter:DecemberAccess
 		var name=ReadValue(prm1).AsString;
 		if(AllControls.ContainsKey(name))
 		{
-			var button=AllControls[name];
-			Push((Vector2N64)button.Position);
+			var control=AllControls[name];
+			Push((Vector2N64)control.Position);
 		}
 		else
 		{
@@ -2899,8 +2899,8 @@ public class Interpreter:DecemberAccess
 		var name=ReadValue(prm1).AsString;
 		if(AllControls.ContainsKey(name))
 		{
-			var button=AllControls[name];
-			Push((Number64)(double)button.Rotation);
+			var control=AllControls[name];
+			Push((Number64)(double)control.Rotation);
 		}
 		else
 		{
@@ -2913,8 +2913,8 @@ public class Interpreter:DecemberAccess
 		var name=ReadValue(prm1).AsString;
 		if(AllControls.ContainsKey(name))
 		{
-			var button=AllControls[name];
-			Push((Vector2N64)button.Size);
+			var control=AllControls[name];
+			Push((Vector2N64)control.Size);
 		}
 		else
 		{
