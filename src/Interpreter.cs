@@ -18,7 +18,7 @@ public class Interpreter:DecemberAccess
 	private bool WithDebug = false;
 	public List<System.Reflection.Assembly> ExternAssemblies;
 	public List<InteropBase> ExternObjects;
-	public SortedList<long,InterpretHandler> InterpretorMapper;
+	public SortedList<long,InterpretHandler> InterpreterMapper;
 
 	public delegate void InterpretHandler();
 
@@ -186,7 +186,7 @@ public class Interpreter:DecemberAccess
 		Grid=GameObject.Find("GridBack").GetComponent<GridManager>();
 
 		TaskIndices=new List<CallThreadInfo>();
-		InterpretorMapper=new SortedList<long, InterpretHandler>();
+		InterpreterMapper=new SortedList<long, InterpretHandler>();
 		Program=new List<long>();
 		AllEntries=new SortedDictionary<string, int>();
 		TriggeredEvents=new SortedDictionary<string, int>();
@@ -219,7 +219,7 @@ public class Interpreter:DecemberAccess
 			{
 				try
 				{
-					InterpretorMapper[Program[Index]]();
+					InterpreterMapper[Program[Index]]();
 				}
 				catch(Exception e)
 				{
@@ -402,7 +402,7 @@ public class Interpreter:DecemberAccess
 			if(null != method)
 			{
 				var handler=Delegate.CreateDelegate(typeof(InterpretHandler), this, method) as InterpretHandler;
-				InterpretorMapper.Add(code,handler);
+				InterpreterMapper.Add(code,handler);
 				if(WithDebug)
 				{
 					Debug.Log("Load Internal Interpretor "+DragManager.AllDragData[code].Name);
@@ -425,7 +425,7 @@ public class Interpreter:DecemberAccess
 				if(null != method)
 				{
 					var handler=Delegate.CreateDelegate(typeof(InterpretHandler), ib, method) as InterpretHandler;
-					InterpretorMapper.Add(code,handler);
+					InterpreterMapper.Add(code,handler);
 					if(WithDebug)
 					{
 						Debug.Log(string.Format("Load External Interpretor ({0}){1} in {2}",code,methodName,ib.GetType()));
