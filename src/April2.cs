@@ -374,7 +374,7 @@ public class April2 : MonoBehaviour
 
         ControlBase.thisInterpreter = myInterpreter;
 
-        myInterpreter.OnInterpretorExit.AddListener(OnStopped);
+        myInterpreter.OnInterpreterExit.AddListener(OnStopped);
     }
 
     public void LoadInstructsFromRes(string InstructSet = "sets/instructset")

@@ -25,9 +25,9 @@ public partial class DragManager
             it.LoadOneInterpreter(r);
         it.Grid.Hide();
         ControlBase.thisInterpreter = it;
-        it.OnInterpretorBreak.AddListener(OnRunBreak);
-        it.OnInterpretorResume.AddListener(() => RunningPoint.SetActive(false));
-        it.OnInterpretorExit.AddListener(OnRunExit);
+        it.OnInterpreterBreak.AddListener(OnRunBreak);
+        it.OnInterpreterResume.AddListener(() => RunningPoint.SetActive(false));
+        it.OnInterpreterExit.AddListener(OnRunExit);
         myInterpreter = it;
         Wire("RunCom", RunCom);
         Wire("PauseCom", RunPauseClick);

@@ -45,7 +45,7 @@ public class Interpreter:DecemberAccess
 	public NetControl Networks;
 	public bool AmDebug;
 
-	public UnityEvent OnInterpretorExit=new UnityEvent(),OnInterpretorBreak=new UnityEvent(),OnInterpretorResume=new UnityEvent();
+	public UnityEvent OnInterpreterExit=new UnityEvent(),OnInterpreterBreak=new UnityEvent(),OnInterpreterResume=new UnityEvent();
 
 
 	public Drawing Graphics;
@@ -297,7 +297,7 @@ public class Interpreter:DecemberAccess
 				c.OnProgramPause();
 			}
 			PauseComImage.SwitchSprite(1);
-			OnInterpretorBreak.Invoke();
+			OnInterpreterBreak.Invoke();
 		}
 		else
 		{
@@ -306,7 +306,7 @@ public class Interpreter:DecemberAccess
 				c.OnProgramPlay();
 			}
 			PauseComImage.SwitchSprite(0);
-			OnInterpretorResume.Invoke();
+			OnInterpreterResume.Invoke();
 		}
 	}
 	public void Stop()
@@ -350,7 +350,7 @@ public class Interpreter:DecemberAccess
 			Grid.Hide();
 			SrcBuilder.Clear();
 			GC.Collect();
-			OnInterpretorExit.Invoke();
+			OnInterpreterExit.Invoke();
 		}
 	}
 
