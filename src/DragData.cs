@@ -21,5 +21,5 @@ public class DragData
     /// <summary>
     /// Called when this block is compiled.
     /// </summary>
-    public DragManager.ComplieHandler OnCompile;
+    public DragManager.CompileHandler OnCompile;
 }

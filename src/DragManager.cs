@@ -40,7 +40,7 @@ using December;
 /// </summary>
 public partial class DragManager : MonoBehaviour
 {
-    public delegate List<long> ComplieHandler(DragExpression de);
+    public delegate List<long> CompileHandler(DragExpression de);
 
     #region Catalog
     public static Dictionary<long, DragData> AllDragData = new Dictionary<long, DragData>();
@@ -319,7 +319,7 @@ public partial class DragManager : MonoBehaviour
             }
             var mi = typeof(Compiler).GetMethod(data.Name, BindingFlags.Public | BindingFlags.Static, null, new[] { typeof(DragExpression) }, null);
             if (mi != null && mi.ReturnType == typeof(List<long>))
-                data.OnCompile = (ComplieHandler)Delegate.CreateDelegate(typeof(ComplieHandler), mi);
+                data.OnCompile = (CompileHandler)Delegate.CreateDelegate(typeof(CompileHandler), mi);
             AllDragData[data.Index] = data;
             AllDragTokens[data.Name] = data.Index;
         }

@@ -87,7 +87,7 @@ public class CompilerTests
         {
             var mi = typeof(Compiler).GetMethod(n.Value, new[] { typeof(DragExpression) });
             DragManager.AllDragData[n.Key] = new DragData { Index = n.Key, Name = n.Value, Slots = new long[0], Tip = "",
-                OnCompile = mi == null ? null : (DragManager.ComplieHandler)Delegate.CreateDelegate(typeof(DragManager.ComplieHandler), mi) };
+                OnCompile = mi == null ? null : (DragManager.CompileHandler)Delegate.CreateDelegate(typeof(DragManager.CompileHandler), mi) };
         }
     }
 
