@@ -401,7 +401,7 @@ public abstract class DragExpression : MonoBehaviour,
 
 
 
-        ToolTipManager.IsDraging = true;
+        ToolTipManager.IsDragging = true;
         ToolTipManager.Popdown();
 
         if(eventData.position.y<30)
@@ -578,7 +578,7 @@ public abstract class DragExpression : MonoBehaviour,
         }
 
         DragManager.ScrollValue = 0;                                //停止滚屏
-        ToolTipManager.IsDraging = false;
+        ToolTipManager.IsDragging = false;
 
         //Source and To operation Behaviour
         Operate Operation = null;                                   //用上面的Atach得到参数

@@ -35,7 +35,7 @@ public class ToolTipManager : MonoBehaviour
   public static void PopupRight(RectTransform Tiper, float OffsetY = 0, float OffsetX = 20)
   {
     // No bubble while a block is being dragged, so it cannot cover the drop target.
-    if (IsDraging) return;
+    if (IsDragging) return;
     // Content fitter runs before the outer fitter so the border is sized to the new text before
     // Trim reads its corners.
     myContentFitter.SetLayoutHorizontal();
@@ -56,7 +56,7 @@ public class ToolTipManager : MonoBehaviour
   /// </summary>
   public static void PopupLeft(RectTransform Tiper, string Content)
   {
-    if (IsDraging || DragManager.MultiSelecting) return;
+    if (IsDragging || DragManager.MultiSelecting) return;
     myTipText.text = Content;
     // Both texts hold the same string; the outer Text drives the outer fitter's size and the inner
     // one is what shows.
@@ -73,7 +73,7 @@ public class ToolTipManager : MonoBehaviour
   }
   public static void Popup(RectTransform Tiper, string Content)
   {
-    if (IsDraging || DragManager.MultiSelecting) return;
+    if (IsDragging || DragManager.MultiSelecting) return;
     myTipText.text = Content;
     myTipContentText.text = myTipText.text;
     myContentFitter.SetLayoutHorizontal();
@@ -136,7 +136,7 @@ public class ToolTipManager : MonoBehaviour
   /// </summary>
   public static void PopupAt(float OffsetY = -15, float OffsetX = 20)
   {
-    if (IsDraging || DragManager.MultiSelecting) return;
+    if (IsDragging || DragManager.MultiSelecting) return;
     myContentFitter.SetLayoutHorizontal();
     myContentFitter.SetLayoutVertical();
     myFitter.SetLayoutHorizontal();
@@ -456,5 +456,5 @@ public class ToolTipManager : MonoBehaviour
   /// <summary>
   /// Checked by every popup; set from outside to block tips during drags.
   /// </summary>
-  internal static bool IsDraging = false;
+  internal static bool IsDragging = false;
 }
