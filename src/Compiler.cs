@@ -172,100 +172,100 @@ public static class Compiler
     private static string ErrorString()
     {
         StringBuilder str = new StringBuilder();
-        foreach (var right in AllErrors)
+        foreach (var error in AllErrors)
         {
-            switch (right.Item1)
+            switch (error.Item1)
             {
                 case CompileErrorEnum.EmptySlot:
-                    str.AppendLine("第" + right.Item3 + "行：参数未设置。");
+                    str.AppendLine("第" + error.Item3 + "行：参数未设置。");
                     break;
                 case CompileErrorEnum.Undeclared_Sub:
-                    str.AppendLine("第" + right.Item3 + "行：调用了未声明的子程序【" + right.Item2 + "】。");
+                    str.AppendLine("第" + error.Item3 + "行：调用了未声明的子程序【" + error.Item2 + "】。");
                     break;
                 case CompileErrorEnum.Undeclared_Stop:
-                    str.AppendLine("第" + right.Item3 + "行：跳转至未声明的路牌【" + right.Item2 + "】。");
+                    str.AppendLine("第" + error.Item3 + "行：跳转至未声明的路牌【" + error.Item2 + "】。");
                     break;
                 case CompileErrorEnum.Namesake_Stop_Stop:
-                    str.AppendLine("声明了重名的路牌【" + right.Item2 + "】。");
-                    str.AppendLine(FindStopboardName(right.Item2, AllStopboards[right.Item3].Item3));
+                    str.AppendLine("声明了重名的路牌【" + error.Item2 + "】。");
+                    str.AppendLine(FindStopboardName(error.Item2, AllStopboards[error.Item3].Item3));
                     break;
                 case CompileErrorEnum.Namesake_Sub_Sub:
-                    str.AppendLine("声明了重名的子程序【" + right.Item2 + "】。");
-                    str.AppendLine(FindSubName(right.Item2));
+                    str.AppendLine("声明了重名的子程序【" + error.Item2 + "】。");
+                    str.AppendLine(FindSubName(error.Item2));
                     break;
                 case CompileErrorEnum.Namesake_Stop_Ref:
-                    str.AppendLine("声明了重名的路牌和全局变量【" + right.Item2 + "】。");
-                    str.AppendLine(FindStopboardName(right.Item2, AllStopboards[right.Item3].Item3));
-                    str.AppendLine(FindReferenceName(right.Item2));
+                    str.AppendLine("声明了重名的路牌和全局变量【" + error.Item2 + "】。");
+                    str.AppendLine(FindStopboardName(error.Item2, AllStopboards[error.Item3].Item3));
+                    str.AppendLine(FindReferenceName(error.Item2));
                     break;
                 case CompileErrorEnum.Namesake_Stop_LocalRef:
-                    str.AppendLine("声明了重名的路牌和局部变量【" + right.Item2 + "】。");
-                    str.AppendLine(FindStopboardName(right.Item2, AllSubs[right.Item3].Item2));
-                    str.AppendLine(FindLocalReferenceName(right.Item2, AllSubs[right.Item3].Item2));
+                    str.AppendLine("声明了重名的路牌和局部变量【" + error.Item2 + "】。");
+                    str.AppendLine(FindStopboardName(error.Item2, AllSubs[error.Item3].Item2));
+                    str.AppendLine(FindLocalReferenceName(error.Item2, AllSubs[error.Item3].Item2));
                     break;
                 case CompileErrorEnum.Namesake_Stop_Sub:
-                    str.AppendLine("声明了重名的路牌和子程序【" + right.Item2 + "】。");
-                    str.AppendLine(FindStopboardName(right.Item2, AllStopboards[right.Item3].Item3));
-                    str.AppendLine(FindSubName(right.Item2));
+                    str.AppendLine("声明了重名的路牌和子程序【" + error.Item2 + "】。");
+                    str.AppendLine(FindStopboardName(error.Item2, AllStopboards[error.Item3].Item3));
+                    str.AppendLine(FindSubName(error.Item2));
                     break;
                 case CompileErrorEnum.Namesake_Ref_LocalRef:
-                    str.AppendLine("声明了重名的全局变量和局部变量【" + right.Item2 + "】。");
-                    str.AppendLine(FindReferenceName(right.Item2));
-                    str.AppendLine(FindLocalReferenceName(right.Item2, AllSubs[right.Item3].Item2));
+                    str.AppendLine("声明了重名的全局变量和局部变量【" + error.Item2 + "】。");
+                    str.AppendLine(FindReferenceName(error.Item2));
+                    str.AppendLine(FindLocalReferenceName(error.Item2, AllSubs[error.Item3].Item2));
                     break;
                 case CompileErrorEnum.Namesake_Ref_Sub:
-                    str.AppendLine("声明了重名的全局变量和子程序【" + right.Item2 + "】。");
-                    str.AppendLine(FindReferenceName(right.Item2));
-                    str.AppendLine(FindSubName(right.Item2));
+                    str.AppendLine("声明了重名的全局变量和子程序【" + error.Item2 + "】。");
+                    str.AppendLine(FindReferenceName(error.Item2));
+                    str.AppendLine(FindSubName(error.Item2));
                     break;
                 case CompileErrorEnum.Namesake_LocalRef_Sub:
-                    str.AppendLine("声明了重名的局部变量和子程序【" + right.Item2 + "】。");
-                    str.AppendLine(FindLocalReferenceName(right.Item2, AllSubs[right.Item3].Item2));
-                    str.AppendLine(FindSubName(right.Item2));
+                    str.AppendLine("声明了重名的局部变量和子程序【" + error.Item2 + "】。");
+                    str.AppendLine(FindLocalReferenceName(error.Item2, AllSubs[error.Item3].Item2));
+                    str.AppendLine(FindSubName(error.Item2));
                     break;
                 case CompileErrorEnum.Unexpected_Break:
-                    str.AppendLine("第" + right.Item3 + "行：【跳出循环】必须在循环中。");
+                    str.AppendLine("第" + error.Item3 + "行：【跳出循环】必须在循环中。");
                     break;
                 case CompileErrorEnum.Unexpected_Continue:
-                    str.AppendLine("第" + right.Item3 + "行：【继续下一次循环】必须在循环中。");
+                    str.AppendLine("第" + error.Item3 + "行：【继续下一次循环】必须在循环中。");
                     break;
                 case CompileErrorEnum.Unexpected_Exitsub:
-                    str.AppendLine("第" + right.Item3 + "行：【返回】必须在子程序，而不是函数子程序中。");
+                    str.AppendLine("第" + error.Item3 + "行：【返回】必须在子程序，而不是函数子程序中。");
                     break;
                 case CompileErrorEnum.Unexpected_Return:
-                    str.AppendLine("第" + right.Item3 + "行：【返回结果】必须在函数子程序，而不是子程序中。");
+                    str.AppendLine("第" + error.Item3 + "行：【返回结果】必须在函数子程序，而不是子程序中。");
                     break;
                 case CompileErrorEnum.Unreachable_Goto:
-                    str.AppendLine("第" + right.Item3 + "行：无法跳转至路牌【" + right.Item2 + "】。");
+                    str.AppendLine("第" + error.Item3 + "行：无法跳转至路牌【" + error.Item2 + "】。");
                     str.AppendLine("【跳转至路牌】只能跳转至同一子程序中，位于同一循环体或外层循环体的路牌。");
                     str.AppendLine("【跳转至路牌】不能跳转至不同子程序，也不能跳转至内层循环体，或其他循环体中的路牌。");
                     break;
                 case CompileErrorEnum.Let_Requires_Ref:
-                    str.AppendLine("第" + right.Item3 + "行：【让…等于…】的第一个参数必须是变量，或者包含变量的集合。");
+                    str.AppendLine("第" + error.Item3 + "行：【让…等于…】的第一个参数必须是变量，或者包含变量的集合。");
                     break;
                 case CompileErrorEnum.ElseIf_Requires_If_ElseIf:
-                    str.AppendLine("第" + right.Item3 + "行：【否则如果】的前一个语句必须是【如果】或者【否则如果】。");
+                    str.AppendLine("第" + error.Item3 + "行：【否则如果】的前一个语句必须是【如果】或者【否则如果】。");
                     break;
                 case CompileErrorEnum.Else_Requires_If_ElseIf:
-                    str.AppendLine("第" + right.Item3 + "行：【否则】的前一个语句必须是【如果】或者【否则如果】。");
+                    str.AppendLine("第" + error.Item3 + "行：【否则】的前一个语句必须是【如果】或者【否则如果】。");
                     break;
                 case CompileErrorEnum.For_Requires_Ref:
-                    str.AppendLine("第" + right.Item3 + "行：计数循环的第一个参数必须是变量。");
+                    str.AppendLine("第" + error.Item3 + "行：计数循环的第一个参数必须是变量。");
                     break;
                 case CompileErrorEnum.Action_Requires_Sub:
-                    str.AppendLine("第" + right.Item3 + "行：必须调用一个子程序。");
+                    str.AppendLine("第" + error.Item3 + "行：必须调用一个子程序。");
                     break;
                 case CompileErrorEnum.Func_Requires_Function:
-                    str.AppendLine("第" + right.Item3 + "行：必须调用一个函数子程序。");
+                    str.AppendLine("第" + error.Item3 + "行：必须调用一个函数子程序。");
                     break;
                 case CompileErrorEnum.Local_Network_Address_NotReady:
-                    str.AppendLine("第" + right.Item3 + "行：请稍等再运行程序，正在获取网络地址。");
+                    str.AppendLine("第" + error.Item3 + "行：请稍等再运行程序，正在获取网络地址。");
                     break;
                 case CompileErrorEnum.Param_Requires_RegularLocalRef:
-                    str.AppendLine("第" + right.Item3 + "行：子程序的参数必须只包含局部变量引用。");
+                    str.AppendLine("第" + error.Item3 + "行：子程序的参数必须只包含局部变量引用。");
                     break;
                 case CompileErrorEnum.Express_Error:
-                    str.AppendLine("第" + right.Item3 + "行：表达式有错误：" + right.Item2);
+                    str.AppendLine("第" + error.Item3 + "行：表达式有错误：" + error.Item2);
                     break;
             }
         }
