@@ -1411,17 +1411,17 @@ public static class Compiler
     public static List<long> Setup(DragExpression de)
     {
         List<long> ret = new List<long>();
-        int dataCnt = 0;
-        int refCnt = 0;
+        int globalNamesIdx = 0;
+        int localNamesIdx = 0;
         ret.Add(TokenEnum.Base);
         ret.Add(0);
         if (DragManager.UseDebug)
         {
-            dataCnt = DragManager.AllReferenceInfo.Count;
+            globalNamesIdx = DragManager.AllReferenceInfo.Count;
             // Reserved before the body: a Sub nested in it adds its own table first.
             DragManager.AllReferenceInfo.AddRange(new string[2][]);
             ret.Add(TokenEnum.BaseData);
-            ret.Add(dataCnt);
+            ret.Add(globalNamesIdx);
         }
         ret.Add(TokenEnum.Setup);
         int refIdx = ret.Count;
@@ -1429,9 +1429,9 @@ public static class Compiler
         ret.Add(0);
         if (DragManager.UseDebug)
         {
-            refCnt = dataCnt + 1;
+            localNamesIdx = globalNamesIdx + 1;
             ret.Add(TokenEnum.PureData);
-            ret.Add(refCnt);
+            ret.Add(localNamesIdx);
         }
         if (de.InsertSlots != null)
         {
@@ -1455,20 +1455,20 @@ public static class Compiler
         //记录变量名
         ret[1] = AllReferences.Count;
         if (DragManager.UseDebug)
-            DragManager.AllReferenceInfo[dataCnt] = AllReferences.Keys.ToArray();
+            DragManager.AllReferenceInfo[globalNamesIdx] = AllReferences.Keys.ToArray();
         if (AllLocalReferences.ContainsKey("þSetup"))
         {
             // The local slot count is read after compiling, so it includes hidden loop counters
             // added by ForCount, ForEach and Select.
             ret[refIdx + 1] = AllLocalReferences["þSetup"].Count;
             if (DragManager.UseDebug)
-                DragManager.AllReferenceInfo[refCnt] = AllLocalReferences["þSetup"].Keys.ToArray();
+                DragManager.AllReferenceInfo[localNamesIdx] = AllLocalReferences["þSetup"].Keys.ToArray();
         }
         else
         {
             ret[refIdx + 1] = 0;
             if (DragManager.UseDebug)
-                DragManager.AllReferenceInfo[refCnt] = new string[0];
+                DragManager.AllReferenceInfo[localNamesIdx] = new string[0];
         }
         ret.Add(TokenEnum.EndSetup);
         return ret;
@@ -1483,7 +1483,7 @@ public static class Compiler
         List<long> ret = new List<long>();
         int refIdx = 0;
         string key = de.Content.AsString.ToLower();
-        int dataCnt = 0;
+        int localNamesIdx = 0;
         ret.Add(TokenEnum.Sub);
         // The parameter pattern is compiled before Assign, so the caller's argument group is
         // destructured into the parameter's locals on entry.
@@ -1494,10 +1494,10 @@ public static class Compiler
         ret.Add(0);
         if (DragManager.UseDebug)
         {
-            dataCnt = DragManager.AllReferenceInfo.Count;
+            localNamesIdx = DragManager.AllReferenceInfo.Count;
             DragManager.AllReferenceInfo.Add(null);
             ret.Add(TokenEnum.PureData);
-            ret.Add(dataCnt);
+            ret.Add(localNamesIdx);
         }
         if (de.InsertSlots != null && de.InsertSlots.Slots != null)
         {
@@ -1523,7 +1523,7 @@ public static class Compiler
         // known once the body has compiled.
         ret[refIdx] = AllLocalReferences[path].Count;
         if (DragManager.UseDebug)
-            DragManager.AllReferenceInfo[dataCnt] = AllLocalReferences[path].Keys.ToArray();
+            DragManager.AllReferenceInfo[localNamesIdx] = AllLocalReferences[path].Keys.ToArray();
         ret.Add(TokenEnum.EndSub);
         ret.Add(AllLocalReferences[path].Count);
 
@@ -1545,7 +1545,7 @@ public static class Compiler
         }
         List<long> ret = new List<long>();
         int refIdx = 0;
-        int dataCnt = 0;
+        int localNamesIdx = 0;
         string key = de.Content.AsString.ToLower();
         ret.Add(TokenEnum.Function);
         ret.AddRange(de.Slots[0].Compile());
@@ -1555,10 +1555,10 @@ public static class Compiler
         ret.Add(0);
         if (DragManager.UseDebug)
         {
-            dataCnt = DragManager.AllReferenceInfo.Count;
+            localNamesIdx = DragManager.AllReferenceInfo.Count;
             DragManager.AllReferenceInfo.Add(null);
             ret.Add(TokenEnum.PureData);
-            ret.Add(dataCnt);
+            ret.Add(localNamesIdx);
         }
         if (de.InsertSlots != null && de.InsertSlots.Slots != null)
         {
@@ -1584,7 +1584,7 @@ public static class Compiler
 
         ret[refIdx] = AllLocalReferences[path].Count;
         if (DragManager.UseDebug)
-            DragManager.AllReferenceInfo[dataCnt] = AllLocalReferences[path].Keys.ToArray();
+            DragManager.AllReferenceInfo[localNamesIdx] = AllLocalReferences[path].Keys.ToArray();
         ret.Add(TokenEnum.EndFunction);
         ret.Add(AllLocalReferences[path].Count);
         AllSubPrograms[key] = ret;
